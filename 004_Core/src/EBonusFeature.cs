@@ -1,0 +1,28 @@
+namespace Core
+{
+    /// <summary>
+    /// Values are implicit 0 to 3, not flags; reordering changes them.
+    /// </summary>
+    public enum EBonusFeature
+    {
+        /// <summary>
+        /// 策略下單
+        /// </summary>
+        Strategy,
+
+        /// <summary>
+        /// 通知
+        /// </summary>
+        Notify,
+
+        /// <summary>
+        /// 續軋
+        /// </summary>
+        ContinueApply,
+
+        /// <summary>
+        /// 單節
+        /// </summary>
+        OrderClean,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Core.BaseImplMCTP.Tools
+{
+    public class AutoControl
+        : System.Windows.Forms.Control
+    {
+        public AutoControl()
+            : base()
+        {
+            this.CreateHandle();
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using AlriNex.Enum;
+using AlriNex.Model;
+
+
+namespace AlriNex.MatchEngine
+{
+	/// <summary>
+	/// Base engine: holds symbol, mode and last market price, and turns orders into reply events.
+	/// </summary>
+	internal abstract class AMatchEngine : IMatchEngine
+	{
+		public event RejectReply OnReject;
+		public event AckReply OnAck;
+		public event OrderReply OnOrder;
+		public event DealReply OnDeal;
+		public event CancelReply OnCancel;
+		public event ModifyReply OnModify;
+
+
+		public string Symbol { get; }
+		public EMatchMode Mode { get; }
+
+		public decimal? MarketPrice { get; private set; }
+
+
+		internal AMatchEngine(string symbol, EMatchMode mode)
+		{
+			this.Symbol = symbol;
+			this.Mode = mode;
+		}
+
+
+		// following methods are abstract
+		public abstract void NewOrder(string sendKey, string account, string symbol, EOrderType ordType, EDirection direction, ETimeInForce tif,
+											uint qty, decimal price, decimal triggerPrice = 0);
+		public abstract void ModifyOrder(string sendKey, string orderKey, uint newQty, decimal newPrice, decimal newTriggerPrice = 0);
+		public abstract void CancelOrder(string sendKey, string origOrderKey);
+
+
+		public virtual void ImportMarketPrice(decimal price)
+		{
+			// Only stores the price; neither engine here reads it when filling.
+			this.MarketPrice = price;
+		}
+
+
+
+		protected virtual void OnAckReply(AOrder order, string sendKey)
+		{
+			// OrderID is built at each call, so replies after midnight carry a different ID.
+			this.OnAck?.Invoke(sendKey, order.OrderID, order.Account, order.SymbolName);
+		}
+
+		protected virtual void OnOrderReply(AOrder order)
+		{
+			this.OnOrder?.Invoke(order.OrderID, order.Account, order.SymbolName, order.OrdType,
+								order.Direction, order.Qty, order.Price, order.TriggerPrice);
+		}
+
+		protected virtual void OnRejectReply(string orderKey, string msg)
+		{
+			this.OnReject?.Invoke(orderKey, msg);
+		}
+
+		protected virtual void OnDealReply(AOrder order, decimal dealPrice, uint dealQty)
+		{
+			// The last argument is the full order quantity, not what remains.
+			this.OnDeal?.Invoke(order.OrderID, order.Account, order.SymbolName, order.Direction, dealPrice, dealQty, order.Qty);
+		}
+
+		protected virtual void OnCancelReply(string orderKey, uint orderQty, uint cancelQty, string msg)
+		{
+			this.OnCancel?.Invoke(orderKey, orderQty,cancelQty, msg);
+		}
+
+		protected virtual void OnModifyReply(string modifyOrderKey, string origOrderKey, string newOrderKey, string acct, 
+							string symb, uint newQty, decimal newPrice, decimal newTrigger)
+		{
+			this.OnModify?.Invoke(modifyOrderKey, origOrderKey, newOrderKey, acct, symb,
+									newQty, newPrice, newTrigger);
+		}
+	}
+}

@@ -1,0 +1,38 @@
+using System;
+using Core.BaseBroker;
+using Core.BaseImplMCTP;
+using Core.PELRATOR;
+using Core.InformationFlow;
+using Core.Utils;
+using DallaTix.Forms;
+using DallaTix.Properties;
+using FentaVio;
+using System.Runtime.InteropServices;
+using 通用;
+using System.Management;
+
+namespace MCTP.TallaLio
+{
+    [Guid("D886B4D3-2056-47a5-9325-3BA01C51AD7D")]
+    [ProgId("MCTP.TallaLio64.12")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ComVisible(true)]
+    public class ImplMCTP : BaseImplMCTP
+    {
+        protected override string _DefaultArkID { get; } = "ORDER_HN";
+
+        public const string CommonRegKey = @"Software\TS Support\TallaLio MultiCharts64\TraderServer\TallaLio64";
+        public const string AppCaption = "示範MultiCharts";
+
+        public ImplMCTP()
+            : base(MCKind.康和系統MC, CommonRegKey, @"C:\TallaLioMC12log\", Resources.HNMCLogo, AppCaption, true, ETradeModule.Future) { }
+
+        public override string PropertyWindowCLSID => YFPropertyDlg.CLSID;
+
+        protected override void RegisterBroker(BrokerManager manager)
+        {
+            manager.RegisterFutureBroker(typeof(FentaVio.FentaVio));
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace WebUrl35
+{
+    public enum HttpMethod
+    {
+        Get,
+        Post,
+        Put,
+        Delete,
+    }
+}
