@@ -11,6 +11,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Web;
 using WebUrl35.Helper;
+using EvbeLia.JsonSupport;
 
 
 namespace WebUrl35
