@@ -22,6 +22,12 @@ namespace AlriNex.MatchEngine
 
 		public decimal? MarketPrice { get; private set; }
 
+		/// <summary>
+		/// Account and symbol of each order by its order key, for the cancels and modifies that act on it.
+		/// </summary>
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<string, AOrder> _owners =
+			new System.Collections.Concurrent.ConcurrentDictionary<string, AOrder>();
+
 
 		internal AMatchEngine(string symbol, EMatchMode mode)
 		{
@@ -47,6 +53,11 @@ namespace AlriNex.MatchEngine
 
 		protected virtual void OnAckReply(AOrder order, string sendKey)
 		{
+			// A cancel or modify takes the account and symbol of the order it acts on.
+			var origID = (order as CancelOrder)?.OrigOrderID ?? (order as ModifyOrder)?.OrigOrderID;
+			AOrder orig;
+			if (origID == null) _owners[order.OrderID] = order;
+			else if (_owners.TryGetValue(origID, out orig)) { order.Account = orig.Account; order.SymbolName = orig.SymbolName; }
 			// OrderID is built at each call, so replies after midnight carry a different ID.
 			this.OnAck?.Invoke(sendKey, order.OrderID, order.Account, order.SymbolName);
 		}
@@ -76,6 +87,8 @@ namespace AlriNex.MatchEngine
 		protected virtual void OnModifyReply(string modifyOrderKey, string origOrderKey, string newOrderKey, string acct, 
 							string symb, uint newQty, decimal newPrice, decimal newTrigger)
 		{
+			AOrder orig;
+			if (_owners.TryGetValue(origOrderKey, out orig)) _owners[newOrderKey] = orig;
 			this.OnModify?.Invoke(modifyOrderKey, origOrderKey, newOrderKey, acct, symb,
 									newQty, newPrice, newTrigger);
 		}

@@ -27,12 +27,22 @@ namespace AlriNex.MatchEngine
             return res;
         }
 
+        /// <summary>
+        /// At least one side is a market order: a market order comes before a limit order, and two
+        /// market orders go by time.
+        /// </summary>
+        static int CompareMarket(OrderKey x, OrderKey y)
+        {
+            if (x.OrdType == y.OrdType) return CompareFirst(x, y);
+            return x.OrdType == EOrderType.Market ? -1 : 1;
+        }
+
         public static readonly IComparer<OrderKey> SORT_SELL
             = GenericComparer<OrderKey>.Create((x, y) =>
             {
-                // A market order on the left is placed by time alone, ignoring price, so market
-                // orders keep time priority among themselves rather than sorting by price.
-                if (x.OrdType == EOrderType.Market) return CompareFirst(x, y);
+                // Market orders sort ahead of every limit order and keep time priority among
+                // themselves; limit orders sort by price.
+                if (x.OrdType == EOrderType.Market || y.OrdType == EOrderType.Market) return CompareMarket(x, y);
                 var res = x.Price.CompareTo(y.Price);
                 if (res == 0) return CompareFirst(x, y);
                 return res;
@@ -44,7 +54,7 @@ namespace AlriNex.MatchEngine
         /// </summary>
         public static readonly IComparer<OrderKey> SORT_BUY = GenericComparer<OrderKey>.Create((x, y) =>
         {
-            if (x.OrdType == EOrderType.Market) return CompareFirst(x, y);
+            if (x.OrdType == EOrderType.Market || y.OrdType == EOrderType.Market) return CompareMarket(x, y);
             var res = y.Price.CompareTo(x.Price);
             if (res == 0) return CompareFirst(x, y);
             return res;
