@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using NorvaBex.WebUrl45;
+using WebUrl45;
 using System.Security.Cryptography;
 using System.Management;
 using System.Net;
@@ -205,7 +205,8 @@ namespace NorvaBex
                 string key = _FENVIVIA_KEY;
                 string regdata = "ctype=" + (isSchool ? "SA" : "TS") + ",regname=" + MCUser;
                 regdata = Encrypt(key, regdata);
-                HttpAgent web = new HttpAgent(requestUrl, 100, HttpAgent.EHttpContentType.FormUrlEncodedContent);
+                HttpAgent web = new HttpAgent(requestUrl, 100);
+                web.AsFormUrlEncoded();
                 web.WithData("Username", "robot1@" + regdata);
 
                 web.ExecPost();
@@ -243,7 +244,8 @@ namespace NorvaBex
                     string key = _FENVIVIA_KEY;
                     string regdata = "ctype=" + (isSchool ? "SA" : "TS") + ",regname=" + MCUser;
                     regdata = Encrypt(key, regdata);
-                    HttpAgent web = new HttpAgent(requestUrl, 100, HttpAgent.EHttpContentType.FormUrlEncodedContent);
+                    HttpAgent web = new HttpAgent(requestUrl, 100);
+                    web.AsFormUrlEncoded();
                     web.WithData("Username", "robot1@" + regdata);
 
                     web.ExecPost();
