@@ -1,0 +1,31 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Logger;
+using Xunit;
+
+namespace Tests.Support
+{
+    public class LoggerTests
+    {
+        [Fact]
+        public void MCLoggerWritesItsLineToItsFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mclog" + Guid.NewGuid().ToString("N"));
+            var logger = MCLogger.GetInstance("Unit", dir);
+            var info = logger.Warn("hello");
+
+            var watch = Stopwatch.StartNew();
+            while (logger.IsWorking && watch.ElapsedMilliseconds < 10000) Thread.Sleep(20);
+            logger.Dispose();
+
+            Assert.False(logger.IsWorking);
+            string text = File.ReadAllText(info.Path, Encoding.Default);
+            Assert.Equal(info.LogMsg + "\n", text);
+            Assert.EndsWith("[警示]: hello", info.LogMsg);
+            File.Delete(info.Path);
+        }
+    }
+}
