@@ -151,6 +151,11 @@ namespace ATPluginInterface
     {
         [IndexerName("MCSymbolInfo"), DispId(1)]
         MTPA_MCSymbolInfo2 this[[In, MarshalAs(UnmanagedType.BStr)] string BrokerSymbolName] { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] get; }
+        /// <summary>
+        /// Written from its caller: the getter of the indexed property BrokerSymbolName[MCSymbolInfo],
+        /// declared as a method because C# allows one indexer name per type.
+        /// </summary>
+        string get_BrokerSymbolName([In] MTPA_MCSymbolInfo2 MCSymbolInfo);
     }
 
     /// <summary>
@@ -270,7 +275,9 @@ namespace ATPluginInterface
         /// set. Test the side with (Action &amp; eMTPA_OA_Mask).
         /// </summary>
         eMTPA_OA_Mask = 3,
-        eMTPA_OA_IgnoreEmulator = 4
+        eMTPA_OA_IgnoreEmulator = 4,
+        eMTPA_OA_BuyToCover = 8,
+        eMTPA_OA_SellShort = 0x10
     }
 
     [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrCtgry")]
@@ -281,7 +288,8 @@ namespace ATPluginInterface
         eMTPA_OC_Stop = 2,
         eMTPA_OC_Limit = 3,
         eMTPA_OC_StopLimit = 4,
-        eMTPA_OC_MarketRange = 5
+        eMTPA_OC_MarketRange = 5,
+        eMTPA_OC_BracketOrder = 6
     }
 
     [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrTimeInForce")]
@@ -304,7 +312,8 @@ namespace ATPluginInterface
     public enum MTPA_OrdrType
     {
         eMTPA_OT_Entry = 1,
-        eMTPA_OT_Exit = 2
+        eMTPA_OT_Exit = 2,
+        eMTPA_OT_StopLimitLevels = 3
     }
 
     [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrsProcessingBasis")]
@@ -417,6 +426,7 @@ namespace ATPluginInterface
         /// </summary>
         eMTPA_UI_Positions = 1,
         eMTPA_UI_Accounts = 2,
-        eMTPA_UI_Orders = 4
+        eMTPA_UI_Orders = 4,
+        eMTPA_UI_No_Updates = 0
     }
 }
