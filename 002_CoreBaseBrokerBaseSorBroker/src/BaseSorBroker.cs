@@ -84,7 +84,7 @@ namespace Core.BaseBroker.BaseSorBroker
 
             _sorFlowSender = new SorFlowCtrlSender(_client);
             _selfLogger = MCLogger.GetInstance("BrokerLogin_" + BrokerID + "_x64",
-               GlobalData.GetInstance().LogDefaultPath, 500);
+               LogDefaultPath, 500);
         }
 
         public override void Init(string title)
@@ -384,7 +384,7 @@ namespace Core.BaseBroker.BaseSorBroker
                 {
                     _orderPool.OnSendOk(reply, order);
                     order.OrigOrderKey = orderNo;
-                    OnOrderReply?.Invoke(OrderReplyFlag.SendOk, order, reply.Message, 0);
+                    OnOrderReply?.Invoke(OrderReplyFlag.SendSucessed, order, reply.Message, 0);
                 }
                 //* 委託已受理 (已接收NewOrder回報)
             }
@@ -401,7 +401,7 @@ namespace Core.BaseBroker.BaseSorBroker
                 else
                 {
                     _orderPool.OnCancelFailed(reply, order);
-                    OnOrderReply?.Invoke(OrderReplyFlag.CancelFailed, order, reply.Message, 0);
+                    OnOrderReply?.Invoke(OrderReplyFlag.ModifyFail, order, reply.Message, 0);
                 }
             }
         }
@@ -554,12 +554,12 @@ namespace Core.BaseBroker.BaseSorBroker
                 // to listeners is only what this reply canceled.
                 int origCanQty = order.CanceledQuantity;
                 _orderPool.OnCancelOk(reply, order);
-                OnOrderReply?.Invoke(OrderReplyFlag.CancelOk, order, reply.Message, order.CanceledQuantity - origCanQty);
+                OnOrderReply?.Invoke(OrderReplyFlag.Changed, order, reply.Message, order.CanceledQuantity - origCanQty);
             }
             else
             {
                 _orderPool.OnCancelFailed(reply, order);
-                OnOrderReply?.Invoke(OrderReplyFlag.CancelFailed, order, reply.Message, 0);
+                OnOrderReply?.Invoke(OrderReplyFlag.ModifyFail, order, reply.Message, 0);
             }
         }
 
@@ -653,12 +653,12 @@ namespace Core.BaseBroker.BaseSorBroker
             if (reply.RequestSuccess)
             {
                 _orderPool.OnOrderOk(reply, order);
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderOk, order, reply.Message, 0);
+                OnOrderReply?.Invoke(OrderReplyFlag.Submited, order, reply.Message, 0);
             }
             else
             {
                 _orderPool.OnOrderFailed(reply, order);
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderFailed, order, reply.Message, order.O_Quantity);
+                OnOrderReply?.Invoke(OrderReplyFlag.Rejected, order, reply.Message, order.O_Quantity);
             }
         }
 
@@ -726,7 +726,7 @@ namespace Core.BaseBroker.BaseSorBroker
             _orderPool.OnDeal(replyData, reply, order);
             // The order pool updates the order state in OnDeal. Once the order reaches Filled,
             // this fill is flagged as the last deal.
-            DealReplyFlag flag = order.State == OrderState.Filled ? DealReplyFlag.LastDeal : DealReplyFlag.Deal;
+            DealReplyFlag flag = order.State == OrderState.Filled ? DealReplyFlag.Dealed : DealReplyFlag.Dealing;
             OnDealReply?.Invoke(flag, order, replyData, "");
         }
 
@@ -786,7 +786,7 @@ namespace Core.BaseBroker.BaseSorBroker
             catch (Exception e)
             {
                 ErrorLog($"刪單失敗:{e.Message}|{e.StackTrace}");
-                OnOrderReply(OrderReplyFlag.CancelFailed, order, "刪單失敗:" + e.Message, 0);
+                OnOrderReply(OrderReplyFlag.ModifyFail, order, "刪單失敗:" + e.Message, 0);
                 return false;
             }
         }
@@ -869,7 +869,7 @@ namespace Core.BaseBroker.BaseSorBroker
             {
                 // On failure, listeners are notified and an empty string is returned.
                 // BuildNewOrderString still prefixes the header and sends a request with no body.
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderFailed, order, $"組合電文失敗: TradeID={order.TradeID}, OrderID={order.OrderID}, RegID={order.RegID}, Symbol={order.Symbol.SymbolCode}, Qty={order.O_Quantity}, Price={order.O_Price}" + " |原因:" + e.Message + "|" + e.GetSimplifiedStackTrace(), 0);
+                OnOrderReply?.Invoke(OrderReplyFlag.Rejected, order, $"組合電文失敗: TradeID={order.TradeID}, OrderID={order.OrderID}, RegID={order.RegID}, Symbol={order.Symbol.SymbolCode}, Qty={order.O_Quantity}, Price={order.O_Price}" + " |原因:" + e.Message + "|" + e.GetSimplifiedStackTrace(), 0);
             }
 
             return "";
@@ -947,10 +947,10 @@ namespace Core.BaseBroker.BaseSorBroker
         {
             switch (type)
             {
-                case OrderEType.ROD: return "D";
-                case OrderEType.IOC: return "O";
-                case OrderEType.FOK: return "C";
-                case OrderEType.Day:
+                case OrderEType.New: return "D";
+                case OrderEType.Cover: return "O";
+                case OrderEType.DayTrade: return "C";
+                case OrderEType.Auto:
                 default: return "A";
             }
         }
@@ -978,7 +978,7 @@ namespace Core.BaseBroker.BaseSorBroker
             {
                 case OrderPType.Market: return "M";
                 case OrderPType.Limit: return "L";
-                case OrderPType.StopMarket: return "S";
+                case OrderPType.Stop: return "S";
                 case OrderPType.StopLimit: return "s";
                 default: return "";
             }
@@ -988,7 +988,7 @@ namespace Core.BaseBroker.BaseSorBroker
         {
             switch (tif)
             {
-                case TimeInForce.Day: return "R";
+                case TimeInForce.ROD: return "R";
                 case TimeInForce.IOC: return "I";
                 case TimeInForce.FOK: return "F";
                 default: return "";
@@ -1040,11 +1040,11 @@ namespace Core.BaseBroker.BaseSorBroker
                 // The raw sign result is written to the dedicated login log only in AES-encrypted,
                 // Base64 form. Any failure is logged and login continues.
                 string hisMsg = new AESCrypter(Encoding.UTF8, ENCRYPTER_IV_API_KEY, _USER_DEF).EncryptToByteAndToBase64String(Encoding.UTF8, result.OrigResult);
-                _selfLogger.WriteLog(Logger.ELogType.ltInformation, "[OnSorAPReady]:" + hisMsg + "\n");
+                _selfLogger.WriteLog(Logger.ELogType.Info, "[OnSorAPReady]:" + hisMsg + "\n");
             }
             catch (Exception e)
             {
-                _selfLogger.WriteLog(Logger.ELogType.ltError, "[OnSorAPReady]Error:" + e.Message + "\n");
+                _selfLogger.WriteLog(Logger.ELogType.Error, "[OnSorAPReady]Error:" + e.Message + "\n");
             }
         }
         
@@ -1138,7 +1138,7 @@ namespace Core.BaseBroker.BaseSorBroker
         /// The counter is not atomic, so concurrent callers may receive the same id. Ids start at
         /// 1.
         /// </summary>
-        protected int GenerateRegID() { return ++_regid; }
+        protected override int GenerateRegID() { return ++_regid; }
 
         protected bool TryGetReqTableID(string tableName, out string tableID)
         {

@@ -278,7 +278,7 @@ namespace TelmeTro
                             rp.BuySell = onHandQty >= 0 ? BuySell.Buy : BuySell.Sell;
                             rp.Quantity = Math.Abs(onHandQty);
                             rp.Exchange = excg;
-                            rp.Market = MarketType.FrFuture;
+                            rp.Market = MarketType.NightFuture;
                             rps.Add(rp);
                         }
                         catch (Exception ex)
@@ -320,19 +320,19 @@ namespace TelmeTro
                 case OrderEType.New:
                     tra = 'D';
                     break;
-                case OrderEType.Close:
+                case OrderEType.Cover:
                     tra = 'O';
                     break;
-                case OrderEType.CoverClose:
+                case OrderEType.DayTrade:
                     tra = 'C';
                     break;
-                case OrderEType.CloseMarket:
+                case OrderEType.Combine:
                     tra = 'G';
                     break;
-                case OrderEType.OwnClose:
+                case OrderEType.Combine2:
                     tra = 'C';
                     break;
-                case OrderEType.OwnCloseMarket:
+                case OrderEType.Combine3:
                     tra = 'D';
                     break;
             }
@@ -369,7 +369,7 @@ namespace TelmeTro
             string tf = string.Empty;
             // Symbols whose side is decided by the second leg take the second buy/sell code; all
             // others take the first.
-            if (order.Symbol.Side2 == BrokerSymbolSide2.SideDecide)
+            if (order.Symbol.Side2 == BrokerSymbolSide2.PUT)
             {
                 tf = order.O_BSCode2;
             }
@@ -413,7 +413,7 @@ namespace TelmeTro
             OrderSide side = OrderSide.Buy;
 
             // The side follows the same first-or-second-leg rule as the signed new-order string.
-            if (order.Symbol.Side2 == BrokerSymbolSide2.SideDecide)
+            if (order.Symbol.Side2 == BrokerSymbolSide2.PUT)
             {
                 side = order.O_Side2;
             }
@@ -464,7 +464,7 @@ namespace TelmeTro
             switch (order.O_PType)
             {
                 case OrderPType.Stop:
-                case OrderPType.SL:
+                case OrderPType.StopLimit:
                     price1 = order.O_TriggerPrice;
                     price2 = order.O_Price;
                     break;

@@ -44,13 +44,13 @@ namespace FentaVio
         {
             // An account flagged for both markets sends two separate queries. Each reply is told
             // apart by the "qinv" or "finv" prefix of its WorkID.
-            if ((acc.AccMarket & MarketType.TFuture) == MarketType.TFuture)
+            if ((acc.AccMarket & AccMarket.Future) == AccMarket.Future)
             {
                 string reqStr = BuildQueryInventoryString(acc, "qinv", "QINV");
                 client.SendSorRequest(0x80, reqStr);
             }
 
-            if ((acc.AccMarket & MarketType.FOption) == MarketType.FOption)
+            if ((acc.AccMarket & AccMarket.是海外期貨) == AccMarket.是海外期貨)
             {
                 string reqStr = BuildQueryInventoryString(acc, "finv", "sgtp.account.openPositions");
                 client.SendSorRequest(0x80, reqStr);
@@ -123,8 +123,8 @@ namespace FentaVio
                         RpInventory inv = new RpInventory();
                         inv.Account = acc;
                         inv.Symbol = new Symbol(strFutNo);
-                        inv.BuySell = (netQty >= 0) ? BuySell.B : BuySell.S;
-                        inv.Market = MarketType.TFuture;
+                        inv.BuySell = (netQty >= 0) ? BuySell.Buy : BuySell.Sell;
+                        inv.Market = MarketType.TwFuture;
                         inv.Quantity = Math.Abs(netQty);
                         rptInvs.Add(inv);
                     }
@@ -180,8 +180,8 @@ namespace FentaVio
                         RpInventory inv = new RpInventory();
                         inv.Account = acc;
                         inv.Symbol = new Symbol(strSymbol);
-                        inv.BuySell = (netQty >= 0) ? BuySell.B : BuySell.S;
-                        inv.Market = MarketType.FFuture;
+                        inv.BuySell = (netQty >= 0) ? BuySell.Buy : BuySell.Sell;
+                        inv.Market = MarketType.NightFuture;
                         inv.Quantity = Math.Abs(netQty);
                         rptInvs.Add(inv);
                     }
@@ -269,7 +269,7 @@ namespace FentaVio
             {
                 case OrderEType.New: orderTypeCode = 'D'; break;
                 case OrderEType.Cover: orderTypeCode = 'O'; break;
-                case OrderEType.Daytrade: orderTypeCode = 'C'; break;
+                case OrderEType.DayTrade: orderTypeCode = 'C'; break;
                 case OrderEType.Combine: orderTypeCode = 'G'; break;
                 case OrderEType.Combine2: orderTypeCode = 'C'; break;
                 case OrderEType.Combine3: orderTypeCode = 'D'; break;
@@ -297,7 +297,7 @@ namespace FentaVio
             // Overseas futures are forced to ROD before signing. This rewrites order.O_TIF on the
             // caller's order, so any request built from the order afterwards also carries ROD, not
             // the TIF that was asked for.
-            if (order.Symbol.Market == MarketType.FFuture)
+            if (order.Symbol.Market == MarketType.NightFuture)
             {
                 order.O_TIF = TimeInForce.ROD;
                 timeInForceCode = 'R';

@@ -207,11 +207,11 @@ namespace Core.BaseBroker
         #endregion
 
         #region Log
-        private MCLogger Logger => _logger ?? (_logger = MCLogger.GetInstance("Broker_" + BrokerID, LogDefaultPath));
+        private MCLogger BrokerLogger => _logger ?? (_logger = MCLogger.GetInstance("Broker_" + BrokerID, LogDefaultPath));
 
-        protected void InfoLog(string message) { Logger.Info(message); }
-        protected void WarnLog(string message) { Logger.Warn(message); }
-        protected void ErrorLog(string message) { Logger.Error(message); }
+        protected void InfoLog(string message) { BrokerLogger.Info(message); }
+        protected void WarnLog(string message) { BrokerLogger.Warn(message); }
+        protected void ErrorLog(string message) { BrokerLogger.Error(message); }
         #endregion
 
         /// <summary>
