@@ -137,26 +137,31 @@ namespace Core.BaseBroker.BaseSorBroker.SorCsApi
             string tableId = head.Length > 1 ? head[1] : "";
             string[] values = lines.Length > 1 ? lines[1].Split(SPLIT) : new string[0];
             string sorRid = "";
+            Action submit = null;
             try
             {
                 switch (tableId)
                 {
-                    case "1": sorRid = NewOrder(regId, "Twf", SgnResult.NameTable("req.TwfNew").Fields, values); break;
-                    case "3": sorRid = NewOrder(regId, "Frf", SgnResult.NameTable("req.FrfNew").Fields, values); break;
+                    case "1": sorRid = NewOrder("Twf", SgnResult.NameTable("req.TwfNew").Fields, values, out submit); break;
+                    case "3": sorRid = NewOrder("Frf", SgnResult.NameTable("req.FrfNew").Fields, values, out submit); break;
                     case "2":
-                    case "4": sorRid = CancelOrder(regId, values); break;
+                    case "4": sorRid = CancelOrder(values, out submit); break;
                 }
             }
             catch (Exception)
             {
                 sorRid = "";
+                submit = null;
             }
+            // the request is acknowledged before the exchange sees it
             Post(() => OnSorRequestAckEvent?.Invoke(this, MSG_ORDER, regId + SPLIT + sorRid));
+            submit?.Invoke();
         }
 
-        private string NewOrder(string regId, string prefix, SorFields fields, string[] values)
+        private string NewOrder(string prefix, SorFields fields, string[] values, out Action submit)
         {
             Func<string, string> v = name => fields[name] != null && fields[name].Index < values.Length ? values[fields[name].Index] : "";
+            submit = null;
             if (v("IvacNo") != _user) return "";
             var ord = new SorOrd
             {
@@ -189,14 +194,31 @@ namespace Core.BaseBroker.BaseSorBroker.SorCsApi
                 _bySorRid[ord.SorRid] = ord;
                 _orders.Add(ord);
             }
-            _exchange.NewOrder(string.Join(",", sendKey, ord.AccKey, ord.ExSymbol, type, ord.Side, ord.TIF == "R" ? "R" : "I",
-                ord.Qty, ord.Pri.ToString(CultureInfo.InvariantCulture), trig.ToString(CultureInfo.InvariantCulture)));
+            string text = string.Join(",", sendKey, ord.AccKey, ord.ExSymbol, type, ord.Side, ord.TIF == "R" ? "R" : "I",
+                ord.Qty, ord.Pri.ToString(CultureInfo.InvariantCulture), trig.ToString(CultureInfo.InvariantCulture));
+            submit = () =>
+            {
+                try
+                {
+                    _exchange.NewOrder(text);
+                }
+                catch (ArgumentException e)
+                {
+                    lock (_lock)
+                    {
+                        ord.St = TSorOrderSt.NewReject;
+                        ord.Accepted = true;
+                        ReportNew(ord, e.Message);
+                    }
+                }
+            };
             return ord.SorRid;
         }
 
-        private string CancelOrder(string regId, string[] values)
+        private string CancelOrder(string[] values, out Action submit)
         {
             // body: 0, BranchNo-OrderNo-OrigOrderKey
+            submit = null;
             string origKey = values[1].Split('-').Last();
             SorOrd ord;
             lock (_lock)
@@ -206,7 +228,8 @@ namespace Core.BaseBroker.BaseSorBroker.SorCsApi
             var cancel = new SorCancel { SorRid = NextKey("R"), Order = ord };
             string sendKey = NextKey("S");
             lock (_lock) _bySendKey[sendKey] = cancel;
-            _exchange.CancelOrder(string.Join(",", sendKey, ord.ExKey, ord.ExSymbol));
+            string text = string.Join(",", sendKey, ord.ExKey, ord.ExSymbol);
+            submit = () => _exchange.CancelOrder(text);
             return cancel.SorRid;
         }
 
