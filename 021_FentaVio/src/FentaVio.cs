@@ -263,7 +263,7 @@ namespace FentaVio
         protected override string GetSignNewOrderString(Order order)
         {
             // 'A' is kept only when O_EType matches none of the cases below. Some types share a
-            // code: Daytrade and Combine2 both give 'C', and New and Combine3 both give 'D'.
+            // code: DayTrade and Combine2 both give 'C', and New and Combine3 both give 'D'.
             char orderTypeCode = 'A';
             switch (order.O_EType)
             {

@@ -77,7 +77,7 @@ namespace ObberaBroker
                 // login completes in Ocx_OnLogonS.
                 if ((status = ocx.SetFutOrdConnection(ip, pass, ipAddr, port)) < 0)
                 {
-                    doConnectionState(StateFlag.Conn_Failed, "連線失敗");
+                    doConnectionState(StateFlag.Fail, "連線失敗");
                     return false;
                 }
                 return true;
@@ -85,7 +85,7 @@ namespace ObberaBroker
             catch (Exception e)
             {
                 ErrorLog("host param err, host = " + host + ", msg = " + e.Message);
-                doConnectionState(StateFlag.Conn_Failed, "連線失敗 (" + e.Message + ")");
+                doConnectionState(StateFlag.Fail, "連線失敗 (" + e.Message + ")");
                 return false;
             }
         }
@@ -93,7 +93,7 @@ namespace ObberaBroker
         protected override void doDisconnect()
         {
             ocx.DoLogout();
-            doConnectionState(StateFlag.DisConnected, "中斷連線");
+            doConnectionState(StateFlag.Disconnected, "中斷連線");
         }
 
         private void Ocx_OnLogonS(Object sender, _DObberaOrdEvents_OnLogonSEvent e)
@@ -106,7 +106,7 @@ namespace ObberaBroker
                     var accRec = AccRec.FetchAccRec(id);
                     // Taiwan accounts are also marked TaiwanOption, so options trade on the same
                     // account.
-                    if (accRec.AccMarket.IsContain(AccMarket.Taiwan))
+                    if (accRec.AccMarket.IsContain(AccMarket.Future))
                         accRec.AccMarket |= AccMarket.TaiwanOption;
                     // Accounts already known are not added again. New ones are tagged with this
                     // connection's ID.
@@ -120,17 +120,17 @@ namespace ObberaBroker
                 // with the message "無可用帳號".
                 OnCanTradeAccList?.Invoke(_AccRecs, _AccRecs.Count > 0 ? "" : "無可用帳號");
 
-                doConnectionState(StateFlag.ConnCompleted, "連線成功");
+                doConnectionState(StateFlag.Connected, "連線成功");
                 return;
             }
-            StateFlag flag = StateFlag.Conn_OtherReason;
-            // Only a broken or failed link counts as Conn_Failed. Any other status that is not
-            // lsLogonOK, such as a password error, is reported as Conn_OtherReason.
+            StateFlag flag = StateFlag.Error;
+            // Only a broken or failed link counts as Fail. Any other status that is not
+            // lsLogonOK, such as a password error, is reported as Error.
             if (e.tLinkStatus == (int)LinkStatus.lsLinkBroken ||
                 e.tLinkStatus == (int)LinkStatus.lsLinkFail)
-                flag = StateFlag.Conn_Failed;
+                flag = StateFlag.Fail;
             else
-                flag = StateFlag.Conn_OtherReason;
+                flag = StateFlag.Error;
 
             doConnectionState(flag, $"連線失敗{(LinkStatus)e.tLinkStatus}: {e.accList}");
         }
@@ -145,13 +145,13 @@ namespace ObberaBroker
             ObberaOrder border = order as ObberaOrder;
             if (border == null)
             {
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderBooked_Failed, order, "下單參數異常", order.O_Quantity);
+                OnOrderReply?.Invoke(OrderReplyFlag.Rejected, order, "下單參數異常", order.O_Quantity);
                 return false;
             }
 
-            // Oversea_Future goes through the Rf API. Everything else is sent as a domestic
+            // NightFuture (overseas futures) goes through the Rf API. Everything else is sent as a domestic
             // futures or options order.
-            if (border.Symbol.Market == MarketType.Oversea_Future)
+            if (border.Symbol.Market == MarketType.NightFuture)
                 return SendOverseaOrder(border);
             return SendTwFutureOrder(border);
         }
@@ -206,7 +206,7 @@ namespace ObberaBroker
             if (border.O_EType == OrderEType.Auto)
                 //自動
                 offSet = "2";
-            else if (border.O_EType == OrderEType.NewPos)
+            else if (border.O_EType == OrderEType.New)
                 //新倉
                 offSet = "1";
 
@@ -244,7 +244,7 @@ namespace ObberaBroker
             if (!rObj.ParsedSuccess || rObj.BrokerResultCode != BrokerResultCode.Success)
             {
                 //送單失敗
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderFailed_LocalSend, border, $"送單失敗: TradeID={border.TradeID}, OrderID={border.OrderID}, Msg={result}", border.O_Quantity);
+                OnOrderReply?.Invoke(OrderReplyFlag.SendFailed, border, $"送單失敗: TradeID={border.TradeID}, OrderID={border.OrderID}, Msg={result}", border.O_Quantity);
                 return false;
             }
 
@@ -320,7 +320,7 @@ namespace ObberaBroker
             if (border.O_EType == OrderEType.Auto)
                 //自動
                 offSet = "2";
-            else if (border.O_EType == OrderEType.NewPos)
+            else if (border.O_EType == OrderEType.New)
                 //新倉
                 offSet = "1";
 
@@ -333,7 +333,7 @@ namespace ObberaBroker
             if (!rObj.ParsedSuccess || rObj.BrokerResultCode != BrokerResultCode.Success)
             {
                 //送單失敗
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderFailed_LocalSend, border, $"送單失敗: TradeID={border.TradeID}, OrderID={border.OrderID}, Msg={result}", border.O_Quantity);
+                OnOrderReply?.Invoke(OrderReplyFlag.SendFailed, border, $"送單失敗: TradeID={border.TradeID}, OrderID={border.OrderID}, Msg={result}", border.O_Quantity);
                 return false;
             }
 
@@ -411,7 +411,7 @@ namespace ObberaBroker
             if (!rObj.ParsedSuccess || rObj.BrokerResultCode != BrokerResultCode.Success)
             {
                 //送單失敗
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderCanelFailed_LocalSend, border, $"外期刪單: TradeID={border.TradeID}, OrderID={border.OrderID}, Msg={result}", 0);
+                OnOrderReply?.Invoke(OrderReplyFlag.ModifyFail, border, $"外期刪單: TradeID={border.TradeID}, OrderID={border.OrderID}, Msg={result}", 0);
                 return false;
             }
 
@@ -468,7 +468,7 @@ namespace ObberaBroker
             if (order.O_EType == OrderEType.Auto)
                 //自動
                 offSet = "2";
-            else if (order.O_EType == OrderEType.NewPos)
+            else if (order.O_EType == OrderEType.New)
                 //新倉
                 offSet = "1";
 
@@ -503,7 +503,7 @@ namespace ObberaBroker
             if (!rObj.ParsedSuccess || rObj.BrokerResultCode != BrokerResultCode.Success)
             {
                 //送單失敗
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderCanelFailed_LocalSend, order, $"刪單失敗: TradeID={order.TradeID}, OrderID={order.OrderID}, Msg={result}", 0);
+                OnOrderReply?.Invoke(OrderReplyFlag.ModifyFail, order, $"刪單失敗: TradeID={order.TradeID}, OrderID={order.OrderID}, Msg={result}", 0);
                 return false;
             }
 
@@ -516,11 +516,11 @@ namespace ObberaBroker
             ObberaOrder border = order as ObberaOrder;
             if (border == null)
             {
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderCanelFailed_LocalSend, order, "下單參數異常", 0);
+                OnOrderReply?.Invoke(OrderReplyFlag.ModifyFail, order, "下單參數異常", 0);
                 return false;
             }
 
-            if (border.Symbol.Market == MarketType.Oversea_Future)
+            if (border.Symbol.Market == MarketType.NightFuture)
                 return CancelOverseaOrder(border);
             return CancelTwFutureOrder(border);
         }
@@ -699,12 +699,12 @@ namespace ObberaBroker
                 order.OrigOrderKey = reply.ReportKey;
                 _orderPool.OnSendOk(reply, order);
 
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderSend_Successed, order, reply.Message, 0);
+                OnOrderReply?.Invoke(OrderReplyFlag.SendSucessed, order, reply.Message, 0);
             }
             else
             {
                 _orderPool.OnSendFailed(reply, order);
-                OnOrderReply?.Invoke(OrderReplyFlag.OrderFailed_LocalSend, order, reply.Message, order.O_Quantity);
+                OnOrderReply?.Invoke(OrderReplyFlag.SendFailed, order, reply.Message, order.O_Quantity);
             }
 
         }
@@ -739,14 +739,14 @@ namespace ObberaBroker
                 if (reply.RequestSuccess)
                 {
                     _orderPool.OnOrderOk(reply, order);
-                    OnOrderReply?.Invoke(OrderReplyFlag.OrderBooked_Successed, order, "", 0);
+                    OnOrderReply?.Invoke(OrderReplyFlag.Submited, order, "", 0);
                 }
                 else
                 {
                     string msg = $"內期委託回報 委託失敗: TradeID={order.TradeID}, OrderID={order.OrderID}, Msg={reply.Message}";
                     WarnLog(msg);
                     _orderPool.OnOrderFailed(reply, order);
-                    OnOrderReply?.Invoke(OrderReplyFlag.OrderBooked_Failed, order, msg, order.O_Quantity);
+                    OnOrderReply?.Invoke(OrderReplyFlag.Rejected, order, msg, order.O_Quantity);
                 }
             }
             else if (reply.OriginalData is _DObberaOrdEvents_OnRfOrdRptRFEvent rf)
@@ -759,14 +759,14 @@ namespace ObberaBroker
                 if (reply.RequestSuccess)
                 {
                     _orderPool.OnOrderOk(reply, order);
-                    OnOrderReply?.Invoke(OrderReplyFlag.OrderBooked_Successed, order, "", 0);
+                    OnOrderReply?.Invoke(OrderReplyFlag.Submited, order, "", 0);
                 }
                 else
                 {
                     string msg = $"外期委託回報 委託失敗: TradeID={order.TradeID}, OrderID={order.OrderID}, Msg={reply.Message}";
                     WarnLog(msg);
                     _orderPool.OnOrderFailed(reply, order);
-                    OnOrderReply?.Invoke(OrderReplyFlag.OrderBooked_Failed, order, msg, order.O_Quantity);
+                    OnOrderReply?.Invoke(OrderReplyFlag.Rejected, order, msg, order.O_Quantity);
                 }
             }
         }
@@ -789,7 +789,7 @@ namespace ObberaBroker
                 order.LastTime = DateTime.ParseExact(m.t_Date + m.d_Time, "yyyyMMddHHmmss", null);
                 DealReplyData dealData = DealReplyData.BuildDealbySummary(reply.DealTime, reply.DealPrice, reply.DealQty, order.FilledQuantity);
                 _orderPool.OnDeal(dealData, reply, order);
-                DealReplyFlag flag = (order.State == OrderState.FullFilled) ? DealReplyFlag.DealSucc_Full : DealReplyFlag.DealSucc_Partical;
+                DealReplyFlag flag = (order.State == OrderState.Filled) ? DealReplyFlag.Dealed : DealReplyFlag.Dealing;
                 OnDealReply?.Invoke(flag, order, dealData, "");
             }
             else if (reply.OriginalData is _DObberaOrdEvents_OnRfOrdMatRFEvent rf)
@@ -800,7 +800,7 @@ namespace ObberaBroker
                 order.LastTime = DateTime.ParseExact(rf.o_Date + rf.d_Time, "yyyyMMddHHmmss", null);
                 DealReplyData dealData = DealReplyData.BuildDealbySummary(reply.DealTime, reply.DealPrice, reply.DealQty, order.FilledQuantity);
                 _orderPool.OnDeal(dealData, reply, order);
-                DealReplyFlag flag = (order.State == OrderState.FullFilled) ? DealReplyFlag.DealSucc_Full : DealReplyFlag.DealSucc_Partical;
+                DealReplyFlag flag = (order.State == OrderState.Filled) ? DealReplyFlag.Dealed : DealReplyFlag.Dealing;
                 OnDealReply?.Invoke(flag, order, dealData, "");
             }
 
@@ -831,7 +831,7 @@ namespace ObberaBroker
                         // OnCancelOk, not the raw kill_Qty.
                         int beforew = order.CanceledQuantity;
                         _orderPool.OnCancelOk(reply, order);
-                        OnOrderReply?.Invoke(OrderReplyFlag.OrderCancel_Successed, order, "刪單成功", order.CanceledQuantity - beforew);
+                        OnOrderReply?.Invoke(OrderReplyFlag.Changed, order, "刪單成功", order.CanceledQuantity - beforew);
                         InfoLog($"內期委託回報 刪單成功: TradeID={order.TradeID}, OrderID={order.OrderID}, Msg={reply.Message}");
                     }
                     else
@@ -854,7 +854,7 @@ namespace ObberaBroker
                     {
                         int beforew = order.CanceledQuantity;
                         _orderPool.OnCancelOk(reply, order);
-                        OnOrderReply?.Invoke(OrderReplyFlag.OrderCancel_Successed, order, "外期刪單成功", order.CanceledQuantity - beforew);
+                        OnOrderReply?.Invoke(OrderReplyFlag.Changed, order, "外期刪單成功", order.CanceledQuantity - beforew);
                         InfoLog($"外期委託回報 刪單成功: TradeID={order.TradeID}, OrderID={order.OrderID}, Msg={reply.Message}");
                     }
                     else
@@ -920,7 +920,7 @@ namespace ObberaBroker
 
                 _ = dict.TryGetValue("EXCHANGE", out string exchgF);
                 _ = dict.TryGetValue("SYMB", out string symb);
-                MarketType market = MarketType.Oversea_Future;
+                MarketType market = MarketType.NightFuture;
                 border.Symbol = new Symbol(market, exchgF, CommodityCategory.Stk, symb, MonthFormat.YYYYMM, "");
 
                 _ = dict.TryGetValue("O_DATE", out string o_date);
@@ -987,7 +987,7 @@ namespace ObberaBroker
                 border.AccRec = AccRec.FindAccRec(bhno, acno, suba);
 
                 _ = dict.TryGetValue("SYMB", out string symb);
-                MarketType market = MarketType.Taiwan_Future;
+                MarketType market = MarketType.TwFuture;
                 border.Symbol = new Symbol(market, "TAIFEX", CommodityCategory.Stk, symb, MonthFormat.TaiwanCode, "");
 
                 _ = dict.TryGetValue("O_DATE", out string o_date);
@@ -1033,14 +1033,14 @@ namespace ObberaBroker
                 if (border.FilledQuantity <= 0)
                 {
                     //沒有成交
-                    border.State = (statuse == "0") ? OrderState.EngagedSucc : OrderState.EngagedOther;
+                    border.State = (statuse == "0") ? OrderState.Committed : OrderState.EngagedOther;
                 }
                 else
                 {
                     if (border.FilledQuantity == border.O_Quantity)
-                        border.State = OrderState.FullFilled;
+                        border.State = OrderState.Filled;
                     else
-                        border.State = OrderState.Partial;
+                        border.State = OrderState.PartDealed;
 
                     _ = dict.TryGetValue("D_TIME", out string timeT);
                     // Adds one summary deal for the whole filled quantity, priced at the order's
@@ -1090,8 +1090,8 @@ namespace ObberaBroker
                 rp.Account = accRec;
 
                 kv.TryGetValue("SYMB", out string symb);
-                rp.Symbol = new Symbol(symb, "", MarketType.Taiwan_Future, CommodityCategory.Oth);
-                rp.Market = MarketType.Taiwan_Future;
+                rp.Symbol = new Symbol(symb, "", MarketType.TwFuture, CommodityCategory.Oth);
+                rp.Market = MarketType.TwFuture;
                 string keyB = "", keyS = "";
                 kv.TryGetValue("NET_LOTS_B", out keyB);
                 kv.TryGetValue("NET_LOTS_S", out keyS);
@@ -1139,8 +1139,8 @@ namespace ObberaBroker
                 if (length > 4 && Int32.TryParse(comno.Substring(length - 4), out int aTemp))
                     comno = comno.Insert(length - 4, ".");
 
-                rp.Symbol = new Symbol(comno, exch, MarketType.Oversea_Future, CommodityCategory.Oth);
-                rp.Market = MarketType.Oversea_Future;
+                rp.Symbol = new Symbol(comno, exch, MarketType.NightFuture, CommodityCategory.Oth);
+                rp.Market = MarketType.NightFuture;
                 kv.TryGetValue("PS", out string ps);
                 if (ps == "B")
                     rp.BuySell = BuySell.Buy;

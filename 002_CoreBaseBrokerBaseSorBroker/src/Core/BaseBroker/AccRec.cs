@@ -34,12 +34,11 @@ namespace Core.BaseBroker
         }
 
         /// <summary>
-        /// 帳號鍵: 分公司-帳號，有子帳號時再加 -子帳號
+        /// 帳號鍵: 分公司-帳號-子帳號，空的部分略去
         /// </summary>
         public static string GenerateAccKey(string branchNo, string accNo, string subNo)
         {
-            string key = $"{branchNo}-{accNo}";
-            return string.IsNullOrEmpty(subNo) ? key : $"{key}-{subNo}";
+            return string.Join("-", new[] { branchNo, accNo, subNo }.Where(s => !string.IsNullOrEmpty(s)));
         }
 
         /// <summary>
