@@ -222,7 +222,7 @@ namespace Core.BaseBroker.BaseSorBroker
                 }
                 
                 _outExpectDisconnting = false;
-                doConnectionState(StateFlag.Fail, errmsg);
+                doConnectionState(StateFlag.Error, errmsg);
             }
         }
 
@@ -298,14 +298,14 @@ namespace Core.BaseBroker.BaseSorBroker
                 }
             }
 
-            // With no usable accounts, Fail is raised explicitly instead of staying at LoggedIn,
+            // With no usable accounts, Error is raised explicitly instead of staying at LoggedIn,
             // so clients waiting for Connected are not left hanging.
             if (AccRecs.Count == 0)
             {
                 OnCanTradeAccList?.Invoke(AccRecs, "無下單帳號可用 錯誤訊息:" + errMessage);
                 // 如果主機重開，下單主機到這個地方的時候，連線狀態是【已連線】，還沒有轉為【連線完成】的狀態，
                 // 所以會導致【客戶端】一直等【已連線】的狀態變成【連線完成】，但是一直等不到，就會影響到服務端的啟動
-                doConnectionState(StateFlag.Fail, "無下單帳號可用 錯誤訊息:" + errMessage);
+                doConnectionState(StateFlag.Error, "無下單帳號可用 錯誤訊息:" + errMessage);
                 return;
             }
 

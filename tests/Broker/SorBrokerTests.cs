@@ -127,7 +127,7 @@ namespace Tests.Broker
             var probe = new BrokerProbe(new TelmeTro.TelmeTro());
             probe.Connect("NOCERT01");
 
-            var state = BrokerProbe.Wait(probe.States, s => s.Item1 == StateFlag.Fail);
+            var state = BrokerProbe.Wait(probe.States, s => s.Item1 == StateFlag.Error);
             Assert.Contains("無下單帳號可用", state.Item2);
             Assert.Equal(0, BrokerProbe.Wait(probe.AccLists, a => true).Item1.Count);
             Assert.False(probe.Broker.IsConnected);
@@ -139,7 +139,7 @@ namespace Tests.Broker
             var probe = new BrokerProbe(new FentaVio.FentaVio());
             probe.Connect("NOCERT02");
 
-            var state = BrokerProbe.Wait(probe.States, s => s.Item1 == StateFlag.Fail);
+            var state = BrokerProbe.Wait(probe.States, s => s.Item1 == StateFlag.Error);
             Assert.Contains("F001-NOCERT02: " + SecuComp.SecuCompSigner.ERR_NO_CERT + ":", state.Item2);
             Assert.Equal(0, probe.Broker.AccRecs.Count);
         }

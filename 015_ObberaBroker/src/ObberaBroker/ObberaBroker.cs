@@ -77,7 +77,7 @@ namespace ObberaBroker
                 // login completes in Ocx_OnLogonS.
                 if ((status = ocx.SetFutOrdConnection(ip, pass, ipAddr, port)) < 0)
                 {
-                    doConnectionState(StateFlag.Fail, "連線失敗");
+                    doConnectionState(StateFlag.Error, "連線失敗");
                     return false;
                 }
                 return true;
@@ -85,7 +85,7 @@ namespace ObberaBroker
             catch (Exception e)
             {
                 ErrorLog("host param err, host = " + host + ", msg = " + e.Message);
-                doConnectionState(StateFlag.Fail, "連線失敗 (" + e.Message + ")");
+                doConnectionState(StateFlag.Error, "連線失敗 (" + e.Message + ")");
                 return false;
             }
         }
@@ -123,14 +123,14 @@ namespace ObberaBroker
                 doConnectionState(StateFlag.Connected, "連線成功");
                 return;
             }
-            StateFlag flag = StateFlag.Error;
-            // Only a broken or failed link counts as Fail. Any other status that is not
-            // lsLogonOK, such as a password error, is reported as Error.
+            StateFlag flag = StateFlag.AccError;
+            // Only a broken or failed link counts as Error. Any other status that is not
+            // lsLogonOK, such as a password error, is reported as AccError.
             if (e.tLinkStatus == (int)LinkStatus.lsLinkBroken ||
                 e.tLinkStatus == (int)LinkStatus.lsLinkFail)
-                flag = StateFlag.Fail;
-            else
                 flag = StateFlag.Error;
+            else
+                flag = StateFlag.AccError;
 
             doConnectionState(flag, $"連線失敗{(LinkStatus)e.tLinkStatus}: {e.accList}");
         }

@@ -103,8 +103,8 @@ namespace Core.BaseBroker
                 case StateFlag.Connected:
                     IsConnected = true;
                     break;
-                case StateFlag.Fail:
                 case StateFlag.Error:
+                case StateFlag.AccError:
                 case StateFlag.Disconnecting:
                 case StateFlag.Disconnected:
                     IsConnected = false;

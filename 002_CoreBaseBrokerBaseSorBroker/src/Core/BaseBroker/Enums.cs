@@ -8,22 +8,16 @@ namespace Core.BaseBroker
     /// </summary>
     public enum StateFlag
     {
-        [Description("初始化")] Init,
         [Description("未連線")] NotConnected,
         [Description("連線中")] Connecting,
         [Description("已登入")] LoggedIn,
         [Description("連線完成")] Connected,
         [Description("中斷連線中")] Disconnecting,
         [Description("已斷線")] Disconnected,
-        [Description("連線失敗")] Fail,
-        [Description("錯誤")] Error,
+        [Description("連線錯誤")] Error,
         [Description("帳號錯誤")] AccError,
         [Description("登入斷線")] LogonDisconnected,
         [Description("逾時斷線")] TimeoutDisconnected,
-        [Description("就緒")] Ready,
-        [Description("等待中")] Waiting,
-        [Description("無線路")] NoLine,
-        [Description("已關閉")] Closed,
         [Description("使用者登入中")] UserSigningIn,
         [Description("使用者登出中")] UserSigningOut,
     }
@@ -113,16 +107,15 @@ namespace Core.BaseBroker
         Sell,
     }
 
+    /// <summary>
+    /// 商品市場: 國內期貨/股票，海外 (夜盤) 期貨/股票
+    /// </summary>
     public enum MarketType
     {
         TwFuture,
         TwStock,
         NightFuture,
         NightStock,
-        CN_FUT_OPT,
-        US_FUT_OPT,
-        CN_STK,
-        US_STK,
     }
 
     /// <summary>
@@ -177,10 +170,6 @@ namespace Core.BaseBroker
         是海外股票 = 4,
         是海外期貨 = 8,
         TaiwanOption = 16,
-        CN_FUT_OPT = 32,
-        US_FUT_OPT = 64,
-        AccMarketCNSTK = 128,
-        AccMarketUSSTK = 256,
     }
 
     public enum CommodityCategory
