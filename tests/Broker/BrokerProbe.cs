@@ -28,6 +28,7 @@ namespace Tests.Broker
         public BlockingCollection<Tuple<OrderReplyFlag, Order, string, int>> OrderReplies { get; } = new BlockingCollection<Tuple<OrderReplyFlag, Order, string, int>>();
         public BlockingCollection<Tuple<DealReplyFlag, Order, DealReplyData>> Deals { get; } = new BlockingCollection<Tuple<DealReplyFlag, Order, DealReplyData>>();
         public BlockingCollection<RpInventory[]> Inventories { get; } = new BlockingCollection<RpInventory[]>();
+        public BlockingCollection<Order[]> OrderLists { get; } = new BlockingCollection<Order[]>();
 
         public BrokerProbe(BaseBroker broker)
         {
@@ -38,6 +39,7 @@ namespace Tests.Broker
             broker.OnOrderReply += (f, o, m, q) => OrderReplies.Add(Tuple.Create(f, o, m, q));
             broker.OnDealReply += (f, o, d, m) => Deals.Add(Tuple.Create(f, o, d));
             broker.OnQueryInventoryReply += i => Inventories.Add(i);
+            broker.OnQueryOrderReply += o => OrderLists.Add(o);
         }
 
         public void Connect(string user)

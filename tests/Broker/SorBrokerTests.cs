@@ -86,6 +86,27 @@ namespace Tests.Broker
         }
 
         [Fact]
+        public void OrderQuery_ReturnsTheOrdersWithTheirFills()
+        {
+            var probe = new BrokerProbe(new FentaVio.FentaVio());
+            var acc = probe.ConnectAndGetAccount(TestCertificate.USER);
+            var order = probe.Broker.CreateOrder(acc, TaifexSymbol("MXFE7"), 0, 1, OrderPType.Market, OrderEType.New, TimeInForce.ROD, "");
+            probe.Broker.SendOrder(order);
+            BrokerProbe.Wait(probe.OrderReplies, r => r.Item1 == OrderReplyFlag.SendSucessed);
+            MockQuote.GetInstance().InsertQuote("MXFE7", "TAIFEX", 16500m);
+            BrokerProbe.Wait(probe.Deals, d => d.Item1 == DealReplyFlag.Dealed);
+
+            probe.Broker.QueryOrder(acc);
+
+            var orders = BrokerProbe.Wait(probe.OrderLists, l => l.Any(o => o.OrderNo == order.OrderNo));
+            var queried = orders.Single(o => o.OrderNo == order.OrderNo);
+            Assert.Same(acc, queried.AccRec);
+            Assert.Equal(OrderState.Filled, queried.State);
+            Assert.Equal(1, queried.FilledQuantity);
+            Assert.Equal(16500, queried.FilledAvgPrice);
+        }
+
+        [Fact]
         public void OrderForAMarketTheAccountCannotTrade_IsReportedAsSendFailed()
         {
             var probe = new BrokerProbe(new FentaVio.FentaVio());
