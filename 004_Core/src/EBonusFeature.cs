@@ -1,7 +1,7 @@
 namespace Core
 {
     /// <summary>
-    /// Values are implicit 0 to 3, not flags; reordering changes them.
+    /// Values are implicit 0 to 5, not flags; reordering changes them.
     /// </summary>
     public enum EBonusFeature
     {
@@ -24,5 +24,15 @@ namespace Core
         /// 單節
         /// </summary>
         OrderClean,
+
+        /// <summary>
+        /// 進階成交資料
+        /// </summary>
+        AdvancedSTDEALData,
+
+        /// <summary>
+        /// 個別商品清除
+        /// </summary>
+        IndividualSymbolClear,
     }
 }

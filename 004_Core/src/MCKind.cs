@@ -58,6 +58,16 @@ namespace Core
         /// </summary>
         Taishin,
 
+        /// <summary>
+        /// XQ
+        /// </summary>
+        XQ,
+
+        /// <summary>
+        /// XQ 夜盤(無多盤), 聯絡資料遮罩版
+        /// </summary>
+        XQPoolNightNoMultRadio,
+
 
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using AfterClass;
 using System.ComponentModel;
 
 namespace Core.Setting

@@ -6,8 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Core.BaseBroker;
-using Core.BusinessLogic.OrderSplit;
-using Core.Common.UI;
 using Core.Setting.LogUpload;
 using Core.UI;
 
@@ -16,7 +14,7 @@ namespace Core.Setting
     public partial class LogUploadForm : Form
     {
 
-        private Core.Common.Setting.BaseSetting _setting;
+        private BaseSetting _setting;
 
         private MailSender mailSender = new MailSender();
 
@@ -78,7 +76,7 @@ namespace Core.Setting
             }
         }
 
-        public LogUploadForm(Core.Common.Setting.BaseSetting setting)
+        public LogUploadForm(BaseSetting setting)
         {
             InitializeComponent();
             this._setting = setting;
@@ -301,7 +299,7 @@ namespace Core.Setting
 
             var manager = BrokerManager.Manager;
             BrokerTypeInfo[] infos = null;
-            if (_setting.Type == BrokerType.Stock)
+            if (_setting.Type == SettingType.Stock)
                 infos = manager.StockTypeInfos;
             else
                 infos = manager.FutureTypeInfos;
@@ -469,10 +467,10 @@ namespace Core.Setting
 
         private void LogUploadForm_Load(object sender, EventArgs e)
         {
-            if (mcKind == MCKind.MultChartsSTAsWin)
+            if (mcKind == MCKind.Capital)
                 AutoInsertSales = true;
 
-            if (AutoInsertSales && mcKind == MCKind.MultChartsSTAsWin)
+            if (AutoInsertSales && mcKind == MCKind.Capital)
             {
                 string MailStr;
                 // Uses the first broker connection's ID. On failure MailStr holds the text to
