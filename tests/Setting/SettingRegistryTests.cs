@@ -1,0 +1,65 @@
+using Core;
+using Core.PELRATOR;
+using Core.PELRATOR.SettingList;
+using Core.Setting;
+using Core.Setting.BrokerConnect;
+using Core.GlobalData.TimeJob;
+using Microsoft.Win32;
+using Xunit;
+
+namespace SettingTests
+{
+    public class SettingRegistryTests
+    {
+        // A first start writes the defaults into the module's key; edited values saved there
+        // come back equal in a setting loaded afresh, as the order engine creates it.
+        [Fact]
+        public void Setting_SavedToRegistry_LoadsBackEqual()
+        {
+            using (var reg = new TestRegistryKey())
+            {
+                var list = new SettingList();
+                BaseSetting first = list.CreateSetting(ETradeModule.Future, MCKind.Obbera, "測試", reg.Path, @"C:\Log\").Base;
+                using (var key = Registry.CurrentUser.OpenSubKey(reg.Path + @"\Future\Common"))
+                    Assert.Equal("1", key.GetValue("CheckOrderDisconnect"));
+                Assert.Equal(new[] { "Default" }, first.OrderModeNames);
+
+                first.Common.DisconnectDeny = true;
+                first.Common.WashPriceRange = 12;
+                first.LogPath = "/tmp/mctp-log";
+                first.LogKeepDays = 30;
+                first.WriteWashLog = true;
+                first.AppSetting.AppSend = true;
+                first.EnableClearOrder = true;
+                first.TimeToClearOrder = "13:30:00";
+                var info = new BrokerConnectInformation { Broker = "ObberaBroker.ObberaBroker", BrokerName = "Obbera", ID = "A123", Enable = true, ConnectHost = "host" };
+                TimeJobItem job;
+                TimeJobItem.TryParse("08:30:00=Connect", out job);
+                info.TimeJobs.Add(job);
+                first.BrokerConnectInformations.Add(info);
+                first.AlarmSetting.FuseValue = 3;
+                first.AlarmSetting.VoicePath = "alarm.wav";
+                first.SaveRegistry();
+                first.SaveAlarm();
+
+                BaseSetting second = new SettingList().CreateSetting(ETradeModule.Future, MCKind.Obbera, "測試", reg.Path, @"C:\Log\").Base;
+
+                Assert.True(second.Common.DisconnectDeny);
+                Assert.Equal(12, second.Common.WashPriceRange);
+                Assert.Equal("/tmp/mctp-log", second.LogPath);
+                Assert.Equal(30, second.LogKeepDays);
+                Assert.True(second.WriteWashLog);
+                Assert.True(second.AppSetting.AppSend);
+                Assert.True(second.EnableClearOrder);
+                Assert.Equal("13:30:00", second.TimeToClearOrder);
+                Assert.Equal(3u, second.AlarmSetting.FuseValue);
+                Assert.Equal("alarm.wav", second.AlarmSetting.VoicePath);
+                var back = Assert.Single(second.BrokerConnectInformations);
+                Assert.Equal("Obbera_A123", back.BrokerKey);
+                Assert.True(back.Enable);
+                Assert.Equal(new[] { job }, back.TimeJobs);
+                Assert.True(second.ContainsBroker("Obbera_A123"));
+            }
+        }
+    }
+}
