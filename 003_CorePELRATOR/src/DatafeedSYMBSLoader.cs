@@ -222,10 +222,10 @@ namespace Core.PELRATOR
 
             switch (brok)
             {
-                case MCKind.JC: subPath = is64 ? @"\TS Support\MultiCharts64\" : @"\TS Support\MultiCharts\"; break;
-                case MCKind.SinoG: subPath = is64 ? @"\TS Support\Concord MultiCharts64\" : @"\TS Support\Concord MultiCharts\"; break;
-                case MCKind.YuanDa: subPath = is64 ? @"\TS Support\Obbera MultiCharts64\" : @"\TS Support\Obbera MultiCharts\"; break;
-                case MCKind.TallaLio: subPath = is64 ? @"\TS Support\TallaLio MultiCharts64\" : @"\TS Support\TallaLio MultiCharts\"; break;
+                case MCKind.Profession: subPath = is64 ? @"\TS Support\MultiCharts64\" : @"\TS Support\MultiCharts\"; break;
+                case MCKind.Concord: subPath = is64 ? @"\TS Support\Concord MultiCharts64\" : @"\TS Support\Concord MultiCharts\"; break;
+                case MCKind.Obbera: subPath = is64 ? @"\TS Support\Obbera MultiCharts64\" : @"\TS Support\Obbera MultiCharts\"; break;
+                case MCKind.Tallalio: subPath = is64 ? @"\TS Support\TallaLio MultiCharts64\" : @"\TS Support\TallaLio MultiCharts\"; break;
                 case MCKind.President: subPath = is64 ? @"\TS Support\President MultiCharts64\" : @"\TS Support\President MultiCharts\"; break;
                 case MCKind.Capital: subPath = is64 ? @"\TS Support\Capital MultiCharts64\" : @"\TS Support\Capital MultiCharts\"; break;
                 case MCKind.KGI: subPath = is64 ? @"\TS Support\KGI MultiCharts64\" : @"\TS Support\KGI MultiCharts\"; break;

@@ -28,6 +28,7 @@ using RegistryKeyRepository;
 
 namespace Core.PELRATOR
 {
+    using GlobalData = Core.GlobalData.GlobalData;
     public partial class PELRATOR : IDisposable
     {
         #region 公開事件
@@ -218,7 +219,7 @@ namespace Core.PELRATOR
                 // Web login happens only for MultiCharts and only when verification on start is
                 // enabled. It runs off the constructing thread, so construction does not wait for
                 // it.
-                if (kind == MCKind.MultiCharts && _globalData.VerifyOnStart)
+                if (kind == MCKind.Profession && _globalData.VerifyOnStart)
                 {
                     step = "登入Kway網路傳輸服務";
                     var webLoginThread = new Thread(() =>
@@ -493,7 +494,7 @@ namespace Core.PELRATOR
             //api            
             switch (kind)
             {
-                case MCKind.MultiCharts:
+                case MCKind.Profession:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_TPeapi, apiAllowKey);
                     _caption = "MultiCharts";
                     break;
@@ -501,31 +502,31 @@ namespace Core.PELRATOR
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_Obbera, apiAllowKey);
                     _caption = "元大MultiCharts";
                     break;
-                case MCKind.Capitals:
+                case MCKind.Capital:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_Capitals, apiAllowKey);
                     _caption = "群益MultiCharts";
                     break;
-                case MCKind.Kgi:
+                case MCKind.Concord:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_KGI, apiAllowKey);
                     _caption = "康和MultiCharts";
                     break;
-                case MCKind.Fbi:
+                case MCKind.Tallalio:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_FBI, apiAllowKey);
                     _caption = "華南MultiCharts";
                     break;
-                case MCKind.Uni:
+                case MCKind.President:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_UNI, apiAllowKey);
                     _caption = "統一MultiCharts";
                     break;
-                case MCKind.Dkj:
+                case MCKind.KGI:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_DKJ, apiAllowKey);
                     _caption = "凱基MultiCharts";
                     break;
-                case MCKind.Fugle:
+                case MCKind.MasterLink:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_Fugle, apiAllowKey);
                     _caption = "元富MultiCharts";
                     break;
-                case MCKind.Market:
+                case MCKind.Taishin:
                     _verifyApi = new OrderVerifyApi(EnBrokerage.BROKER_Market, apiAllowKey);
                     _caption = "台新MultiCharts";
                     break;

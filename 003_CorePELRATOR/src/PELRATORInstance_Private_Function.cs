@@ -26,6 +26,7 @@ using PopupNotification;
 
 namespace Core.PELRATOR
 {
+    using GlobalData = Core.GlobalData.GlobalData;
 
     /// <summary>
     /// 存放CSTC的私有方法

@@ -68,6 +68,32 @@ namespace Core
         /// </summary>
         XQPoolNightNoMultRadio,
 
+        /// <summary>
+        /// 下單機 (order tool, no chart)
+        /// </summary>
+        ORDER_KW,
+
+        STOCK_MC_PLUS,
+
+        FUTURE_MC_PLUS,
+
+        FUTURE_ALPHA,
+
+        FUTURE_CLASSIC,
+
+        STOCK_NEO,
+
+        FUTURE_NEO,
+
+        FUTURE_OPTION_CLASSIC,
+
+        FUTURE_OPTION_NEO,
+
+        /// <summary>
+        /// The order engine run on its own
+        /// </summary>
+        PELRATOR,
+
 
     }
 }

@@ -10,6 +10,7 @@ using WebUrl45;
 
 namespace Core.UI
 {
+    using GlobalData = Core.GlobalData.GlobalData;
     /// <summary>
     /// NotifySettingsWindow.xaml 的互動邏輯
     /// </summary>

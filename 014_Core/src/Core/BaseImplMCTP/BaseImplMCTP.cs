@@ -21,6 +21,7 @@ using DalraNix;
 
 namespace Core.BaseImplMCTP
 {
+    using GlobalData = Core.GlobalData.GlobalData;
     [ComVisible(true)]
     public abstract class BaseImplMCTP : MTPA_ITradingPluginInfo,
                                          MTPA_ITradingPlugin,
@@ -905,12 +906,12 @@ namespace Core.BaseImplMCTP
             string pipeName;
             switch (kind)
             {
-                case MCKind.Fenvivia:
+                case MCKind.Profession:
                     quoteKind = 0;
                     pipeName = IntPtr.Size == 8 ? "FenviviaGuidePipe64" : "FenviviaGuidePipe";
                     break;
 
-                case MCKind.Conord:
+                case MCKind.Concord:
                     quoteKind = 1;
                     pipeName = IntPtr.Size == 8 ? "ConordGuidePipe64" : "ConordGuidePipe";
                     break;
@@ -925,7 +926,7 @@ namespace Core.BaseImplMCTP
                     pipeName = IntPtr.Size == 8 ? "CapitalGuidePipe64" : "CapitalGuidePipe";
                     break;
 
-                case MCKind.TallaLio:
+                case MCKind.Tallalio:
                     quoteKind = 4;
                     pipeName = IntPtr.Size == 8 ? "TallaLioGuidePipe64" : "TallaLioGuidePipe";
                     break;
@@ -997,7 +998,7 @@ namespace Core.BaseImplMCTP
                 #endregion Quote
 
                 //啟動Kagic
-                if (kind == MCKind.Fenvivia)
+                if (kind == MCKind.Profession)
                 {
                     try
                     {

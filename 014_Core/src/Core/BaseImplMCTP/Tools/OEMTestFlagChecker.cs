@@ -11,7 +11,7 @@ namespace Core.BaseImplMCTP.Tools
                         // 檢查 systemLock.qa 檔案是否存在
         public static bool DoesSystemLockExist()
         {
-            var lockedFile = Path.Combine(GlobalData.GetInstance().RunningDirectoryPath, "systemLock.qa");
+            var lockedFile = Path.Combine(GlobalData.GlobalData.GetInstance().RunningDirectoryPath, "systemLock.qa");
             return File.Exists(lockedFile);
         }
     }
