@@ -161,11 +161,11 @@ namespace Core.PELRATOR
             OrderSymbolInfo[] orderSymbolInfos = new OrderSymbolInfo[] { };
 
             //若委託群組為組合商品，則建立相關委託單。
-            if (symGrpMod.Modes.ContainsKey(SymbolSettingType.組合商品) == true)
+            if (symGrpMod.Modes.ContainsKey(SymbolSettingType.Group) == true)
             {
                 isGroupSymbol = true;
 
-                string symbolGroupName = symGrpMod.Modes[SymbolSettingType.組合商品];
+                string symbolGroupName = symGrpMod.Modes[SymbolSettingType.Group];
                 Setting.SymbolGroup.SymbolGroup symbolGroup = setting.Base.GetSymbolGroup(symbolGroupName);
                 // Group symbols accept exactly one unit per order. Leg sizes come from the group
                 // settings.

@@ -6,6 +6,7 @@ using Core.BaseBroker;
 using Core.GlobalData.TimeJob;
 using Core.Setting.Alarm;
 using Core.Setting.BrokerConnect;
+using Core.Setting.Future.StrikePrice;
 using Core.Setting.Inventory;
 using Core.Setting.OrderAccount;
 
@@ -90,6 +91,12 @@ namespace Core.Setting
         public List<AccRec> AccList { get; } = new List<AccRec>();
         public InventoryCommonSetting InventoryCommonSetting { get; } = new InventoryCommonSetting();
         public InventoryGroup InventoryGroup { get; } = new InventoryGroup();
+        public Dictionary<string, SymbolGroup.SymbolGroup> SymbolGroupList { get; } = new Dictionary<string, SymbolGroup.SymbolGroup>();
+
+        /// <summary>
+        /// Strike steps by option prefix, from the "StrikePrice" key (prefix = step).
+        /// </summary>
+        public Dictionary<string, StrikePriceMode> StrikePriceModelGroup { get; } = new Dictionary<string, StrikePriceMode>();
 
         public string LogPath { get; set; }
         public int LogKeepDays { get; set; }
@@ -194,6 +201,22 @@ namespace Core.Setting
             }
             using (RegistryKey key = OpenKey("Inventory\\List"))
                 InventoryGroup.Load(key);
+            using (RegistryKey key = OpenKey("SymbolGroup"))
+            {
+                SymbolGroupList.Clear();
+                foreach (string name in key.GetValueNames())
+                    SymbolGroupList[name] = new SymbolGroup.SymbolGroup(key.GetValue(name)?.ToString());
+            }
+            using (RegistryKey key = OpenKey("StrikePrice"))
+            {
+                StrikePriceModelGroup.Clear();
+                foreach (string name in key.GetValueNames())
+                {
+                    double step;
+                    if (double.TryParse(key.GetValue(name)?.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out step))
+                        StrikePriceModelGroup[name] = new StrikePriceMode(step);
+                }
+            }
         }
 
         public void SaveRegistry()
@@ -353,6 +376,30 @@ namespace Core.Setting
             InventoryGroup.Clear();
             using (RegistryKey key = OpenKey("Inventory\\List"))
                 InventoryGroup.Save(key);
+        }
+
+        public SymbolGroup.SymbolGroup GetSymbolGroup(string name)
+        {
+            SymbolGroup.SymbolGroup group;
+            return SymbolGroupList.TryGetValue(name ?? "", out group) ? group : null;
+        }
+
+        /// <summary>
+        /// The kept position of a symbol over all accounts.
+        /// </summary>
+        public int OutPutSymbolQtyByName(string symbolName)
+        {
+            return InventoryGroup.InventoryList.Where(i => i.SymbolCode == symbolName).Sum(i => i.RealQuantity);
+        }
+
+        /// <summary>
+        /// The contract month that a switch-month mode trades today; only futures settings have
+        /// switch-month modes.
+        /// </summary>
+        public virtual bool TryGetSwitchMonthModeYM(string mode, out string ym)
+        {
+            ym = null;
+            return false;
         }
 
         public bool ContainsBroker(string brokerKey)

@@ -34,7 +34,9 @@ namespace Core.PELRATOR.SettingList
         public Setting(ETradeModule module, MCKind kind, string caption, string regPath, string defaultLogPath)
         {
             Module = module;
-            Base = new BaseSetting(module == ETradeModule.Stock ? SettingType.Stock : SettingType.Future, kind, caption, regPath, defaultLogPath);
+            Base = module == ETradeModule.Stock
+                ? new BaseSetting(SettingType.Stock, kind, caption, regPath, defaultLogPath)
+                : new FutureSetting(kind, caption, regPath, defaultLogPath);
         }
 
         public OrderAccountInfo GetOrderAccount(string name)
