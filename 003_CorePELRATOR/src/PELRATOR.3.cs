@@ -338,7 +338,7 @@ namespace Core.PELRATOR
                 InfoLog($"下單檢核-證券市場更新交易參數: 進出場別={etype}=>{tradeOrderEType}, 買賣別={action}=>{tradeBuySell}");
                 etype = tradeOrderEType; action = tradeBuySell;
             }
-            else if (atype == SettingType.Futrue)
+            else if (atype == SettingType.Future)
             {
                 //當沖判斷
                 if (orderSetting.DayTrade)

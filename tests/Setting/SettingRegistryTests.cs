@@ -3,7 +3,6 @@ using Core.PELRATOR;
 using Core.PELRATOR.SettingList;
 using Core.Setting;
 using Core.Setting.BrokerConnect;
-using Core.GlobalData.TimeJob;
 using Microsoft.Win32;
 using Xunit;
 
@@ -32,10 +31,8 @@ namespace SettingTests
                 first.AppSetting.AppSend = true;
                 first.EnableClearOrder = true;
                 first.TimeToClearOrder = "13:30:00";
-                var info = new BrokerConnectInformation { Broker = "ObberaBroker.ObberaBroker", BrokerName = "Obbera", ID = "A123", Enable = true, ConnectHost = "host" };
-                TimeJobItem job;
-                TimeJobItem.TryParse("08:30:00=Connect", out job);
-                info.TimeJobs.Add(job);
+                var info = new BrokerConnectInformation { Broker = "ObberaBroker", BrokerName = "元大", ID = "A123", Enable = true, Host = "host" };
+                info.TimeJobs.Add(1, "13:50");
                 first.BrokerConnectInformations.Add(info);
                 first.AlarmSetting.FuseValue = 3;
                 first.AlarmSetting.VoicePath = "alarm.wav";
@@ -55,10 +52,11 @@ namespace SettingTests
                 Assert.Equal(3u, second.AlarmSetting.FuseValue);
                 Assert.Equal("alarm.wav", second.AlarmSetting.VoicePath);
                 var back = Assert.Single(second.BrokerConnectInformations);
-                Assert.Equal("Obbera_A123", back.BrokerKey);
+                Assert.Equal("ObberaBroker_A123", back.BrokerKey);
                 Assert.True(back.Enable);
-                Assert.Equal(new[] { job }, back.TimeJobs);
-                Assert.True(second.ContainsBroker("Obbera_A123"));
+                Assert.Equal("host", back.ConnectHost);
+                Assert.Equal("13:50", back.TimeJobs[1]);
+                Assert.True(second.ContainsBroker("ObberaBroker_A123"));
             }
         }
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Win32;
 using Core.BaseBroker;
-using Core.GlobalData.TimeJob;
+using EvbeLia.JsonSupport;
 using Core.Setting.Alarm;
 using Core.Setting.BrokerConnect;
 using Core.Setting.Future.StrikePrice;
@@ -46,7 +46,7 @@ namespace Core.Setting
                         bool changed = false;
                         foreach (BrokerConnectInformation same in other.BrokerConnectInformations.Where(i => i.BrokerKey == info.BrokerKey))
                         {
-                            same.TimeJobs = new List<TimeJobItem>(info.TimeJobs);
+                            same.TimeJobs = new SortedList<int, string>(info.TimeJobs);
                             changed = true;
                         }
                         if (changed)
@@ -294,33 +294,23 @@ namespace Core.Setting
         }
 
         /// <summary>
-        /// Each connection is a numbered sub-key of "BrokerConnect": 0, 1, 2...
+        /// The module key's "Connect" value: the connections as a JSON list.
         /// </summary>
         private void LoadBrokerConnect()
         {
             BrokerConnectInformations.Clear();
-            using (RegistryKey key = OpenKey("BrokerConnect"))
+            using (RegistryKey key = OpenKey())
             {
-                foreach (string name in key.GetSubKeyNames().OrderBy(n => int.TryParse(n, out int i) ? i : int.MaxValue))
-                {
-                    using (RegistryKey sub = key.OpenSubKey(name))
-                        BrokerConnectInformations.Add(BrokerConnectInformation.Load(sub));
-                }
+                var list = JsonHelper.Deserialize<List<BrokerConnectInformation>>(Read(key, "Connect", "[]"));
+                if (list != null)
+                    BrokerConnectInformations.AddRange(list);
             }
         }
 
         private void SaveBrokerConnect()
         {
-            using (RegistryKey key = OpenKey("BrokerConnect"))
-            {
-                foreach (string name in key.GetSubKeyNames())
-                    key.DeleteSubKeyTree(name);
-                for (int i = 0; i < BrokerConnectInformations.Count; i++)
-                {
-                    using (RegistryKey sub = key.CreateSubKey(i.ToString()))
-                        BrokerConnectInformations[i].Save(sub);
-                }
-            }
+            using (RegistryKey key = OpenKey())
+                key.SetValue("Connect", JsonHelper.Serialize(BrokerConnectInformations));
         }
 
         /// <summary>

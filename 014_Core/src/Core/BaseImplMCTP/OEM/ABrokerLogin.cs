@@ -141,7 +141,7 @@ namespace Core.BaseImplMCTP.OEM
         /// <param name="isEnable">true啟用或false停用</param>
         public virtual void SetFutureParts(bool isEnable)
         {
-            SetParts(ETradeModule.FutureTrade, isEnable);
+            SetParts(ETradeModule.Future, isEnable);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Core.BaseImplMCTP.OEM
         /// <param name="isEnable">true啟用或false停用</param>
         public virtual void SetStockParts(bool isEnable)
         {
-            SetParts(ETradeModule.StockTrade, isEnable);
+            SetParts(ETradeModule.Stock, isEnable);
         }
 
         private void SetParts(ETradeModule module, bool isEnable)
@@ -176,7 +176,7 @@ namespace Core.BaseImplMCTP.OEM
         /// <param name="param2">參數2，因券商不同而異</param>
         public virtual void SaveFutureBrokerConnectParam(string bkAcct, string bkPwd, string host, string param1 = "", string param2 = "")
         {
-            SaveBrokerConnectParam(ETradeModule.FutureTrade, bkAcct, bkPwd, host, param1, param2);
+            SaveBrokerConnectParam(ETradeModule.Future, bkAcct, bkPwd, host, param1, param2);
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace Core.BaseImplMCTP.OEM
         /// <param name="param2">參數2，因券商不同而異</param>
         public virtual void SaveStockBrokerConnectParam(string bkAcct, string bkPwd, string host, string param1 = "", string param2 = "")
         {
-            SaveBrokerConnectParam(ETradeModule.StockTrade, bkAcct, bkPwd, host, param1, param2);
+            SaveBrokerConnectParam(ETradeModule.Stock, bkAcct, bkPwd, host, param1, param2);
         }
 
         /// <summary>
@@ -280,7 +280,7 @@ namespace Core.BaseImplMCTP.OEM
                         bkAcct = bkAcct.Substring(0, slashPos);
 
                     //BrokerNameAttr : [System.ComponentModel.Description] Kway實作的類別議
-                    var brokerType = (module == ETradeModule.StockTrade) ? defa.StockBrokerType : defa.FutureBrokerType;
+                    var brokerType = (module == ETradeModule.Stock) ? defa.StockBrokerType : defa.FutureBrokerType;
                     BrokerConnectParam brokerParam = allList.FirstOrDefault() ?? new BrokerConnectParam();
 
                     brokerParam.Enable = true;
