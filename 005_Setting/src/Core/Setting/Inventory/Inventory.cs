@@ -54,6 +54,43 @@ namespace Core.Setting.Inventory
             lock (_list) _list.Clear();
         }
 
+        /// <summary>
+        /// Replaces the accounts' positions with a broker's inventory reply.
+        /// </summary>
+        public void Refresh(RpInventory[] inventories)
+        {
+            lock (_list)
+            {
+                foreach (AccRec account in inventories.Select(i => i.Account).Distinct())
+                    foreach (string key in _list.Where(p => p.Value.Account == account).Select(p => p.Key).ToArray())
+                        _list.Remove(key);
+                foreach (RpInventory inv in inventories)
+                    Add(inv.Account, inv.Symbol.SymbolCode, inv.BuySell == BuySell.Buy ? inv.Quantity : -inv.Quantity);
+            }
+        }
+
+        /// <summary>
+        /// Adds a fill to the position: buys count up, sells down.
+        /// </summary>
+        public void ApplyDeal(Order order, DealReplyData deal)
+        {
+            lock (_list)
+                Add(order.AccRec, order.Symbol.SymbolCode, order.O_Side1 == OrderSide.Buy ? deal.ThisQty : -deal.ThisQty);
+        }
+
+        private void Add(AccRec account, string symbolCode, int quantity)
+        {
+            InventoryState state = new InventoryState { Account = account, SymbolCode = symbolCode };
+            InventoryState kept;
+            if (_list.TryGetValue(state.Key, out kept))
+                kept.RealQuantity += quantity;
+            else
+            {
+                state.RealQuantity = quantity;
+                _list.Add(state.Key, state);
+            }
+        }
+
         public void Load(RegistryKey key)
         {
             lock (_list)
