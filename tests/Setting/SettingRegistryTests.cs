@@ -59,5 +59,28 @@ namespace SettingTests
                 Assert.True(second.ContainsBroker("ObberaBroker_A123"));
             }
         }
+
+        // Stock and futures connect through the same broker login: the disconnect times saved
+        // with one setting reach the other, in memory and in its registry key.
+        [Fact]
+        public void SyncConnectInformationTimeJobs_SameBroker_OtherSettingGetsTheTimes()
+        {
+            using (var reg = new TestRegistryKey())
+            {
+                var list = new SettingList();
+                BaseSetting stock = list.CreateSetting(ETradeModule.Stock, MCKind.Obbera, "測試", reg.Path, "").Base;
+                BaseSetting future = list.CreateSetting(ETradeModule.Future, MCKind.Obbera, "測試", reg.Path, "").Base;
+                stock.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "ObberaBroker", ID = "A123", Enable = true });
+                future.BrokerConnectInformations.Add(new BrokerConnectInformation { Broker = "ObberaBroker", ID = "A123", Enable = true });
+                stock.BrokerConnectInformations[0].TimeJobs[0] = "05:00";
+
+                BaseSetting.SyncConnectInformationTimeJobs(stock);
+                list.Dispose();
+
+                Assert.Equal("05:00", future.BrokerConnectInformations[0].TimeJobs[0]);
+                BaseSetting reloaded = new SettingList().CreateSetting(ETradeModule.Future, MCKind.Obbera, "測試", reg.Path, "").Base;
+                Assert.Equal("05:00", reloaded.BrokerConnectInformations[0].TimeJobs[0]);
+            }
+        }
     }
 }

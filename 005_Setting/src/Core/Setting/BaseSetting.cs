@@ -17,7 +17,7 @@ namespace Core.Setting
     /// "regPath\Stock" or "regPath\Future" under HKEY_CURRENT_USER. Loading writes the defaults
     /// of every value that is not there yet.
     /// </summary>
-    public class BaseSetting
+    public class BaseSetting : IDisposable
     {
         private static readonly List<BaseSetting> _settings = new List<BaseSetting>();
 
@@ -390,6 +390,15 @@ namespace Core.Setting
         {
             ym = null;
             return false;
+        }
+
+        /// <summary>
+        /// Takes the setting out of the time-job synchronisation.
+        /// </summary>
+        public void Dispose()
+        {
+            lock (_settings)
+                _settings.Remove(this);
         }
 
         public bool ContainsBroker(string brokerKey)

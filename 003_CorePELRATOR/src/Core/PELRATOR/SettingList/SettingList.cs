@@ -53,6 +53,8 @@ namespace Core.PELRATOR.SettingList
 
         public void Dispose()
         {
+            foreach (Setting setting in Values)
+                setting.Base.Dispose();
             Clear();
         }
     }
