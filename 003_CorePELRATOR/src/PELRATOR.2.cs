@@ -15,9 +15,6 @@ using Core.Setting.Inventory;
 using Core.BaseBroker;
 using Core.GlobalData;
 using Core.Broker;
-using LoadInventorySetting = Core.Setting.LoadInventory.LoadInventorySetting;
-using Core.Setting.LoadInventory;
-using Core.Setting.InventoryModify;
 using Core.MCOrderInterface;
 using OrderType = Core.MCOrderInterface.OrderType;
 using TIF = Core.MCOrderInterface.TIF;
@@ -32,7 +29,6 @@ using System.Windows.Forms;
 using Core.PELRATOR.SettingList;
 using Core.Setting.Alarm;
 using Core.BusinessLogic.OrderSplit;
-using Core.GlobalData.TimeJob;
 using DalraNix;
 using ExtLib.Enum;
 

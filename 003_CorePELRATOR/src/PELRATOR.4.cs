@@ -7,27 +7,19 @@ using Core.BaseBroker;
 using Core.BelveLia.APPJson;
 using Core.Setting.SymbolGroup;
 using Core.Setting.OrderGroupList;
-using Core.Setting.SignalList;
-using Core.Setting.SignalGroup;
 using Core.Setting.OrderAccount;
-using Core.Setting.StrategySetting;
 using Core.PELRATOR.APP;
 using StrategyMC = Core.MCOrderInterface;
-using Core.Setting.OrderSetting;
 using System.Windows.Forms;
 using Core.Setting;
-using Core.Setting.AccountMap;
-using Core.Setting.BrokerGoupList;
 using System.Linq;
 using libOrderVerifyApi;
-using Core.Setting.ChangeSymbolSettingList;
 using Core.Strategy;
 using Core.HoldQty;
 using DalraNix;
 
 using libKWMApi;
 
-using Core.Setting.PortfolioSettingList;
 
 
 namespace Core.PELRATOR
