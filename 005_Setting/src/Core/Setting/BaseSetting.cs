@@ -22,7 +22,8 @@ namespace Core.Setting
         private static readonly List<BaseSetting> _settings = new List<BaseSetting>();
 
         /// <summary>
-        /// True while a broker is logged on: the setting forms that change connections stay shut.
+        /// Set by the order engine from the broker state: true while a broker is logged on. Kept
+        /// for whatever opens the setting forms; nothing in the program opens them yet.
         /// </summary>
         public static bool IsFormOpenLocked { get; private set; }
 
@@ -56,6 +57,9 @@ namespace Core.Setting
             }
         }
 
+        /// <summary>
+        /// Clicks on the settings menu's icons, handled by the order engine.
+        /// </summary>
         public delegate void IconClick();
         public event IconClick OnNotifyBindIconClick;
         public event IconClick OnOrderShowIconClick;
@@ -170,14 +174,14 @@ namespace Core.Setting
             using (RegistryKey key = OpenKey())
             {
                 EnableClearOrder = ReadBool(key, "EnableClearOrder", false);
-                TimeToClearOrder = Read(key, "TimeToClearOrder", "13:44:00");
+                TimeToClearOrder = Read(key, "TimeToClearOrder", "");
             }
             using (RegistryKey key = OpenKey("Common"))
             {
                 Common.DisconnectDeny = ReadBool(key, "DisconnectDeny", false);
                 Common.CheckOrderDisconnect = ReadBool(key, "CheckOrderDisconnect", true);
                 Common.CheckWashPriceRange = ReadBool(key, "CheckWashPriceRange", false);
-                Common.WashPriceRange = ReadInt(key, "WashPriceRange", 5);
+                Common.WashPriceRange = ReadInt(key, "WashPriceRange", 0);
                 Common.VerifyOnStart = ReadBool(key, "VerifyOnStart", false);
                 Common.SendApp = ReadBool(key, "SendApp", false);
             }
