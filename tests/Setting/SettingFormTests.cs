@@ -33,20 +33,22 @@ namespace SettingTests
         {
             using (var reg = new TestRegistryKey())
             {
-                var setting = new BaseSetting(SettingType.Future, MCKind.Obbera, "測試", reg.Path, "/tmp/");
-                using (var form = new CommonSettingForm(setting))
+                using (var setting = new BaseSetting(SettingType.Future, MCKind.Obbera, "測試", reg.Path, "/tmp/"))
                 {
-                    form.Show();
-                    Application.DoEvents();
-                    Assert.StartsWith("【期貨】", form.Text);
+                    using (var form = new CommonSettingForm(setting))
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        Assert.StartsWith("【期貨】", form.Text);
 
-                    Get<CheckBox>(form, "cbDisconnectDeny").Checked = true;
-                    Get<Button>(form, "btnCmSave").PerformClick();
-                    form.Hide();
+                        Get<CheckBox>(form, "cbDisconnectDeny").Checked = true;
+                        Get<Button>(form, "btnCmSave").PerformClick();
+                        form.Hide();
+                    }
+
+                    Assert.True(setting.Common.DisconnectDeny);
+                    Assert.Equal("1", ReadValue(reg.Path + @"\Future\Common", "DisconnectDeny"));
                 }
-
-                Assert.True(setting.Common.DisconnectDeny);
-                Assert.Equal("1", ReadValue(reg.Path + @"\Future\Common", "DisconnectDeny"));
             }
         }
 
@@ -55,22 +57,24 @@ namespace SettingTests
         {
             using (var reg = new TestRegistryKey())
             {
-                var setting = new BaseSetting(SettingType.Stock, MCKind.Obbera, "測試", reg.Path, "/tmp/");
-                using (var form = new AlarmSettingForm(setting))
+                using (var setting = new BaseSetting(SettingType.Stock, MCKind.Obbera, "測試", reg.Path, "/tmp/"))
                 {
-                    form.Show();
-                    Application.DoEvents();
-                    Get<Button>(form, "btnModify").PerformClick();
+                    using (var form = new AlarmSettingForm(setting))
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        Get<Button>(form, "btnModify").PerformClick();
 
-                    var fuse = Get<NumericUpDown>(form, "edNotifyCountReject");
-                    fuse.Value = 4;
-                    fuse.DataBindings["Value"].WriteValue();
-                    Get<Button>(form, "btnSave").PerformClick();
-                    form.Hide();
+                        var fuse = Get<NumericUpDown>(form, "edNotifyCountReject");
+                        fuse.Value = 4;
+                        fuse.DataBindings["Value"].WriteValue();
+                        Get<Button>(form, "btnSave").PerformClick();
+                        form.Hide();
+                    }
+
+                    Assert.Equal(4u, setting.AlarmSetting.FuseValue);
+                    Assert.Equal("4", ReadValue(reg.Path + @"\Stock\Alarm", "FuseValue"));
                 }
-
-                Assert.Equal(4u, setting.AlarmSetting.FuseValue);
-                Assert.Equal("4", ReadValue(reg.Path + @"\Stock\Alarm", "FuseValue"));
             }
         }
 
@@ -89,22 +93,24 @@ namespace SettingTests
                 File.SetLastWriteTime(old, DateTime.Today.AddDays(-10));
                 try
                 {
-                    var setting = new BaseSetting(SettingType.Future, MCKind.Obbera, "測試", reg.Path, logDir);
-                    using (var form = new LogUploadForm(setting))
+                    using (var setting = new BaseSetting(SettingType.Future, MCKind.Obbera, "測試", reg.Path, logDir))
                     {
-                        form.Show();
-                        Application.DoEvents();
-                        Assert.StartsWith("【期貨】", form.Text);
-                        form.Hide();
+                        using (var form = new LogUploadForm(setting))
+                        {
+                            form.Show();
+                            Application.DoEvents();
+                            Assert.StartsWith("【期貨】", form.Text);
+                            form.Hide();
+                        }
+
+                        var sender = new MailSender();
+                        sender.setMailSender("王小明", "0912345678", "a@b.example", "", 2, MCKind.Obbera, "下單失敗", false,
+                            logDir, "測試", new Type[0], null, true, true);
+                        sender.zipFile_App(out string msg);
+
+                        Assert.Equal("", msg);
+                        Assert.Equal(new[] { Path.Combine(logDir, "today.log") }, sender.LogFiles.ToArray());
                     }
-
-                    var sender = new MailSender();
-                    sender.setMailSender("王小明", "0912345678", "a@b.example", "", 2, MCKind.Obbera, "下單失敗", false,
-                        logDir, "測試", new Type[0], null, true, true);
-                    sender.zipFile_App(out string msg);
-
-                    Assert.Equal("", msg);
-                    Assert.Equal(new[] { Path.Combine(logDir, "today.log") }, sender.LogFiles.ToArray());
                 }
                 finally
                 {

@@ -8,7 +8,7 @@ namespace SettingTests
     /// </summary>
     public sealed class TestRegistryKey : IDisposable
     {
-        public string Path { get; } = @"Software\MCTPTest\" + Guid.NewGuid().ToString("N");
+        public string Path { get; } = @"Software\MCTPTest_" + Guid.NewGuid().ToString("N");
 
         public void Dispose()
         {

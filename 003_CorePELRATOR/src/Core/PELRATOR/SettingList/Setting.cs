@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Core.Setting;
 using Core.Setting.BrokerConnect;
 using Core.Setting.OrderAccount;
@@ -39,10 +40,15 @@ namespace Core.PELRATOR.SettingList
                 : new FutureSetting(kind, caption, regPath, defaultLogPath);
         }
 
+        /// <summary>
+        /// A named order account, or a broker account of this setting by its account key.
+        /// </summary>
         public OrderAccountInfo GetOrderAccount(string name)
         {
             OrderAccountInfo info;
-            return Base.OrderAccountList.TryGetValue(name ?? "", out info) ? info : null;
+            if (Base.OrderAccountList.TryGetValue(name ?? "", out info))
+                return info;
+            return Base.AccList.Any(a => a.AccKey == name) ? new OrderAccountInfo { Key = name } : null;
         }
 
         public OrderAccountGroup GetOrderAccountGroup(string name)
