@@ -10,12 +10,10 @@ using Core.BaseBroker;
 using Core.Setting;
 using Core.Setting.OrderGroupList;
 using Core.Setting.SymbolGroup;
-using Core.FenviviaBrokerSetting;
 using Core.Setting.OrderAccount;
 using Core.GlobalData;
 using DalraNix;
 using PopupNotification;
-using Core.Setting.SettingErrors;
 using Core.PELRATOR.OrderID;
 using Core.MCOrderInterface;
 using Core.PELRATOR.SettingList;
@@ -338,7 +336,7 @@ namespace Core.PELRATOR
                 InfoLog($"下單檢核-證券市場更新交易參數: 進出場別={etype}=>{tradeOrderEType}, 買賣別={action}=>{tradeBuySell}");
                 etype = tradeOrderEType; action = tradeBuySell;
             }
-            else if (atype == SettingType.Futrue)
+            else if (atype == SettingType.Future)
             {
                 //當沖判斷
                 if (orderSetting.DayTrade)

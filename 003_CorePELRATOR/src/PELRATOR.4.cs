@@ -7,27 +7,19 @@ using Core.BaseBroker;
 using Core.BelveLia.APPJson;
 using Core.Setting.SymbolGroup;
 using Core.Setting.OrderGroupList;
-using Core.Setting.SignalList;
-using Core.Setting.SignalGroup;
 using Core.Setting.OrderAccount;
-using Core.Setting.StrategySetting;
 using Core.PELRATOR.APP;
 using StrategyMC = Core.MCOrderInterface;
-using Core.Setting.OrderSetting;
 using System.Windows.Forms;
 using Core.Setting;
-using Core.Setting.AccountMap;
-using Core.Setting.BrokerGoupList;
 using System.Linq;
 using libOrderVerifyApi;
-using Core.Setting.ChangeSymbolSettingList;
 using Core.Strategy;
 using Core.HoldQty;
 using DalraNix;
 
 using libKWMApi;
 
-using Core.Setting.PortfolioSettingList;
 
 
 namespace Core.PELRATOR
@@ -161,11 +153,11 @@ namespace Core.PELRATOR
             OrderSymbolInfo[] orderSymbolInfos = new OrderSymbolInfo[] { };
 
             //若委託群組為組合商品，則建立相關委託單。
-            if (symGrpMod.Modes.ContainsKey(SymbolSettingType.組合商品) == true)
+            if (symGrpMod.Modes.ContainsKey(SymbolSettingType.Group) == true)
             {
                 isGroupSymbol = true;
 
-                string symbolGroupName = symGrpMod.Modes[SymbolSettingType.組合商品];
+                string symbolGroupName = symGrpMod.Modes[SymbolSettingType.Group];
                 Setting.SymbolGroup.SymbolGroup symbolGroup = setting.Base.GetSymbolGroup(symbolGroupName);
                 // Group symbols accept exactly one unit per order. Leg sizes come from the group
                 // settings.

@@ -58,6 +58,42 @@ namespace Core
         /// </summary>
         Taishin,
 
+        /// <summary>
+        /// XQ
+        /// </summary>
+        XQ,
+
+        /// <summary>
+        /// XQ 夜盤(無多盤), 聯絡資料遮罩版
+        /// </summary>
+        XQPoolNightNoMultRadio,
+
+        /// <summary>
+        /// 下單機 (order tool, no chart)
+        /// </summary>
+        ORDER_KW,
+
+        STOCK_MC_PLUS,
+
+        FUTURE_MC_PLUS,
+
+        FUTURE_ALPHA,
+
+        FUTURE_CLASSIC,
+
+        STOCK_NEO,
+
+        FUTURE_NEO,
+
+        FUTURE_OPTION_CLASSIC,
+
+        FUTURE_OPTION_NEO,
+
+        /// <summary>
+        /// The order engine run on its own
+        /// </summary>
+        PELRATOR,
+
 
     }
 }
