@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-using Broker;
 using ATPluginInterface;
 using Core.BaseImplMCTP.OEM;
 using Core.BaseImplMCTP.Tools;

@@ -1,11 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
 using Core.BaseBroker;
-using Core.BaseBroker.Utils;
 using Core.BaseImplMCTP.OEM;
-using DallaTix.Forms;
-using WebUrl;
-using 通用;
+using RALVERIX.Forms;
+using WebUrl35;
 
 namespace DallaTix
 {
@@ -48,7 +46,7 @@ namespace DallaTix
             //設定到FUTURE GROUP
             logininfo.SetFutureParts(true);
             //存放DATAFEEDS登錄資料
-            logininfo.SaveLoginInfoForDF(rtn.QTName, rtn.QTPwd);
+            logininfo.SaveLoginInfoForDF(rtn);
             //存放MC登錄資料與語系
             var sgy = logininfo.GetOEMStrategy(rtn);
             logininfo.SaveStrategyForMC(sgy);

@@ -8,8 +8,7 @@ using Core.BaseBroker;
 using Core.BaseImplMCTP.OEM;
 using FentaVio;
 using SecuComp;
-using WebUrl;
-using 通用;
+using WebUrl35;
 
 namespace DallaTix
 {

@@ -733,7 +733,7 @@ namespace Core.BaseImplMCTP
         {
             get
             {
-                return MTPA_ModifiableOrderFields.eMTPA_MOF_Prices | MTPA_ModifiableOrderFields.eMTPA_MOF_Quantity;
+                return MTPA_ModifiableOrderFields.eMTPA_MOF_Price | MTPA_ModifiableOrderFields.eMTPA_MOF_Quantity;
                 //改價 與 改量
             }
         }
@@ -860,7 +860,7 @@ namespace Core.BaseImplMCTP
                 MTPA_TraderProperties TraderProperties = _property;
                 switch (TraderProperties)
                 {
-                    case MTPA_TraderProperties.eMTPA_Tag1:
+                    case MTPA_TraderProperties.eMTPA_TP_Account:
                         return _additional_paramsCapFut?.AcInfo ?? "";
 
                     default:

@@ -6,7 +6,6 @@ using FENVIVIA.Global;
 using ExtLib;
 using System.Xml.Serialization;
 using System.Drawing;
-using Fenvivia;
 using IniTool;
 using Microsoft.Win32;
 using Core.BaseImplMCTP.AP_Side.TraderAdditionalForm;

@@ -38,7 +38,7 @@ namespace RALVERIX.Forms
 		private Label labDatafeedVer;
 		private OEMLoginInfo _tmpLogin;
 		private CheckBox cb_ForTest;
-		private YFBrokerLogin _brokerLogin;
+		private ABrokerLogin _brokerLogin;
         private Label label1;
         private Label label2;
 
@@ -51,7 +51,7 @@ namespace RALVERIX.Forms
 		/// 初始化一個新的 <c>BrokerLoginForm</c>，並關聯到指定的 <paramref name="brokerLogin"/>
 		/// </summary>
 		/// <param name="brokerLogin"></param>
-		public BrokerLoginForm(YFBrokerLogin brokerLogin)
+		public BrokerLoginForm(ABrokerLogin brokerLogin)
 		{
 			InitializeComponent();
 
@@ -100,7 +100,7 @@ namespace RALVERIX.Forms
 				return;
 			}
 
-			YFBrokerLogin login = this._brokerLogin;
+			ABrokerLogin login = this._brokerLogin;
 
 			try
 			{

@@ -2,13 +2,9 @@ using System;
 using Core.BaseBroker;
 using Core.BaseImplMCTP;
 using Core.PELRATOR;
-using Core.InformationFlow;
-using Core.Utils;
-using DallaTix.Forms;
 using DallaTix.Properties;
 using FentaVio;
 using System.Runtime.InteropServices;
-using 通用;
 using System.Management;
 
 namespace MCTP.TallaLio
@@ -25,7 +21,7 @@ namespace MCTP.TallaLio
         public const string AppCaption = "示範MultiCharts";
 
         public ImplMCTP()
-            : base(MCKind.康和系統MC, CommonRegKey, @"C:\TallaLioMC12log\", Resources.HNMCLogo, AppCaption, true, ETradeModule.Future) { }
+            : base(MCKind.Tallalio, CommonRegKey, @"C:\TallaLioMC12log\", Resources.HNMCLogo, AppCaption, true, new[] { ETradeModule.Future }) { }
 
         public override string PropertyWindowCLSID => YFPropertyDlg.CLSID;
 

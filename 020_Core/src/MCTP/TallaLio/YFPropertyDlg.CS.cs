@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using 通用;
 
 namespace MCTP.TallaLio
 {

@@ -771,7 +771,7 @@ namespace Core.BaseImplMCTP.OEM
 
                 switch (Flag)
                 {
-                    case OEMComponentFlag.Normal:
+                    case OEMComponentFlag.Suggest:
                         return (compare < 0) ? OEMUpdatePolicy.Suggest : OEMUpdatePolicy.NoNeed;
 
                     case OEMComponentFlag.NeedNew:

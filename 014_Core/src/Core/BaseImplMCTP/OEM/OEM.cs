@@ -5,8 +5,7 @@ using System.Diagnostics;
 
 using Microsoft.Win32;
 
-using FenviviaLogger;
-using FenviviaLogger.LogInfo;
+using Logger;
 
 
 namespace Core.BaseImplMCTP.OEM
@@ -169,9 +168,9 @@ namespace Core.BaseImplMCTP.OEM
             {
                 // Reads all three components, so each must be set before this is called or it
                 // throws on null.
-                return MCComponent.UpdatePolicy != OEMUpdatePolicy.None ||
-                    BKComponent.UpdatePolicy != OEMUpdatePolicy.None ||
-                    DFComponent.UpdatePolicy != OEMUpdatePolicy.None;
+                return MCComponent.UpdatePolicy != OEMUpdatePolicy.NoNeed ||
+                    BKComponent.UpdatePolicy != OEMUpdatePolicy.NoNeed ||
+                    DFComponent.UpdatePolicy != OEMUpdatePolicy.NoNeed;
             }
         }
 

@@ -17,6 +17,8 @@ namespace Core.BaseImplMCTP.Tools
     using System.Xml;
     using System.Xml.Serialization;
     using Microsoft.Win32;
+    using OpenFileDialog = System.Windows.Forms.OpenFileDialog;
+    using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
     using DalraNix;
 
     public class Tools
