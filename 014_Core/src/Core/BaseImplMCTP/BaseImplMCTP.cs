@@ -11,6 +11,7 @@ using System.Xml.Serialization;
 using ATPluginInterface;
 using Core.BaseBroker;
 using Core.BaseImplMCTP.AP_Side;
+using TraderAdditionalForm = Core.BaseImplMCTP.AP_Side.TraderAdditionalForm;
 using Core.BaseImplMCTP.Tools;
 using Core.PELRATOR;
 using Core.MCOrderInterface;
@@ -467,7 +468,7 @@ namespace Core.BaseImplMCTP
             {
                 case MTPA_OrdrCtgry.eMTPA_OC_Market:
                     //市價單
-                    OrderType = OrderPType.OT_MARKET;
+                    OrderType = OrderPType.Market;
                     if (!GotQuote)
                     {
                         Temp = Order.LimitPrice;
@@ -476,28 +477,28 @@ namespace Core.BaseImplMCTP
 
                 case MTPA_OrdrCtgry.eMTPA_OC_Stop:
                     //停損單
-                    OrderType = OrderPType.OT_STOP;
+                    OrderType = OrderPType.Stop;
                     Temp = 0;
                     StopPrice = Order.StopPrice;
                     break;
 
                 case MTPA_OrdrCtgry.eMTPA_OC_Limit:
                     //限價單
-                    OrderType = OrderPType.OT_LIMIT;
+                    OrderType = OrderPType.Limit;
                     Temp = Order.LimitPrice;
                     StopPrice = 0;
                     break;
 
                 case MTPA_OrdrCtgry.eMTPA_OC_StopLimit:
                     //停損限價單
-                    OrderType = OrderPType.OT_STOPLIMIT;
+                    OrderType = OrderPType.StopLimit;
                     Temp = Order.LimitPrice;
                     StopPrice = Order.StopPrice;
                     break;
 
                 case MTPA_OrdrCtgry.eMTPA_OC_BracketOrder:
                 default:
-                    OrderType = OrderPType.OT_MARKET;
+                    OrderType = OrderPType.Market;
                     break;
             }
 
@@ -506,20 +507,20 @@ namespace Core.BaseImplMCTP
             {
                 case MTPA_OrdrTimeInForce.eMTPA_TIF_UNSPECIFIED:
                     //未定義
-                    if (OrderType == OrderPType.OT_MARKET)
+                    if (OrderType == OrderPType.Market)
                     {
                         OrderTif = TimeInForce.IOC;
                         Order.TIFType = MTPA_OrdrTimeInForce.eMTPA_TIF_IOC;
                     }
-                    else if (OrderType == OrderPType.OT_LIMIT || OrderType == OrderPType.OT_STOP || OrderType == OrderPType.OT_STOPLIMIT)
+                    else if (OrderType == OrderPType.Limit || OrderType == OrderPType.Stop || OrderType == OrderPType.StopLimit)
                     {
-                        OrderTif = TimeInForce.DAY;
+                        OrderTif = TimeInForce.ROD;
                         Order.TIFType = MTPA_OrdrTimeInForce.eMTPA_TIF_DAY;
                     }
                     break;
 
                 case MTPA_OrdrTimeInForce.eMTPA_TIF_DAY:
-                    OrderTif = TimeInForce.DAY;
+                    OrderTif = TimeInForce.ROD;
                     break;
 
                 case MTPA_OrdrTimeInForce.eMTPA_TIF_IOC:
@@ -537,15 +538,15 @@ namespace Core.BaseImplMCTP
                     break;
             }
 
-            OrderEType OEntryExit = OrderEType.ETYPE_UNKNOWN;
+            OrderEType OEntryExit = OrderEType.Auto;
             switch (Order.Type)
             {
                 case MTPA_OrdrType.eMTPA_OT_Entry:
-                    OEntryExit = OrderEType.ETYPE_ENTRY;
+                    OEntryExit = OrderEType.New;
                     break;
 
                 case MTPA_OrdrType.eMTPA_OT_Exit:
-                    OEntryExit = OrderEType.ETYPE_EXIT;
+                    OEntryExit = OrderEType.Cover;
                     break;
 
                 case MTPA_OrdrType.eMTPA_OT_StopLimitLevels:
@@ -1253,7 +1254,7 @@ namespace Core.BaseImplMCTP
                         // 成交均價
                         if (masterOrder.IsPreOrder)
                         {
-                            var orderPrice = (masterOrder.OriginalPtype == OrderPType.OT_STOP)
+                            var orderPrice = (masterOrder.OriginalPtype == OrderPType.Stop)
                                 ? masterOrder.OrigOrderTriggerPrice
                                 : masterOrder.OrigOrderPrice;
 

@@ -28,7 +28,7 @@ namespace MCTP.YF
 
         protected override string _DefaultArkID { get; } = "ORDER_YT";
 
-        public ImplMCTP() : base(MCKind.Obbera, CommonRegKey, @"C:\ObberaMC12log\", Resources.YTMCLogo, AppCaption, true, new[] { ETradeModule.Future })
+        public ImplMCTP() : base(Core.MCKind.Obbera, CommonRegKey, @"C:\ObberaMC12log\", Resources.YTMCLogo, AppCaption, true, new[] { ETradeModule.Future })
         { }
 
 
