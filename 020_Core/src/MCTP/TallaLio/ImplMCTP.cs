@@ -21,7 +21,7 @@ namespace MCTP.TallaLio
         public const string AppCaption = "示範MultiCharts";
 
         public ImplMCTP()
-            : base(MCKind.Tallalio, CommonRegKey, @"C:\TallaLioMC12log\", Resources.HNMCLogo, AppCaption, true, new[] { ETradeModule.Future }) { }
+            : base(Core.MCKind.Tallalio, CommonRegKey, @"C:\TallaLioMC12log\", Resources.HNMCLogo, AppCaption, true, new[] { ETradeModule.Future }) { }
 
         public override string PropertyWindowCLSID => YFPropertyDlg.CLSID;
 
