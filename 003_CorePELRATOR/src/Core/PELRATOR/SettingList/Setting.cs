@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using Core.BaseBroker;
+using Core.BusinessLogic.Concession;
 using Core.Setting;
 using Core.Setting.BrokerConnect;
 using Core.Setting.OrderAccount;
@@ -19,6 +21,8 @@ namespace Core.PELRATOR.SettingList
         public event BrokerConnectTest OnBrokerConnectTest;
         public event DisconnectBroker OnDisconnectBroker;
 
+        private readonly Dictionary<string, BrokerWrapper> _brokers = new Dictionary<string, BrokerWrapper>();
+
         public ETradeModule Module { get; private set; }
 
         public BaseSetting Base { get; private set; }
@@ -32,12 +36,74 @@ namespace Core.PELRATOR.SettingList
         /// </summary>
         public string DataFeedConnectState { get; private set; } = "";
 
+        /// <summary>
+        /// Prices of allowance (讓價) orders of this module.
+        /// </summary>
+        public ConcessionCalculator ConcessionCalculator { get; }
+
         public Setting(ETradeModule module, MCKind kind, string caption, string regPath, string defaultLogPath)
         {
             Module = module;
             Base = module == ETradeModule.Stock
                 ? new BaseSetting(SettingType.Stock, kind, caption, regPath, defaultLogPath)
                 : new FutureSetting(kind, caption, regPath, defaultLogPath);
+            ConcessionCalculator = new ConcessionCalculator(module == ETradeModule.Stock ? ConcessionLogicsType.Stock : ConcessionLogicsType.Future);
+        }
+
+        /// <summary>
+        /// Takes a broker connection into this setting: its accounts can be ordered through and its
+        /// fills and inventory replies reach this setting's inventory.
+        /// </summary>
+        public void AddBrokerConnectState(string brokerKey, BrokerWrapper broker)
+        {
+            lock (_brokers)
+                _brokers[brokerKey] = broker;
+            if (!broker.Settings.Contains(this))
+                broker.Settings.Add(this);
+        }
+
+        /// <summary>
+        /// The broker of a connection of this setting that lists the account, or null.
+        /// </summary>
+        public BaseBroker.BaseBroker GetBroker(AccRec acc)
+        {
+            lock (_brokers)
+            {
+                foreach (BrokerWrapper bw in _brokers.Values)
+                {
+                    lock (bw.Acclist_Lock)
+                    {
+                        if (bw.Acclist != null && bw.Acclist.Contains(acc))
+                            return bw.Broker;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Moves this module's position by a fill of a broker order.
+        /// </summary>
+        public void UpdateInventory(DealReplyFlag flag, Order order, DealReplyData deal, string message, BrokerWrapper broker)
+        {
+            if (flag != DealReplyFlag.Rejected && IsOfModule(order.Symbol))
+                Base.InventoryGroup.ApplyDeal(order, deal);
+        }
+
+        /// <summary>
+        /// Replaces this module's positions of the reported accounts with a broker's inventory reply.
+        /// </summary>
+        public void LoadInventory(RpInventory[] inventories, BrokerWrapper broker)
+        {
+            Base.InventoryGroup.Refresh(inventories.Where(i => IsOfModule(i.Symbol)).ToArray());
+        }
+
+        /// <summary>
+        /// Taiwan stock symbols belong to the stock module, all others to the futures module.
+        /// </summary>
+        private bool IsOfModule(Symbol symbol)
+        {
+            return (Symbol.IsTWStock(symbol.SymbolID) ? ETradeModule.Stock : ETradeModule.Future) == Module;
         }
 
         /// <summary>
