@@ -500,6 +500,17 @@ namespace Core.PELRATOR
             masterOrder.AutoMarketChanged = false;
         }
 
+        /// <summary>
+        /// With PreDeal on, the order is reported dealt at its own price once the broker accepts
+        /// it; the app is told before the broker order goes out.
+        /// </summary>
+        private void SendOrderStep_4(MasterOrder masterOrder)
+        {
+            InfoLog($"下單 Step 4 (委託價回報成交): TradeID={masterOrder.TradeID}, OrderID={masterOrder.OrderID}");
+            masterOrder.RecordLog("Step 4");
+            SendAppOrderMsg(AppOrderStateEnum.Sending, "委託價回報成交", masterOrder, null, null, true);
+        }
+
         #region QuoteApi OnReceive
         public event WashSubscribeQuotation OnWashSubscribeQuotation;
         public event WashSubscribeQuotation OnWashUnsubscribeQuotation;
