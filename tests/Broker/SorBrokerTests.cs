@@ -8,6 +8,7 @@ namespace Tests.Broker
     /// <summary>
     /// FentaVio over the SOR gateway stand-in, with the test certificate in the user's store.
     /// </summary>
+    [Collection(TestCertificate.USER)]
     public class FentaVioTests : IClassFixture<TestCertificate>
     {
         private static Symbol TaifexSymbol(string code) => new Symbol(MarketType.TwFuture, "TAIFEX", CommodityCategory.Futures, code, MonthFormat.Normal, "");

@@ -1,0 +1,66 @@
+using System;
+using System.IO;
+using Core.BaseBroker;
+using Core.MCOrderInterface;
+using Core.PELRATOR.OrderID;
+using Xunit;
+
+namespace Tests.OrderLogic
+{
+    public class MasterOrderTests
+    {
+        // Replies of the broker orders fold into the master order's state; the engine adds the
+        // dealt and cancelled quantities before it asks.
+        [Fact]
+        public void Replies_FoldIntoTheMasterState()
+        {
+            var master = new MasterOrder { Quantity = 5, State = MasterOrderState.Sending };
+            master.State = master.GetUpdateStateByOrderReply(OrderReplyFlag.SendSucessed);
+            Assert.Equal(MasterOrderState.SendOK, master.State);
+            master.State = master.GetUpdateStateByOrderReply(OrderReplyFlag.Submited);
+            Assert.Equal(MasterOrderState.OrderOK, master.State);
+
+            master.DealedQty += 2;
+            master.State = master.GetUpdateStateByDealReply(DealReplyFlag.Dealing);
+            Assert.Equal(MasterOrderState.PartDeal, master.State);
+
+            master.State = MasterOrderState.Cancelling;
+            master.CanceledQty += 3;
+            master.State = master.GetUpdateStateByOrderReply(OrderReplyFlag.Changed);
+            Assert.Equal(MasterOrderState.Canceled, master.State);
+            Assert.True(master.Finished);
+
+            // Switching to market: once the cancels are back, the rest is sent again.
+            var switching = new MasterOrder { Quantity = 5, DealedQty = 1, CanceledQty = 4, State = MasterOrderState.AutoSwitching };
+            Assert.Equal(MasterOrderState.Sending, switching.GetUpdateStateByOrderReply(OrderReplyFlag.Changed));
+
+            // A reject during a modify ends the modify, and a full deal ends the order.
+            var modifying = new MasterOrder { Quantity = 5, State = MasterOrderState.Modify_Cancelling };
+            Assert.Equal(MasterOrderState.OrderOK, modifying.GetUpdateStateByOrderReply(OrderReplyFlag.Rejected));
+            modifying.DealedQty = 5;
+            Assert.Equal(MasterOrderState.DealAll, modifying.GetUpdateStateByDealReply(DealReplyFlag.Dealed));
+        }
+
+        // Ids are MMdd and a serial; a day has three blocks (day, day+31, day+62), and an order's
+        // file is named by its id in its day's folder, where the engine looks for the last id.
+        [Fact]
+        public void OrderIds_RunInThreeDailyBlocksAndNameTheOrderFile()
+        {
+            Assert.True(OrderIDSystem.IsValidOrderID(507999999));
+            Assert.True(OrderIDSystem.IsValidOrderID(507999999 + 31000000));
+            Assert.True(OrderIDSystem.IsValidOrderID(507999999 + 62000000));
+            Assert.False(OrderIDSystem.IsValidOrderID(507999999 + 93000000));
+            Assert.False(OrderIDSystem.IsValidOrderID(0));
+
+            DateTime old = DateTime.Today.AddDays(-10);
+            int oldID = (old.Month * 100 + old.Day + 31) * 1000000 + 5;
+            Assert.True(OrderIDSystem.IsActiveOrderID(oldID, 10));
+            Assert.False(OrderIDSystem.IsActiveOrderID(oldID, 9));
+
+            int id = (DateTime.Today.Month * 100 + DateTime.Today.Day + 62) * 1000000 + 42;
+            string path = new MasterOrder { OrderID = id }.LinkDataPath;
+            Assert.Equal(DateTime.Today.ToString("MMdd"), Path.GetFileName(Path.GetDirectoryName(path)));
+            Assert.Equal(id.ToString("D10") + ".msOrder", Path.GetFileName(path));
+        }
+    }
+}
