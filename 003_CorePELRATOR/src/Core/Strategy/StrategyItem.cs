@@ -45,6 +45,7 @@ namespace Core.Strategy
 
         private readonly object _stateLock = new object();
         private bool _manualEnable = true;
+        private int _incompleteCount;
 
         /// <summary>
         /// Every value of the last signals, by key; the rules read their fields here.
@@ -69,7 +70,17 @@ namespace Core.Strategy
         /// <summary>
         /// 未完成委託數 (set by the strategy window from its incomplete orders)
         /// </summary>
-        public int IncompleteCount { get; set; }
+        public int IncompleteCount
+        {
+            get => _incompleteCount;
+            set
+            {
+                if (_incompleteCount == value)
+                    return;
+                _incompleteCount = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IncompleteCount)));
+            }
+        }
 
         /// <summary>
         /// Off takes the strategy off the shelves whatever its rule says; the state follows at once.
