@@ -1,4 +1,5 @@
 using Core.MCOrderInterface;
+using Core.Strategy;
 
 namespace Core.BelveLia.APPJson
 {
@@ -52,5 +53,33 @@ namespace Core.BelveLia.APPJson
     public class StrategyLog_PublishData
     {
         public StrategyLog_ForAPP[] log { get; set; }
+    }
+
+    public class StrategyList_PublishData
+    {
+        public StrategyItem_DataObject[] add { get; set; }
+        public StrategyItem_DataObject[] mod { get; set; }
+        public string[] del { get; set; }
+    }
+
+    public class StrategyPosition_PublishData
+    {
+        public StrategyPosition_ForApp[] add { get; set; }
+        public StrategyPosition_ForApp[] mod { get; set; }
+        public string[] del { get; set; }
+    }
+
+    public class StrategyKPI_PublishData
+    {
+        public StrategyKPI_ForApp[] add { get; set; }
+        public StrategyKPI_ForApp[] mod { get; set; }
+        public string[] del { get; set; }
+    }
+
+    public class StrategyMain_PublishData
+    {
+        public MasterSymbolStrategy_ForAPP[] add { get; set; }
+        public MasterSymbolStrategy_ForAPP[] mod { get; set; }
+        public string[] del { get; set; }
     }
 }
