@@ -1,4 +1,5 @@
 using Core.BaseBroker;
+using Core.PELRATOR;
 
 namespace Core.Strategy
 {
@@ -14,6 +15,7 @@ namespace Core.Strategy
         public double Price { get; set; }
         public OrderPType PType { get; set; }
         public BuySell BuySell { get; set; }
+        public EWashDirection WashDirection { get; set; }
         public double WashRange { get; set; }
         public bool Hide { get; set; }
     }
