@@ -8,16 +8,12 @@ using System.Timers;
 using libOrderVerifyApi;
 using PriteLio;
 
-using BrokerDB = OrderManage.BrokerDB;
 using Core.Setting;
 using Core.PELRATOR.SettingList;
 using Core.Setting.Inventory;
 using Core.BaseBroker;
 using Core.GlobalData;
-using Core.Broker;
 using Core.MCOrderInterface;
-using OrderType = Core.MCOrderInterface.OrderType;
-using TIF = Core.MCOrderInterface.TIF;
 using ConcessionLogicType = Core.BusinessLogic.Concession.ConcessionLogicsType;
 using Core.Strategy;
 using Logger;
@@ -1026,7 +1022,7 @@ namespace Core.PELRATOR
                 List<int> removeList = new List<int>();
                 foreach (var kvp in _masterOrders)
                 {
-                    kvp.Value.State = MasterOrderState.LogonDisconnected;
+                    kvp.Value.State = MasterOrderState.Null;
                     removeList.Add(kvp.Value.OrderID);
                     OnMasterOrderDataChanged(kvp.Value);
                 }

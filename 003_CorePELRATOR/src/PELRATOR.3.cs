@@ -18,7 +18,7 @@ using Core.PELRATOR.OrderID;
 using Core.MCOrderInterface;
 using Core.PELRATOR.SettingList;
 using Core.Strategy;
-using static FenviviaLogger.Logger;
+using static Logger.MCLogger;
 using PriteLio;
 
 namespace Core.PELRATOR
@@ -262,7 +262,7 @@ namespace Core.PELRATOR
                 WarningLog(info1);
                 // Each refusal is reported through OnOrderReply with state None before returning
                 // false, so the caller always gets a reply for orderId.
-                OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                 return false;
             }
             InfoLog($"下單(PELRATOR): 主圖流水號={tradeID}, 帳號={account}, 交易所={exch}, 商品={symbol}, 交易模組={orderGroupName}, 委託單別={ptype}, TIF={tif}, 買賣別={action}, 進出場方式={etype}, 委託價(市價/限價)={price}, 觸發價(停止價)={triggerPrice}, 口數={quantity}, 自動交易={isAutoOrder}, 取得報價={bGetMarketPri}, 策略名稱={fenviviaSignalStrategyName}");
@@ -273,7 +273,7 @@ namespace Core.PELRATOR
             {
                 string info1 = $"下單失敗-取得委託模組失敗";
                 WarningLog(info1);
-                OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                 return false;
             }
             InfoLog($"下單檢核-委託模組內容[{orderGroupName}:{symbol}]: 商品代碼={orderSetting.MasterSymbol}, 商品模組={orderSetting.SymbolMod.Original}, 市場別={orderSetting.Market}, 市價單模式={orderSetting.MarketOrder}, 限價單模式={orderSetting.LimitOrder}, 停止單模式={orderSetting.StopOrder}, 停止限價單模式={orderSetting.StopLimitOrder}, 洗價時段=({orderSetting.WashStartTime}~{orderSetting.WashEndTime}), 讓價點數={orderSetting.AllowancePoint}, 委託價回報成交={orderSetting.PreDeal}, 自動拆單={orderSetting.AutoSpliteOrder}, 當沖={orderSetting.DayTrade}, 價格倍數={orderSetting.MultiplePrice}, 進出場模式(證)={orderSetting.StockMode}");
@@ -301,7 +301,7 @@ namespace Core.PELRATOR
                 {
                     string info1 = "下單失敗-無法從帳號群組載入帳號: " + account;
                     WarningLog(info1);
-                    OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                    OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                     return false;
                 }
                 accountInfos = orderAccountInfos.Values.ToArray();
@@ -318,7 +318,7 @@ namespace Core.PELRATOR
             {
                 string info1 = "下單失敗-找不到下單帳號(群組) " + account + ", " + symbol;
                 WarningLog(info1);
-                OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                 return false;
             }
             //自動進出場方式
@@ -330,7 +330,7 @@ namespace Core.PELRATOR
                 {
                     string info1 = $"下單失敗-證券市場更新交易參數失敗: 證券進出場模式={mode}, 進出場別={etype}, 買賣別={action}";
                     WarningLog(info1);
-                    OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                    OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                     return false;
                 }
                 InfoLog($"下單檢核-證券市場更新交易參數: 進出場別={etype}=>{tradeOrderEType}, 買賣別={action}=>{tradeBuySell}");
@@ -341,13 +341,13 @@ namespace Core.PELRATOR
                 //當沖判斷
                 if (orderSetting.DayTrade)
                 {
-                    InfoLog($"下單檢核-期貨市場更新交易參數: 當沖={orderSetting.DayTrade}, 進出場別={etype}=>{OrderEType.DayTrading}");
-                    etype = OrderEType.DayTrading;
+                    InfoLog($"下單檢核-期貨市場更新交易參數: 當沖={orderSetting.DayTrade}, 進出場別={etype}=>{OrderEType.DayTrade}");
+                    etype = OrderEType.DayTrade;
                 }
                 else
                 {
-                    InfoLog($"下單檢核-期貨市場更新交易參數: 當沖={orderSetting.DayTrade}, 進出場別={etype}=>{OrderEType.Normal}");
-                    etype = OrderEType.Normal;
+                    InfoLog($"下單檢核-期貨市場更新交易參數: 當沖={orderSetting.DayTrade}, 進出場別={etype}=>{OrderEType.New}");
+                    etype = OrderEType.New;
                 }
             }
             bool isGroupSymbol = false;
@@ -365,21 +365,21 @@ namespace Core.PELRATOR
                 {
                     string info1 = $"下單失敗-組合商品單次交易數量限制為 1";
                     WarningLog(info1);
-                    OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                    OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                     return false;
                 }
                 if (SymbolGroup == null)
                 {
                     string info1 = "下單失敗-未找到組合商品模組 " + SymbolGroupName;
                     WarningLog(info1);
-                    OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                    OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                     return false;
                 }
                 if (!CheckGroupSymbolOrder(ptype, orderSetting))
                 {
                     string info1 = $"下單失敗-組合商品設定錯誤(僅支援  [市價單/委託-市價]、[限價單/洗價-市價]、[停止單/洗價-市價]   ): 委託單別={ptype}, 限價單模式={orderSetting.LimitOrder}, 停止單模式={orderSetting.StopOrder}, 停止限價單模式={orderSetting.StopLimitOrder}";
                     WarningLog(info1);
-                    OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                    OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                     return false;
                 }
                 IList<SymbolSetting> orderLists = null;
@@ -418,7 +418,7 @@ namespace Core.PELRATOR
                 {
                     string info1 = $"下單失敗-一般商品設定錯誤(不支援 停止限價/洗價-市價): 委託單別={ptype}, 限價單模式={orderSetting.LimitOrder}, 停止單模式={orderSetting.StopOrder}, 停止限價單模式={orderSetting.StopLimitOrder}";
                     WarningLog(info1);
-                    OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                    OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                     return false;
                 }
                 symbol = groupSymbol;
@@ -430,7 +430,7 @@ namespace Core.PELRATOR
             {
                 string info1 = $"下單檢核-無可交易商品";
                 WarningLog(info1);
-                OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                 return false;
             }
             // For group symbols the alert check receives 0 as the quantity, because the leg sizes
@@ -440,12 +440,12 @@ namespace Core.PELRATOR
             {
                 string info1 = $"下單失敗-超過警示設定，不可委託";
                 WarningLog(info1);
-                OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                 return false;
             }
 
             int trueQuantity = quantity;
-            if (orderSetting.Market == MarketType.Stock)
+            if (orderSetting.Market == MarketType.TwStock)
             {
                 // Stock quantities are multiplied by 1000, so 3 becomes 3000. OrigOrderQty keeps
                 // the value as entered.
@@ -498,7 +498,7 @@ namespace Core.PELRATOR
             {
                 string info1 = $"委託失敗-委託讓價未取得報價";
                 WarningLog(info1);
-                OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                 return false;
             }
             // This stops orders whose legs and accounts add up to no quantity.
@@ -506,7 +506,7 @@ namespace Core.PELRATOR
             {
                 string info1 = $"下單失敗-實際總委託數量為0";
                 WarningLog(info1);
-                OnOrderReply?.Invoke(MasterOrderState.None, orderId, "", price, triggerPrice, info1);
+                OnOrderReply?.Invoke(MasterOrderState.Null, orderId, "", price, triggerPrice, info1);
                 return false;
             }
             //策略上/下架判斷
@@ -529,14 +529,14 @@ namespace Core.PELRATOR
                                 if (bGetMarketPri)
                                 {
                                     InfoLog($"策略商品:[{stratetyitem.StrategySymbol}]未上架 狀態={stratetyitem.StrategyState}");
-                                    OnOrderReply?.Invoke(MasterOrderState.QueuePlace, orderId, PRE_ORDER_ORDERNUMBER_FLAG, price, triggerPrice, $"下架模擬狀態成交");
+                                    OnOrderReply?.Invoke(MasterOrderState.PreOrder, orderId, PRE_ORDER_ORDERNUMBER_FLAG, price, triggerPrice, $"下架模擬狀態成交");
                                     double dealPrice = bMarketPri;
                                     int dealQty = quantity;
                                     // Off-shelf market orders with a quote are reported as filled
                                     // at bMarketPri for the full original quantity. The deal time
                                     // uses the HHmmssfff format.
                                     DealReplyData drd = DealReplyData.BuildDealbySingle(DateTime.Now.ToString("HHmmssfff"), dealPrice, dealQty);
-                                    ms.State = MasterOrderState.Filled;
+                                    ms.State = MasterOrderState.DealAll;
                                     ms.DealedQty = dealQty;
                                     OnDealReply?.Invoke(ms, $"下架模擬狀態成交", drd, $"未上架自動結案,狀態={stratetyitem.StrategyStateDisplay}");
                                     if (_masterOrders.ContainsKey(ms.OrderID))
@@ -545,7 +545,7 @@ namespace Core.PELRATOR
                                 else
                                 {
                                     InfoLog($"策略商品:[{stratetyitem.StrategySymbol}]未上架 狀態={stratetyitem.StrategyState}");
-                                    OnOrderReply?.Invoke(MasterOrderState.None, orderId, PRE_ORDER_ORDERNUMBER_FLAG, price, triggerPrice, $"自動下架取消處理");
+                                    OnOrderReply?.Invoke(MasterOrderState.Null, orderId, PRE_ORDER_ORDERNUMBER_FLAG, price, triggerPrice, $"自動下架取消處理");
                                     if (_masterOrders.ContainsKey(ms.OrderID))
                                         _masterOrders.Remove(ms.OrderID);
                                 }

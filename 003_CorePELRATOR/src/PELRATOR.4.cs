@@ -1,4 +1,4 @@
-using FenviviaLogger;
+using Logger;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -15,7 +15,6 @@ using Core.Setting;
 using System.Linq;
 using libOrderVerifyApi;
 using Core.Strategy;
-using Core.HoldQty;
 using DalraNix;
 
 using libKWMApi;
@@ -55,7 +54,7 @@ namespace Core.PELRATOR
             {
                 string orderReplyMsg = $"策略(補/平)倉失敗-取得委託模組失敗";
                 WarningLog( orderReplyMsg);
-                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                 return;
             }
 
@@ -85,7 +84,7 @@ namespace Core.PELRATOR
                 {
                     string orderReplyMsg = $"策略(補/平)倉失敗-無法從帳號群組載入帳號: {account}";
                     WarningLog(orderReplyMsg);
-                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                     return;
                 }
 
@@ -103,7 +102,7 @@ namespace Core.PELRATOR
             {
                 string orderReplyMsg = $"策略(補/平)倉失敗-找不到下單帳號(群組) {account}, {masterSymbol}";
                 WarningLog(orderReplyMsg);
-                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                 return;
             }
 
@@ -120,7 +119,7 @@ namespace Core.PELRATOR
                 {
                     string orderReplyMsg = $"策略(補/平)倉失敗-證券市場更新交易參數失敗: 證券進出場模式={stkIO}, 買賣別={action}";
                     WarningLog(orderReplyMsg);
-                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                     return;
                 }
 
@@ -165,7 +164,7 @@ namespace Core.PELRATOR
                 {
                     string orderReplyMsg = "策略(補/平)倉失敗-組合商品單次交易數量限制為 1";
                     WarningLog(orderReplyMsg);
-                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                     return;
                 }
 
@@ -173,7 +172,7 @@ namespace Core.PELRATOR
                 {
                     string orderReplyMsg = $"策略(補/平)倉失敗-未找到組合商品模組 {symbolGroupName}";
                     WarningLog(orderReplyMsg);
-                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                     return;
                 }
 
@@ -227,11 +226,11 @@ namespace Core.PELRATOR
             else
             {
                 if (
-                    CheckNonGroupSymbolOrder(OrderPType.MarketOrder, os) == false)
+                    CheckNonGroupSymbolOrder(OrderPType.Market, os) == false)
                 {
                     string orderReplyMsg = $"策略(補/平)倉失敗-一般商品設定錯誤(不支援 停止限價/洗價-市價):  限價單模式={os.LimitOrder}, 停止單模式={os.StopOrder}, 停止限價單模式={os.StopLimitOrder}";
                     WarningLog(orderReplyMsg);
-                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                    OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                     return;
                 }
                 actualMasterSymbol = masterSymbol;
@@ -256,14 +255,14 @@ namespace Core.PELRATOR
             {
                 string orderReplyMsg = "策略(補/平)倉檢核-無可交易商品";
                 WarningLog(orderReplyMsg);
-                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, orderID, "", 0, 0, orderReplyMsg);
+                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, orderID, "", 0, 0, orderReplyMsg);
                 return;
             }
 
             int orderQuantity = quantity;
             // This tests the market from the order setting, not setTp. For example, quantity 3
             // becomes 3000 shares, while OrigOrderQty keeps 3.
-            if (tmpMkType == MarketType.Stock)  //證券市場,要把使用單位切換為"張"
+            if (tmpMkType == MarketType.TwStock)  //證券市場,要把使用單位切換為"張"
             {
                 orderQuantity = quantity * 1000;
                 InfoLog($"策略(補/平)倉檢核-證券更新數量(*1000) {quantity} => {orderQuantity}");
@@ -288,8 +287,8 @@ namespace Core.PELRATOR
             masterOrder.MC_SymbolName = masterSymbol;
             masterOrder.Setting = setting;
             masterOrder.Action = action;
-            masterOrder.Ptype = OrderPType.MarketOrder;
-            masterOrder.OriginalPtype = OrderPType.MarketOrder;
+            masterOrder.Ptype = OrderPType.Market;
+            masterOrder.OriginalPtype = OrderPType.Market;
             masterOrder.Etype = orderEType;
             masterOrder.Tif = TimeInForce.ROD;
             masterOrder.OrigOrderPrice = 0d;
@@ -330,7 +329,7 @@ namespace Core.PELRATOR
             _allMasterOrders[masterOrder.OrderID] = masterOrder;
             InsertDataToClassfiedMasterOrders(masterOrder);
             _masterOrders[masterOrder.OrderID] = masterOrder;            
-            masterOrder.State = StrategyMC.MasterOrderState.MasterStandByOrder;
+            masterOrder.State = StrategyMC.MasterOrderState.PreOrder;
             OnOrderReply?.Invoke(masterOrder.State, masterOrder.OrderID, PRE_ORDER_ORDERNUMBER_FLAG, masterOrder.Price, masterOrder.TriggerPrice, "下單機-委託成功");
             SendAppOrderMsg(AppOrderStateEnum.Sending, "下單機接受委託", masterOrder, null);
             masterOrder.RecordLog("Step 1");
@@ -341,11 +340,11 @@ namespace Core.PELRATOR
             {
                 // Allowance turns only an original market order into an IOC limit order. The price
                 // is not adjusted in this step.
-                if (masterOrder.DoAllowance && masterOrder.OriginalPtype == OrderPType.MarketOrder)
+                if (masterOrder.DoAllowance && masterOrder.OriginalPtype == OrderPType.Market)
                 {
                     int allowancePoint = masterOrder.OrderSetting.AllowancePoint;
-                    InfoLog($"下單-更新(委託-讓價=>限價單): TradeID={masterOrder.TradeID}, OrderID={masterOrder.OrderID}, 商品名稱={masterOrder.MC_SymbolName}, 買賣別={masterOrder.Action}, 委託單類別={masterOrder.OriginalPtype}=>{OrderPType.LimitOrder}, 時間條件={masterOrder.Tif}=>{TimeInForce.IOC}, 讓價點數={allowancePoint}, 委託價={masterOrder.Price}=>{masterOrder.Price}, 觸發價={masterOrder.TriggerPrice}=>0");
-                    masterOrder.Ptype = OrderPType.LimitOrder;
+                    InfoLog($"下單-更新(委託-讓價=>限價單): TradeID={masterOrder.TradeID}, OrderID={masterOrder.OrderID}, 商品名稱={masterOrder.MC_SymbolName}, 買賣別={masterOrder.Action}, 委託單類別={masterOrder.OriginalPtype}=>{OrderPType.Limit}, 時間條件={masterOrder.Tif}=>{TimeInForce.IOC}, 讓價點數={allowancePoint}, 委託價={masterOrder.Price}=>{masterOrder.Price}, 觸發價={masterOrder.TriggerPrice}=>0");
+                    masterOrder.Ptype = OrderPType.Limit;
                     masterOrder.Tif = TimeInForce.IOC;
                     masterOrder.TriggerPrice = 0d;
                 }
@@ -355,26 +354,26 @@ namespace Core.PELRATOR
             {
                 // The wash state is set before subscribing. UpdateWashStateData and
                 // WashApi_OnSubscribeWMState only act on orders already in this state.
-                masterOrder.State = StrategyMC.MasterOrderState.MasterWashPriceOrder;
+                masterOrder.State = StrategyMC.MasterOrderState.Washing;
 
                 double dV = 0;
-                libKWMApi.EnLimitStop enLimStp = libKWMApi.EnLimitStop.Buy_limit;
+                libKWMApi.EnLimitStop enLimStp = libKWMApi.EnLimitStop.BuyL;
                 // A stop or stop-limit order watches its trigger price, and a limit order watches
                 // its limit price. Any other type keeps Buy_limit with a level of 0.
                 switch (masterOrder.OriginalPtype)
                 {
-                    case OrderPType.StopOrder:
-                        enLimStp = masterOrder.Action == BuySell.Buy ? EnLimitStop.Buy_stop : EnLimitStop.Sell_stop;
+                    case OrderPType.Stop:
+                        enLimStp = masterOrder.Action == BuySell.Buy ? EnLimitStop.BuyM : EnLimitStop.SellM;
                         dV = masterOrder.TriggerPrice;
                         break;
 
-                    case OrderPType.LimitOrder:
-                        enLimStp = masterOrder.Action == BuySell.Buy ? EnLimitStop.Buy_limit: EnLimitStop.Sell_limit;
+                    case OrderPType.Limit:
+                        enLimStp = masterOrder.Action == BuySell.Buy ? EnLimitStop.BuyL: EnLimitStop.SellL;
                         dV = masterOrder.Price;
                         break;
 
-                    case OrderPType.StopLimitOrder:
-                        enLimStp = masterOrder.Action == BuySell.Buy ? EnLimitStop.Buy_Wstop : EnLimitStop.Sell_Wstop;
+                    case OrderPType.StopLimit:
+                        enLimStp = masterOrder.Action == BuySell.Buy ? EnLimitStop.CoverM : EnLimitStop.CoverL;
                         dV = masterOrder.TriggerPrice;
                         break;
                 }
@@ -432,7 +431,7 @@ namespace Core.PELRATOR
         {
             InfoLog($"下單 Step 2 (依轉出單別處理價格倍數): TradeID={masterOrder.TradeID}, OrderID={masterOrder.OrderID}");
             masterOrder.RecordLog("Step 2");
-            if (masterOrder.Ptype == OrderPType.LimitOrder || masterOrder.Ptype == OrderPType.StopLimitOrder)
+            if (masterOrder.Ptype == OrderPType.Limit || masterOrder.Ptype == OrderPType.StopLimit)
             {
                 masterOrder.MultiplePrice = masterOrder.OrderSetting.MultiplePrice;
             }
@@ -451,16 +450,16 @@ namespace Core.PELRATOR
             {
                 string reply = "建立券商委託單失敗:" + err;
                 WarningLog(reply);
-                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.MasterSendOrderReplyFailed, masterOrder.OrderID, "", masterOrder.Price, masterOrder.TriggerPrice, reply);
+                OnOrderReply?.Invoke(StrategyMC.MasterOrderState.Rejected, masterOrder.OrderID, "", masterOrder.Price, masterOrder.TriggerPrice, reply);
                 SendAppOrderMsg(AppOrderStateEnum.Rejected, reply, masterOrder, null);
-                masterOrder.State = StrategyMC.MasterOrderState.MasterSendOrderReplyFailed;
+                masterOrder.State = StrategyMC.MasterOrderState.Rejected;
                 // On failure the order leaves _masterOrders only. It stays in _allMasterOrders and
                 // in the classified collections.
                 _masterOrders.Remove(masterOrder.OrderID);
                 return;
             }
             masterOrder.InsertDetailLog();
-            masterOrder.State = StrategyMC.MasterOrderState.MasterSendOrderginToBroker;
+            masterOrder.State = StrategyMC.MasterOrderState.Sending;
             // Quantity is rebuilt as the sum of the generated broker orders. For example, two
             // accounts at 1000 each give 2000.
             masterOrder.Quantity = 0;
@@ -565,7 +564,7 @@ namespace Core.PELRATOR
                             // Only orders that are still waiting in the wash state for this exact
                             // symbol get the tick. Orders that have been sent or have failed are
                             // skipped even if they are still in _masterOrders.
-                            if (!(masterOrder.MC_SymbolName == symbol && masterOrder.State == Core.MCOrderInterface.MasterOrderState.MasterWashPriceOrder))
+                            if (!(masterOrder.MC_SymbolName == symbol && masterOrder.State == Core.MCOrderInterface.MasterOrderState.Washing))
                             {
                                 continue;
                             }
@@ -615,7 +614,7 @@ namespace Core.PELRATOR
             MasterOrder masterOrder;
             lock (_brokerReplyLocker)
             {
-                if (_masterOrders.TryGetValue(iOrderId, out masterOrder) && masterOrder.State == StrategyMC.MasterOrderState.MasterWashPriceOrder)
+                if (_masterOrders.TryGetValue(iOrderId, out masterOrder) && masterOrder.State == StrategyMC.MasterOrderState.Washing)
                 {
                     if (!masterOrder.ModifyingData.HasValue && iState != 1)
                     {
@@ -623,7 +622,7 @@ namespace Core.PELRATOR
 
                         // The order is removed from _masterOrders and its GUI and app wash entries
                         // are dropped, so later ticks and state callbacks no longer find it.
-                        masterOrder.State = StrategyMC.MasterOrderState.MasterSendOrderReplyFailed;
+                        masterOrder.State = StrategyMC.MasterOrderState.Rejected;
                         _masterOrders.Remove(iOrderId);
                         masterOrder.Setting.Base.OnCancelWashOrder(iOrderId);
                         

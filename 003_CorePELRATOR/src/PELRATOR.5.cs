@@ -1,4 +1,4 @@
-using FenviviaLogger;
+using Logger;
 using Core.BaseBroker;
 using System;
 using System.Collections.Generic;
@@ -6,12 +6,12 @@ using System.Threading;
 using System.Windows.Forms;
 using Core.UI;
 using Core.MCOrderInterface;
-using Core.Strategy.ExsitingOrder;
 using Core.BusinessLogic.OrderSplit;
 using Core.BusinessLogic.Concession;
 using System.Linq;
 using libOrderVerifyApi;
 using Core.Setting;
+using OrderGroupList = Core.Setting.OrderGroupList;
 using PopupNotification;
 using System.Xml.Linq;
 using libKWMApi;
@@ -31,7 +31,7 @@ namespace Core.PELRATOR
                 MasterOrder master;
                 // Only orders still in WashMachine state act here. A trigger arriving after
                 // cancel, removal or an earlier trigger is ignored.
-                if (_masterOrders.TryGetValue(iOrderId, out master) && master.State == MasterOrderState.WashMachine)
+                if (_masterOrders.TryGetValue(iOrderId, out master) && master.State == MasterOrderState.Washing)
                 {
 
                     InfoLog(string.Format("洗價結束，繼續送單: TradeID={0}, OrderID={1}, 商品名稱={2}, 價格={3}", master.TradeID, master.OrderID, symbol, washPrice));
@@ -53,7 +53,7 @@ namespace Core.PELRATOR
 
                         double price;
                         EnLimitStop type;
-                        if (master.Action == Core.BaseBroker.BuySell.BUY)
+                        if (master.Action == Core.BaseBroker.BuySell.Buy)
                         {
                             type = EnLimitStop.BuyL;
                         }
@@ -88,7 +88,7 @@ namespace Core.PELRATOR
                         {
                             idx = washParam.OrderID.ToString(),
                             market = null,
-                            o_side = washParam.BuySell == BuySell.BUY ? 0 : 1,
+                            o_side = washParam.BuySell == BuySell.Buy ? 0 : 1,
                             o_type = (int)washParam.PType,
                             w_price = (decimal)washParam.Price,
                             symb = washParam.Symbol,
@@ -107,7 +107,7 @@ namespace Core.PELRATOR
                         if (master.IsStrategyOffShelves)
                         {
                             InfoLog("策略商品:[" + master.LinkedStrategySymbol + "]下架時成交");
-                            OnOrderReply?.Invoke(MasterOrderState.Committed, master.OrderID, PELRATOR.PRE_ORDER_ORDERNUMBER_FLAG, master.Price, master.TriggerPrice, "自動下架成交處理");
+                            OnOrderReply?.Invoke(MasterOrderState.OrderOK, master.OrderID, PELRATOR.PRE_ORDER_ORDERNUMBER_FLAG, master.Price, master.TriggerPrice, "自動下架成交處理");
 
                             // A stop-limit trigger (CoverM/CoverL) fills at the order's own limit
                             // price. Other types fill at the trigger price.
@@ -120,7 +120,7 @@ namespace Core.PELRATOR
                             // State and DealedQty are set before OnDealReply so handlers see the
                             // final values. The order is removed afterwards, so later callbacks
                             // for this id find nothing.
-                            master.State = MasterOrderState.Filled;
+                            master.State = MasterOrderState.DealAll;
                             master.DealedQty = quantity;
                             OnDealReply?.Invoke(master, "下架模擬狀態成交", dealData, "下架模擬狀態成交");
 
@@ -196,7 +196,7 @@ namespace Core.PELRATOR
 
                         // State changes to Conditioning before sending, so a further wash callback
                         // for this id is ignored by the check above.
-                        master.State = MasterOrderState.Conditioning;
+                        master.State = MasterOrderState.Sending;
                         SendOrderStep_2(master);
                     }
                 }
@@ -274,7 +274,7 @@ namespace Core.PELRATOR
 
             if (_masterOrders.TryGetValue(orderId, out master))
             {
-                if (master.State == MasterOrderState.WashMachine)
+                if (master.State == MasterOrderState.Washing)
                 {
                     // A wash order accepts one pending modify at a time.
                     if (master.ModifyingData.HasValue)
@@ -304,9 +304,9 @@ namespace Core.PELRATOR
                     CancelWashMechineOrder(master);
                     return orderId;
                 }
-                else if ((master.State == MasterOrderState.Transporting)
-                    || (master.State == MasterOrderState.Committed)
-                    || (master.State == MasterOrderState.Modified))
+                else if ((master.State == MasterOrderState.Sending)
+                    || (master.State == MasterOrderState.OrderOK)
+                    || (master.State == MasterOrderState.Modify_Ordering))
                 {
                     InfoLog(string.Format("改單刪單(PELRATOR 委託): TradeID={0}, OrderID={1}, 原始委託價={2}, 原始觸發價={3}, 原始數量={4}", master.TradeID, orderId, master.Price, master.TriggerPrice, master.Quantity));
                     master.RecordLog(string.Format("Modify price {0} stoplimit price {1} quantity {2}", price, triggerPrice, quantity));
@@ -326,7 +326,7 @@ namespace Core.PELRATOR
                     master.ModifyingData = new ModifyParam() { Price = price, TriggerPrice = triggerPrice, Quantity = quantity };
                     // These states are only flagged here. No cancel is sent from this method for
                     // them.
-                    if ((master.State == MasterOrderState.Transporting) || (master.State == MasterOrderState.Modified))
+                    if ((master.State == MasterOrderState.Sending) || (master.State == MasterOrderState.Modify_Ordering))
                     {
                         InfoLog(string.Format("改單保留(PELRATOR 委託):OrderID={0} State={1}", orderId, master.State));
                         master.IsPreModifyOrder = true;
@@ -334,13 +334,13 @@ namespace Core.PELRATOR
                     }
                     // Set before CancelOrders, which refuses Committed-to-Modifying transitions it
                     // cannot see: it accepts only Committed, Cancelling or Modifying.
-                    master.State = MasterOrderState.Modifying;
+                    master.State = MasterOrderState.Modify_Cancelling;
                     if (CancelOrders(orderId, true))
                         return orderId;
 
                     // Roll back so the order stays usable. Clearing ModifyingData keeps a later
                     // modify from being blocked and keeps the old values from being resent.
-                    master.State = MasterOrderState.Committed;
+                    master.State = MasterOrderState.OrderOK;
                     master.ModifyingData = null; // Clear ModifyingData
                     return GetAndShowModifyRejectMessange("改單失敗:刪單請求傳送至券商失敗", 2000);
                 }
@@ -369,7 +369,7 @@ namespace Core.PELRATOR
             masterOrder.OrigOrderPrice = masterOrder.ModifyingData.Value.Price;
 
             
-            if (masterOrder.OrderSetting.Market == BaseBroker.MarketType.Stock)
+            if (masterOrder.OrderSetting.Market == BaseBroker.MarketType.TwStock)
             {
                 // Stock quantity is entered in lots and sent in shares. For example, 3 becomes
                 // 3000, while OrigOrderQty keeps 3.
@@ -400,19 +400,19 @@ namespace Core.PELRATOR
             switch (master.OriginalPtype)
             {
                 case OrderPType.Stop:
-                    if (master.Action == BuySell.BUY)
+                    if (master.Action == BuySell.Buy)
                         type = EnLimitStop.BuyM;
                     else
                         type = EnLimitStop.SellM;
                     break;
                 case OrderPType.Limit:
-                    if (master.Action == BuySell.BUY)
+                    if (master.Action == BuySell.Buy)
                         type = EnLimitStop.BuyL;
                     else
                         type = EnLimitStop.SellL;
                     break;
                 case OrderPType.StopLimit:
-                    if (master.Action == BuySell.BUY)
+                    if (master.Action == BuySell.Buy)
                         type = EnLimitStop.CoverM;
                     else
                         type = EnLimitStop.CoverL;
@@ -439,9 +439,9 @@ namespace Core.PELRATOR
             {
                 InfoLog(string.Format("刪單(PELRATOR 已委託)-OrderId={0}", orderId));
 
-                if (master.State != MasterOrderState.Committed
+                if (master.State != MasterOrderState.OrderOK
                     && master.State != MasterOrderState.Cancelling
-                    && master.State != MasterOrderState.Modifying)
+                    && master.State != MasterOrderState.Modify_Cancelling)
                 {
                     var errMsg = "刪單失敗:此狀態不可更改委託(" + master.State.ToString() + ")";
                     InfoLog(errMsg);
@@ -461,9 +461,9 @@ namespace Core.PELRATOR
                             order.Broker.CancelOrder(order);
                             deleteCount++;
                         }
-                        else if (isModify || (order.State != OrderState.Filled && order.State != OrderState.Dealed))
+                        else if (isModify || (order.State != OrderState.Filled && order.State != OrderState.Filled))
                         {
-                            string stateStr = (order?.State == OrderState.Dealed || order?.State == OrderState.PartDealed) ? "已成交委託" : "未回報委託";
+                            string stateStr = (order?.State == OrderState.Filled || order?.State == OrderState.PartDealed) ? "已成交委託" : "未回報委託";
                             var msg = string.Format("刪單失敗-{0}: 主圖流水號={1}, 原始委託流水號={2}, 商品代碼={3}, 狀態={4}", stateStr, order.TradeID, order.OrderID, order.Symbol.M_Code, order.State);
                             InfoLog(msg);
                             rtn = false;
@@ -502,8 +502,8 @@ namespace Core.PELRATOR
                 {
                     switch (master.State)
                     {
-                        case MasterOrderState.Committed:
-                        case MasterOrderState.PartDealed:
+                        case MasterOrderState.OrderOK:
+                        case MasterOrderState.PartDeal:
                             // CancelOrders accepts only Committed, Cancelling or Modifying, so the
                             // state must become Cancelling first. Without this, a PartDealed order
                             // would be rejected and nothing cancelled.
@@ -514,7 +514,7 @@ namespace Core.PELRATOR
                                 NotificationManager.Warning(string.Format("刪單警示:本刪除請求可能沒有完全刪除，請留意部位訊息 OrderID = {0}", master.OrderID), 2000);
                             }
                             break;
-                        case MasterOrderState.WashMachine:
+                        case MasterOrderState.Washing:
                             // A wash-side cancel completes at once. The order is marked Deleted
                             // and removed without waiting for the engine to confirm.
                             master.State = MasterOrderState.Cancelling;
@@ -526,12 +526,12 @@ namespace Core.PELRATOR
                             }
 
                             CancelWashMechineOrder(master);
-                            master.State = MasterOrderState.Deleted;
-                            OnOrderReply?.Invoke(MasterOrderState.Deleted, master.OrderID, "", master.Price, master.TriggerPrice, "洗價刪單");
+                            master.State = MasterOrderState.Canceled;
+                            OnOrderReply?.Invoke(MasterOrderState.Canceled, master.OrderID, "", master.Price, master.TriggerPrice, "洗價刪單");
                             _masterOrders.Remove(orderId);
                             break;
-                        case MasterOrderState.Transporting:
-                        case MasterOrderState.Modified:
+                        case MasterOrderState.Sending:
+                        case MasterOrderState.Modify_Ordering:
                             InfoLog(string.Format("刪單保留(PELRATOR 委託):OrderID={0} State={1}", orderId, master.State));
                             // Deferred. Only IsPreCancelOrder is set, and no cancel is sent from
                             // this method.
@@ -573,7 +573,7 @@ namespace Core.PELRATOR
                 {
                     // An id removed since the snapshot makes the indexer throw. This is caught per
                     // id, so the loop goes on.
-                    if (_masterOrders[id].State == MasterOrderState.WashMachine)
+                    if (_masterOrders[id].State == MasterOrderState.Washing)
                     {
                         InfoLog(string.Format("清除洗價委託(PELRATOR): OrderID={0}", id));
                         CancelOrder(id);

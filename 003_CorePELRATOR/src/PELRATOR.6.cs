@@ -5,7 +5,7 @@ using Core.BelveLia;
 using Core.MCOrderInterface;
 using Core.Setting;
 using Core.Setting.OrderAccount;
-using FenviviaLogger;
+using Logger;
 using libKWMApi;
 using System;
 using System.Collections.Generic;
@@ -62,7 +62,7 @@ namespace Core.PELRATOR
                     int qty = masterOrder.OrigOrderQty;
                     // The timestamp is HHmmssfff, so 9:30:15.123 becomes "093015123".
                     DealReplyData dealReplyData = DealReplyData.BuildDealbySingle(DateTime.Now.ToString("HHmmssfff"), price, qty);
-                    masterOrder.State = MasterOrderState.Deal;
+                    masterOrder.State = MasterOrderState.DealAll;
                     masterOrder.DealedQty += dealReplyData.ThisQty;
                     InfoLog(string.Format("委託回報(PELRATOR) 委託價回報成交: TraderID={0}, OrderID={1}, RegID={2}, 委託書號={3}, 模擬成交價={4}, 模擬成交量={5}",
                         order.TradeID, order.OrderID, order.RegID, order.OrderNo, dealReplyData.ThisAvgPrice, dealReplyData.ThisQty));
@@ -80,11 +80,11 @@ namespace Core.PELRATOR
                     // This flag only logs here. The state change for it happens in the common
                     // update after the switch.
                     case OrderReplyFlag.SendSucessed:
-                        if (masterOrder.State == MasterOrderState.ModifySending)
+                        if (masterOrder.State == MasterOrderState.Modify_Cancelling)
                         {
                             InfoLog(string.Format("委託回報(PELRATOR) 改單刪舊單-已送單: OrderID={0}", masterOrder.OrderID));
                         }
-                        if (masterOrder.State == MasterOrderState.CancelSending)
+                        if (masterOrder.State == MasterOrderState.Cancelling)
                         {
                             InfoLog(string.Format("委託回報(PELRATOR) 刪單請求送單OK: OrderID={0}", masterOrder.OrderID));
                         }
@@ -104,7 +104,7 @@ namespace Core.PELRATOR
                         // If the modify failed, its pending data is cleared and the UI is told to
                         // restore the old price and quantity. Invoke runs the handler on the UI
                         // thread and waits for it while the reply lock is held.
-                        if (masterOrder.State == MasterOrderState.ModifySending)
+                        if (masterOrder.State == MasterOrderState.Modify_Cancelling)
                         {
                             masterOrder.ModifyingData = null;
                             _ui_Control.Invoke(new Action(() =>
@@ -120,16 +120,16 @@ namespace Core.PELRATOR
                         // In the market-switch state, a rejection means the cancel step failed.
                         // The order goes back to being a normal live order, and the quantity check
                         // below then applies to it.
-                        if (masterOrder.State == MasterOrderState.CanclePendding)
+                        if (masterOrder.State == MasterOrderState.AutoSwitching)
                         {
                             WarningLog(string.Format("下單/委託回報(PELRATOR): 轉單流程刪單不成功 OrderID={0}", masterOrder.OrderID));
-                            masterOrder.State = MasterOrderState.SentWithActive;
+                            masterOrder.State = MasterOrderState.OrderOK;
                         }
 
                         // During a modify, a rejection does not count as cancelled quantity. In
                         // every other state the reply must carry a cancel quantity. Without one,
                         // the handler returns before any state update, app push or removal check.
-                        if (masterOrder.State != MasterOrderState.ModifySending)
+                        if (masterOrder.State != MasterOrderState.Modify_Cancelling)
                         {
                             if (thisCancelQty == null)
                             {
@@ -151,7 +151,7 @@ namespace Core.PELRATOR
                             return;
                         }
                         masterOrder.CanceledQty += thisCancelQty.Value;
-                        if (masterOrder.State == MasterOrderState.ModifySending)
+                        if (masterOrder.State == MasterOrderState.Modify_Cancelling)
                         {
                             if (masterOrder.CanceledQty < masterOrder.Quantity)
                             {
@@ -168,13 +168,13 @@ namespace Core.PELRATOR
                             SendAppOrderMsg(TranToAppMsgOrderState(flag), message, order);
                             return;
                         }
-                        else if (masterOrder.State == MasterOrderState.CanclePendding)
+                        else if (masterOrder.State == MasterOrderState.AutoSwitching)
                         {
                             // In the market-switch flow, the new state decides whether the
                             // remaining quantity is resent at once. If not, the common update
                             // after the switch computes the state again from the same flag.
                             masterOrder.State = masterOrder.GetUpdateStateByOrderReply(OrderReplyFlag.Changed);
-                            if (masterOrder.State == MasterOrderState.ScalpingResend)
+                            if (masterOrder.State == MasterOrderState.Sending)
                             {
                                 ProcessOrderResend("下單/委託回報(PELRATOR)", masterOrder);                                
                                 return;
@@ -182,7 +182,7 @@ namespace Core.PELRATOR
                         }
                         break;
                     case OrderReplyFlag.ModifyFail:
-                        if (masterOrder.State == MasterOrderState.ModifySending)
+                        if (masterOrder.State == MasterOrderState.Modify_Cancelling)
                         {
                             masterOrder.ModifyingData = null;
                             _ui_Control.Invoke(new Action(() =>
@@ -251,10 +251,10 @@ namespace Core.PELRATOR
 
                 // In the market-switch flow, a fill can finish the cancel step. If a resend
                 // follows, OnDealReply and the app push are skipped for this fill.
-                if (masterOrder.State == MasterOrderState.CanclePendding)
+                if (masterOrder.State == MasterOrderState.AutoSwitching)
                 {
                     masterOrder.State = masterOrder.GetUpdateStateByDealReply(flag);
-                    if (masterOrder.State == MasterOrderState.ScalpingResend)
+                    if (masterOrder.State == MasterOrderState.Sending)
                     {
                         ProcessOrderResend("成交回報(PELRATOR)", masterOrder);                        
                         return;
@@ -452,13 +452,13 @@ namespace Core.PELRATOR
         {
             switch (market)
             {
-                case MarketType.Stock1:
+                case MarketType.NightStock:
                     return "S";
-                case MarketType.Future:
+                case MarketType.NightFuture:
                     return "F";
-                case MarketType.RocStock1:
+                case MarketType.TwStock:
                     return "RS";
-                case MarketType.RocFuture:
+                case MarketType.TwFuture:
                     return "RF";
                 default:
                     return "";
@@ -492,17 +492,17 @@ namespace Core.PELRATOR
         {
             switch (state)
             {
-                case MasterOrderState.CancelSucess:
+                case MasterOrderState.Canceled:
                     return AppOrderStateEnum.Canceled;
                 case MasterOrderState.Rejected:
                     return AppOrderStateEnum.Rejected;
-                case MasterOrderState.Preset:
+                case MasterOrderState.SendOK:
                     return AppOrderStateEnum.PreSubmitted;
-                case MasterOrderState.SentWithActive:
+                case MasterOrderState.OrderOK:
                     return AppOrderStateEnum.Submitted;
-                case MasterOrderState.Deal:
+                case MasterOrderState.DealAll:
                     return AppOrderStateEnum.FullFilled;
-                case MasterOrderState.Dealing:
+                case MasterOrderState.PartDeal:
                     return AppOrderStateEnum.PartFilled;
                 default:
                     return AppOrderStateEnum.Rejected;
@@ -711,7 +711,7 @@ namespace Core.PELRATOR
                 Quantity = quantity,
                 Ptype = OrderPType.Limit,
                 Etype = oldOrder.O_EType,
-                Tif = TimeInForce.Rest,
+                Tif = TimeInForce.ROD,
                 Log = oldOrder.LastMsg,
                 OrderGroupName = oldOrder.OrderGroupName,
                 TradeID = oldOrder.TradeID,
@@ -785,7 +785,7 @@ namespace Core.PELRATOR
                                             // tried only once.
                                             if (success)
                                             {
-                                                masterOrder.State = MasterOrderState.CanclePendding;
+                                                masterOrder.State = MasterOrderState.AutoSwitching;
                                             }
                                             masterOrder.AutoMarketChanged = true;
                                         }

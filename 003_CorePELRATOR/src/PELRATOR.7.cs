@@ -1,6 +1,4 @@
-using BaseFeature.FormGeneralBorderless;
 using Core.BaseBroker;
-using Core.BaseBroker.Util;
 using Core.PELRATOR.SettingList;
 using Core.PELRATOR.WebApiForm;
 using Core.GlobalData;
@@ -18,7 +16,7 @@ using PriteLio;
 using DalraNix;
 using Logger;
 using PopupNotification;
-using FenviviaBrokerMockExchange;
+using AlriNex;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -89,8 +87,8 @@ namespace Core.PELRATOR
                     // count. So are orders with no strategy symbol and orders whose strategy is
                     // off the shelves.
                     bool isIncomplete = order.MasterOrderDealedQtyForAPP < order.OrigOrderQty;
-                    bool noDisplayOrder = order.State == MasterOrderState.Failed ||
-                        order.State == MasterOrderState.CancelComplete;
+                    bool noDisplayOrder = order.State == MasterOrderState.Rejected ||
+                        order.State == MasterOrderState.Canceled;
 
                     if (isIncomplete && !noDisplayOrder && order.HasStrategySymbol && !order.IsStrategyOffShelves)
                     {
@@ -203,7 +201,7 @@ namespace Core.PELRATOR
                     }
 
                     int symbolQty = kvp.Value.Base.OutPutSymbolQtyByName(symbolName);
-                    if (orderSetting != null && orderSetting.Market == MarketType.Stock)
+                    if (orderSetting != null && orderSetting.Market == MarketType.TwStock)
                     {
                         // Stock quantities are divided by 1000 with integer division, so 2500
                         // counts as 2.
@@ -238,7 +236,7 @@ namespace Core.PELRATOR
                     }
 
                     //洗單
-                    if (bookOrder.State == MasterOrderState.WaitToCancel || bookOrder.State == MasterOrderState.CancelComplete)
+                    if (bookOrder.State == MasterOrderState.Cancelling || bookOrder.State == MasterOrderState.Canceled)
                     {
                         washCount++;
                     }
@@ -250,7 +248,7 @@ namespace Core.PELRATOR
                         // orders are also tallied on their own.
                         if (order.State == OrderState.Failed ||
                             order.State == OrderState.IncompleteCancel ||
-                            order.State == OrderState.FullFilled)
+                            order.State == OrderState.Filled)
                         {
                             continue;
                         }

@@ -409,7 +409,7 @@ namespace Core.PELRATOR
             }
 
             // 進入已送出狀態就代表委託已受理，如果還有暫存的操作請求就直接送出
-            if (masterOrder.State == MasterOrderState.Constrainted)
+            if (masterOrder.State == MasterOrderState.OrderOK)
             {
                 // 刪單
                 if (masterOrder.IsPreCancelOrder)

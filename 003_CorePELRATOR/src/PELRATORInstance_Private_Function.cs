@@ -80,7 +80,7 @@ namespace Core.PELRATOR
                                 // from SendingTime; once a cancel is sent, it is judged from
                                 // LastCancelSendingTime.
                                 bool orderTypeIsWaitCancelReply = (order.State == OrderState.WaitCancelReply || order.State == OrderState.WaitNewReply);// 刪單中
-                                bool orderTifTypeIsIOCorFOK= (order.O_TIF == TimeInForce.Fok || order.O_TIF == TimeInForce.Ioc);
+                                bool orderTifTypeIsIOCorFOK= (order.O_TIF == TimeInForce.FOK || order.O_TIF == TimeInForce.IOC);
                                 
                                 // 預設沒有斷線
                                 string disconnectReason = null; 
@@ -394,11 +394,11 @@ namespace Core.PELRATOR
                 {
                     // After a restore, any state except Finish, RetrySend and SendFailure is set
                     // to NeedConfirm, so an order that was in flight is not taken as still live.
-                    if (masterOrder.State != MasterOrderState.Finish &&
-                        masterOrder.State != MasterOrderState.RetrySend &&
-                        masterOrder.State != MasterOrderState.SendFailure)
+                    if (masterOrder.State != MasterOrderState.DealAll &&
+                        masterOrder.State != MasterOrderState.Sending &&
+                        masterOrder.State != MasterOrderState.Rejected)
                     {
-                        masterOrder.State = MasterOrderState.NeedConfirm;
+                        masterOrder.State = MasterOrderState.Null;
                     }
                     // Restored orders go only into _allMasterOrders and the classified boxes, not
                     // into _masterOrders, so the no-response watchdog does not scan them.
@@ -679,12 +679,12 @@ namespace Core.PELRATOR
             if (type == StockInOutMode.Cash)
             {
                 // 做出處理
-                if (action == BuySell.Buy && etype == OrderEType.Rod)
+                if (action == BuySell.Buy && etype == OrderEType.New)
                 {
                     o_etype = OrderEType.Cash;
                     o_action = BuySell.Buy;
                 }
-                else if (action == BuySell.Sell && etype == OrderEType.Ioc)
+                else if (action == BuySell.Sell && etype == OrderEType.Cover)
                 {
                     o_etype = OrderEType.Cash;
                     o_action = BuySell.Sell;
@@ -700,22 +700,22 @@ namespace Core.PELRATOR
             else if (type == StockInOutMode.CreditAndShort)
             {
                 // 做出處理
-                if (action == BuySell.Buy && etype == OrderEType.Rod)
+                if (action == BuySell.Buy && etype == OrderEType.New)
                 {
                     o_etype = OrderEType.MarginBuy;
                     o_action = BuySell.Buy;
                 }
-                if (action == BuySell.Sell && etype == OrderEType.Ioc)
+                if (action == BuySell.Sell && etype == OrderEType.Cover)
                 {
                     o_etype = OrderEType.MarginBuy;
                     o_action = BuySell.Sell;
                 }
-                if (action == BuySell.Sell && etype == OrderEType.Rod)
+                if (action == BuySell.Sell && etype == OrderEType.New)
                 {
                     o_etype = OrderEType.ShortSell;
                     o_action = BuySell.Sell;
                 }
-                if (action == BuySell.Buy && etype == OrderEType.Ioc)
+                if (action == BuySell.Buy && etype == OrderEType.Cover)
                 {
                     o_etype = OrderEType.ShortSell;
                     o_action = BuySell.Buy;
@@ -769,29 +769,29 @@ namespace Core.PELRATOR
 
                     switch (orderSymbolInfo.Market)
                     {
-                        case MarketType.CN_FUT_OPT:
-                            if(acc.AccRec.AccMarket.IsContain(AccMarket.CN_FUT_OPT) == false)
+                        case MarketType.TwFuture:
+                            if(acc.AccRec.AccMarket.IsContain(AccMarket.Future) == false)
                             {
                                 errMsg = "下單檢核-此帳號不具有內期權限";
                                 return false;
                             }
                             break;
-                        case MarketType.US_FUT_OPT:
-                            if (acc.AccRec.AccMarket.IsContain(AccMarket.US_FUT_OPT) == false)
+                        case MarketType.NightFuture:
+                            if (acc.AccRec.AccMarket.IsContain(AccMarket.是海外期貨) == false)
                             {
                                 errMsg = "下單檢核-此帳號不具有外期權限";
                                 return false;
                             }
                             break;
-                        case MarketType.CN_STK:
-                            if (acc.AccRec.AccMarket.IsContain(AccMarket.AccMarketCNSTK) == false)
+                        case MarketType.TwStock:
+                            if (acc.AccRec.AccMarket.IsContain(AccMarket.Stock) == false)
                             {
                                 errMsg = "下單檢核-此帳號不具有國內證券權限";
                                 return false;
                             }
                             break;
-                        case MarketType.US_STK:
-                            if (acc.AccRec.AccMarket.IsContain(AccMarket.AccMarketUSSTK) == false)
+                        case MarketType.NightStock:
+                            if (acc.AccRec.AccMarket.IsContain(AccMarket.是海外股票) == false)
                             {
                                 errMsg = "下單檢核-此帳號不具有國外證券權限";
                                 return false;

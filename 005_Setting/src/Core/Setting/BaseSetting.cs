@@ -73,6 +73,33 @@ namespace Core.Setting
         /// </summary>
         public Action<int, double> OnWashPriceRecieve;
 
+        /// <summary>
+        /// The orders being washed, by order id, with their wash parameters.
+        /// </summary>
+        public System.Collections.Concurrent.ConcurrentDictionary<int, Core.Strategy.WashParamViewModel> WashOrders { get; }
+            = new System.Collections.Concurrent.ConcurrentDictionary<int, Core.Strategy.WashParamViewModel>();
+
+        public void OnBeginWashOrder(int orderId, Core.Strategy.WashParamViewModel washParam)
+        {
+            WashOrders[orderId] = washParam;
+        }
+
+        public void OnCancelWashOrder(int orderId)
+        {
+            Core.Strategy.WashParamViewModel washParam;
+            WashOrders.TryRemove(orderId, out washParam);
+        }
+
+        /// <summary>
+        /// Called when the app service's sign-in or settings change, for the menu's web API icons.
+        /// </summary>
+        public Action OnUpdateWebApiMenuIcons;
+
+        public void CallUpdateWebApiMenuIcons()
+        {
+            OnUpdateWebApiMenuIcons?.Invoke();
+        }
+
         public string RegistryPath { get; private set; }
         public SettingType Type { get; private set; }
         public MCKind MultiChartsKind { get; private set; }
