@@ -359,7 +359,7 @@ namespace Core.PELRATOR
                 double dV = 0;
                 libKWMApi.EnLimitStop enLimStp = libKWMApi.EnLimitStop.BuyL;
                 // A stop or stop-limit order watches its trigger price, and a limit order watches
-                // its limit price. Any other type keeps Buy_limit with a level of 0.
+                // its limit price. Any other type keeps BuyL with a level of 0.
                 switch (masterOrder.OriginalPtype)
                 {
                     case OrderPType.Stop:

@@ -29,7 +29,7 @@ namespace Core.PELRATOR
             lock (_brokerReplyLocker)
             {
                 MasterOrder master;
-                // Only orders still in WashMachine state act here. A trigger arriving after
+                // Only orders still in Washing state act here. A trigger arriving after
                 // cancel, removal or an earlier trigger is ignored.
                 if (_masterOrders.TryGetValue(iOrderId, out master) && master.State == MasterOrderState.Washing)
                 {

@@ -486,7 +486,7 @@ namespace Core.PELRATOR
         }
 
         /// <summary>
-        /// States not listed, such as ModifySending or CanclePendding, are reported as Rejected.
+        /// States not listed, such as Modify_Cancelling or AutoSwitching, are reported as Rejected.
         /// </summary>
         private AppOrderStateEnum TranToAppMsgOrderState(MasterOrderState state)
         {
@@ -780,7 +780,7 @@ namespace Core.PELRATOR
                                                 }
                                             }
                                             // If any cancel fails, the parent is not moved to
-                                            // CanclePendding, so no resend follows. The switch is
+                                            // AutoSwitching, so no resend follows. The switch is
                                             // still marked done either way, so each parent is
                                             // tried only once.
                                             if (success)

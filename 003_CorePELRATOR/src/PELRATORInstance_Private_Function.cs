@@ -392,8 +392,8 @@ namespace Core.PELRATOR
                 MasterOrder masterOrder = GetRecoverMasterOrderByFile(path);
                 if (masterOrder != null)
                 {
-                    // After a restore, any state except Finish, RetrySend and SendFailure is set
-                    // to NeedConfirm, so an order that was in flight is not taken as still live.
+                    // After a restore, any state except DealAll, Sending and Rejected is set
+                    // to Null, so an order that was in flight is not taken as still live.
                     if (masterOrder.State != MasterOrderState.DealAll &&
                         masterOrder.State != MasterOrderState.Sending &&
                         masterOrder.State != MasterOrderState.Rejected)
