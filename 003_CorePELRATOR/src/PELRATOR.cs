@@ -662,7 +662,13 @@ namespace Core.PELRATOR
         #region 實作Dispose
 
         private Core.UI.OrderShowWindow _orderShowWindow;
-        private Core.UI.NotifySettingsWindow _notifySettingsWindow;
+        // Held as an object, so that PELRATOR loads where WPF can't (Mono).
+        private object _notifySettingsWindowObject;
+        private Core.UI.NotifySettingsWindow _notifySettingsWindow
+        {
+            get { return (Core.UI.NotifySettingsWindow)_notifySettingsWindowObject; }
+            set { _notifySettingsWindowObject = value; }
+        }
         private PopupNotification.NotificationForm StrategyPermissionHintNotification;
         private AppSettingForm settingForm = null;
         // To detect redundant calls

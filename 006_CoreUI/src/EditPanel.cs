@@ -167,10 +167,10 @@ namespace Core.UI
     {
         private const int CHECK_INITIALIZED_SECONDS = 10;
         private static Thread _uiThread;
-        private static Application _app;
+        private static UIDispatcher _dispatcher;
         private static bool settingDone = false;
 
-        public static System.Windows.Threading.Dispatcher Dispatcher
+        public static UIDispatcher Dispatcher
         {
             get
             {
@@ -187,7 +187,7 @@ namespace Core.UI
 
                 }
 
-                return _app.Dispatcher;
+                return _dispatcher;
             }
         }
 
@@ -207,28 +207,68 @@ namespace Core.UI
             // here until that Application shuts down.
             _uiThread = new Thread(() =>
             {
-                if (_app == null)
+                try
                 {
-                    _app = new Application();
-                    // settingDone flips only once the loop is running, so callers never get a
-                    // Dispatcher that isn't pumping yet.
-                    _app.Startup += (o, e) => { settingDone = true; };
-                    _app.Run();
+                    RunApplication();
                 }
-                else
+                catch (Exception)
                 {
-                    _app = Application.Current;
+                    // WPF can't be loaded here (Mono): there is no UI thread, and Dispatcher is null.
                     settingDone = true;
                 }
-
-                //防止 GC
-                GC.KeepAlive(_app);
             });
             // WPF objects require an STA thread, and this must be set before Start.
             _uiThread.SetApartmentState(ApartmentState.STA);
             // A background thread does not keep the process alive after the main UI exits.
             _uiThread.IsBackground = true;
             _uiThread.Start();
+        }
+
+        private static void RunApplication()
+        {
+            Application app;
+            if (_dispatcher == null)
+            {
+                app = new Application();
+                _dispatcher = new UIDispatcher(app.Dispatcher);
+                // settingDone flips only once the loop is running, so callers never get a
+                // Dispatcher that isn't pumping yet.
+                app.Startup += App_Startup;
+                app.Run();
+            }
+            else
+            {
+                app = Application.Current;
+                _dispatcher = new UIDispatcher(app.Dispatcher);
+                settingDone = true;
+            }
+
+            //防止 GC
+            GC.KeepAlive(app);
+        }
+
+        private static void App_Startup(object sender, StartupEventArgs e)
+        {
+            settingDone = true;
+        }
+    }
+
+    /// <summary>
+    /// The dispatcher of IndependentUIThread's UI thread. Its WPF calls sit in its own methods, so
+    /// code that only holds a null one runs where WPF can't be loaded (Mono).
+    /// </summary>
+    public class UIDispatcher
+    {
+        private readonly System.Windows.Threading.Dispatcher _dispatcher;
+
+        internal UIDispatcher(System.Windows.Threading.Dispatcher dispatcher)
+        {
+            _dispatcher = dispatcher;
+        }
+
+        public void Invoke(Action action)
+        {
+            _dispatcher.Invoke(action);
         }
     }
 }

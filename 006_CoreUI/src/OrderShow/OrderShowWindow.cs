@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -7,20 +8,36 @@ using System.Windows;
 namespace Core.UI
 {
     /// <summary>
-    /// 委託狀態視窗: the master orders, kept up to date by added, modified and deleted rows.
+    /// 委託狀態視窗: the master orders, kept up to date by added, modified and deleted rows. The WPF
+    /// window is held as an object, so the order engine that holds this loads where WPF can't (Mono).
     /// </summary>
-    public partial class OrderShowWindow : Window
+    public class OrderShowWindow
     {
+        private readonly object _view;
         private readonly Action _onReset;
         private readonly ObservableCollection<OrderShowViewItem> _items = new ObservableCollection<OrderShowViewItem>();
 
         /// <param name="onReset">asks the owner to send every order again as added rows</param>
         public OrderShowWindow(Action onReset)
         {
-            InitializeComponent();
+            _view = new OrderShowWindowView();
             _onReset = onReset;
-            OrderGrid.ItemsSource = _items;
+            View.OrderGrid.ItemsSource = _items;
+            View.ResetClick += ResetButton_Click;
             ShowCount();
+        }
+
+        private OrderShowWindowView View => (OrderShowWindowView)_view;
+
+        public event CancelEventHandler Closing
+        {
+            add { View.Closing += value; }
+            remove { View.Closing -= value; }
+        }
+
+        public void Show()
+        {
+            View.Show();
         }
 
         /// <summary>
@@ -64,7 +81,7 @@ namespace Core.UI
 
         private void ShowCount()
         {
-            CountText.Text = $"共 {_items.Count} 筆";
+            View.CountText.Text = $"共 {_items.Count} 筆";
         }
 
         /// <summary>

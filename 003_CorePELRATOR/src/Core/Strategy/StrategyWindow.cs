@@ -14,8 +14,10 @@ namespace Core.Strategy
     /// <summary>
     /// 上下架管理介面: the strategies and their shelves state, the master symbols' positions, the
     /// incomplete strategy orders, the action rules and the shelves log. Closing only hides it.
+    /// The WPF window is held as an object, so the order engine that holds this loads where WPF
+    /// can't (Mono).
     /// </summary>
-    public partial class StrategyWindow : Window
+    public class StrategyWindow
     {
         public delegate void MasterSymbolStrategyDataEventHandler(ref MasterSymbolStrategyViewItem item);
         public delegate void StrategyItemEventHandler(ref StrategyItem item);
@@ -35,17 +37,22 @@ namespace Core.Strategy
         private readonly object _masterSymbolViewsLock = new object();
         private readonly DispatcherTimer _refreshTimer;
         private string _regPath = "";
+        private readonly object _view;
+
+        private StrategyWindowView View => (StrategyWindowView)_view;
 
         public StrategyWindow(ThreadSafeDictionary<string, StrategyItem> strategyItems, ThreadSafeDictionary<string, RulePair> actionRules)
         {
-            InitializeComponent();
+            _view = new StrategyWindowView();
             _strategyItems = strategyItems;
             _actionRules = actionRules;
-            StrategyGrid.ItemsSource = _itemViews;
-            MasterSymbolGrid.ItemsSource = _masterSymbolViews;
-            IncompleteOrderGrid.ItemsSource = _incompleteOrders;
-            RuleGrid.ItemsSource = _ruleViews;
-            ShelvesLogList.ItemsSource = _shelvesLogs;
+            View.StrategyGrid.ItemsSource = _itemViews;
+            View.MasterSymbolGrid.ItemsSource = _masterSymbolViews;
+            View.IncompleteOrderGrid.ItemsSource = _incompleteOrders;
+            View.RuleGrid.ItemsSource = _ruleViews;
+            View.ShelvesLogList.ItemsSource = _shelvesLogs;
+            View.ClosePELRATORClick += ClosePELRATORCheckBox_Click;
+            View.SaveRulesClick += SaveRulesButton_Click;
 
             _refreshTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             _refreshTimer.Tick += (s, e) => UpdateStrategyItemViewModels();
@@ -55,7 +62,25 @@ namespace Core.Strategy
         /// <summary>
         /// 權限失效時是否中斷下單機連線
         /// </summary>
-        public bool ClosePELRATORWhenPermissionError => ClosePELRATORCheckBox.IsChecked == true;
+        public bool ClosePELRATORWhenPermissionError => View.ClosePELRATORCheckBox.IsChecked == true;
+
+        public Visibility Visibility
+        {
+            get { return View.Visibility; }
+            set { View.Visibility = value; }
+        }
+
+        public WindowState WindowState
+        {
+            get { return View.WindowState; }
+            set { View.WindowState = value; }
+        }
+
+        public bool Topmost
+        {
+            get { return View.Topmost; }
+            set { View.Topmost = value; }
+        }
 
         /// <summary>
         /// Master symbols shown, read by other threads (the app's StrategyMain).
@@ -84,7 +109,7 @@ namespace Core.Strategy
             _regPath = regPath ?? "";
             try
             {
-                ClosePELRATORCheckBox.IsChecked = RegistryHelper.GetValue(StrategyRegPath, "ClosePELRATORWhenPermissionError", "False") == "True";
+                View.ClosePELRATORCheckBox.IsChecked = RegistryHelper.GetValue(StrategyRegPath, "ClosePELRATORWhenPermissionError", "False") == "True";
 
                 LoadRules(RulePair.Load(RulesRegPath));
 
@@ -271,7 +296,7 @@ namespace Core.Strategy
 
         public void UpdateVersionString(string version)
         {
-            VersionText.Text = version;
+            View.VersionText.Text = version;
         }
 
         /// <summary>
@@ -279,13 +304,7 @@ namespace Core.Strategy
         /// </summary>
         public void CallWindowClose()
         {
-            Hide();
-        }
-
-        protected override void OnClosing(CancelEventArgs e)
-        {
-            e.Cancel = true;
-            Hide();
+            View.Hide();
         }
 
         private void ClosePELRATORCheckBox_Click(object sender, RoutedEventArgs e)
@@ -298,8 +317,8 @@ namespace Core.Strategy
         /// </summary>
         private void SaveRulesButton_Click(object sender, RoutedEventArgs e)
         {
-            RuleGrid.CommitEdit();
-            RuleGrid.CommitEdit();
+            View.RuleGrid.CommitEdit();
+            View.RuleGrid.CommitEdit();
             List<RulePair> rules = _ruleViews.Where(r => !string.IsNullOrWhiteSpace(r.Name)).ToList();
             try
             {
