@@ -57,10 +57,10 @@ namespace libKWMApi
                 }
             }
 
-            /// <summary>Times are HHMMSS; 0 and 0 mean all day, a start after the end spans midnight.</summary>
+            /// <summary>Times are HHMMSS; 0 and 0, or a negative bound (none set), mean all day, a start after the end spans midnight.</summary>
             public bool IsInTime(int tickTime)
             {
-                if (StartTime == 0 && EndTime == 0)
+                if ((StartTime == 0 && EndTime == 0) || StartTime < 0 || EndTime < 0)
                     return true;
                 if (StartTime <= EndTime)
                     return tickTime >= StartTime && tickTime <= EndTime;

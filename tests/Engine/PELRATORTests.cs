@@ -1,0 +1,154 @@
+using System.Linq;
+using AlriNex;
+using Core.BaseBroker;
+using Core.MCOrderInterface;
+using Tests.Broker;
+using Xunit;
+
+namespace Tests.Engine
+{
+    /// <summary>
+    /// The order engine's jobs through its public calls, with FentaVio over the SOR gateway stand-in.
+    /// </summary>
+    [Collection(TestCertificate.COLLECTION)]
+    public class PELRATORTests : IClassFixture<TestCertificate>
+    {
+        // The licence server refuses the broker's verification: the broker is not connected, and
+        // the host is told the error state with the refusal's message.
+        [Fact]
+        public void Start_VerificationRefused_BrokerStaysUnconnected()
+        {
+            using (var session = new EngineSession())
+            {
+                session.Engine.Start();
+
+                var refusal = EngineSession.Wait(session.States, s => s.Item1 == StateFlag.Error);
+                Assert.Contains("下單機驗證失敗", refusal.Item2);
+                Assert.False(session.Engine.IsConnected);
+                Assert.Empty(session.AccountLists);
+                Assert.DoesNotContain(session.States, s => s.Item1 == StateFlag.Connected);
+            }
+        }
+
+        // Behind a passed verification the broker connects and lists its account; Close
+        // disconnects it.
+        [Fact]
+        public void StartBehindVerification_ConnectsAndListsAccounts_CloseDisconnects()
+        {
+            using (var session = new EngineSession())
+            {
+                session.StartBehindVerification();
+
+                var accounts = EngineSession.Wait(session.AccountLists, a => true);
+                Assert.Equal("HN", accounts.Item1);
+                Assert.Equal(new[] { EngineSession.ACCOUNT }, accounts.Item2);
+                Assert.True(session.Engine.IsConnected);
+                Assert.Contains(EngineSession.ACCOUNT, session.Engine.GetAccountList());
+
+                session.Engine.Close();
+
+                EngineSession.Wait(session.States, s => s.Item1 == StateFlag.LogonDisconnected);
+                Assert.False(session.Engine.IsConnected);
+            }
+        }
+
+        // A market order placed by hand (kept ROD) goes to the broker and is acknowledged; the
+        // host's next tick reaches the mock exchange's quote and fills it at that price. The
+        // replies reach the host as the master order's states and its deal.
+        [Fact]
+        public void MarketOrder_IsAckedAndFilledAtTheQuotePrice()
+        {
+            using (var session = new EngineSession())
+            {
+                session.StartBehindVerification();
+                int id = session.Engine.GetMCOrderID();
+                Assert.True(session.Engine.PlaceOrder(id, EngineSession.ACCOUNT, "TAIFEX", "TXFJ7", "Default", OrderPType.Market, TimeInForce.ROD,
+                    BuySell.Buy, OrderEType.New, 0, 0, 2, false, true, 0, -2, ""));
+                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+
+                Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFJ7", 20270101, 100000, 17250));
+
+                var deal = EngineSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                Assert.Equal(17250, deal.Item2.ThisDealPrice);
+                Assert.Equal(MasterOrderState.DealAll, deal.Item1.State);
+                Assert.Equal(2, deal.Item1.DealedQty);
+            }
+        }
+
+        // A limit order rests at the exchange; CancelOrder cancels it and the host is told.
+        [Fact]
+        public void RestingLimitOrder_IsCancelled()
+        {
+            using (var session = new EngineSession())
+            {
+                session.StartBehindVerification();
+                int id = session.Place("TXFK7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
+                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+
+                session.Engine.CancelOrder(id);
+
+                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.Canceled);
+            }
+        }
+
+        // A modify cancels the resting order and sends it again with the new price and quantity.
+        [Fact]
+        public void Modify_ReplacesPriceAndQuantity()
+        {
+            using (var session = new EngineSession())
+            {
+                session.StartBehindVerification();
+                int id = session.Place("TXFL7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
+                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+
+                Assert.Equal(id, session.Engine.ModifyOrder(id, 101, 0, 3));
+
+                var resent = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                Assert.Equal(101, resent.Item4);
+                var order = session.Engine.GetNowAllMasterOrderDatasForDisplay().Single(o => o.OrderID == id);
+                Assert.Equal(3, order.OrigQty);
+                Assert.Equal(101, order.OrigOrderPrice);
+            }
+        }
+
+        // A limit order of a group that washes limit orders into allowance (concession) orders
+        // waits for a tick that crosses its price, then goes to the broker as a limit order at that
+        // tick's price and fills on the next tick.
+        [Fact]
+        public void WashOrder_IsSentWhenATickCrossesItsPrice()
+        {
+            using (var session = new EngineSession("MasterSymbol=TXFM7,SymbolMod=主圖代號,LimitOrder=2|Default#Y#MasterSymbol=主圖代號,SymbolMod=主圖代號|"))
+            {
+                session.StartBehindVerification();
+                int id = session.Place("TXFM7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
+                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.Washing);
+
+                Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100000, 101));
+                Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100001, 99));
+
+                var sent = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                Assert.Equal(99, sent.Item4);
+                Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100002, 99));
+                var deal = EngineSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                Assert.Equal(99, deal.Item2.ThisDealPrice);
+            }
+        }
+
+        // A stop-limit order in a group that does not allow them is refused with the rule's
+        // message and reaches no broker.
+        [Fact]
+        public void OrderBreakingTheGroupRule_IsRefusedWithItsMessage()
+        {
+            using (var session = new EngineSession("Default#Y#MasterSymbol=主圖代號,SymbolMod=主圖代號,StopLimitOrder=0|"))
+            {
+                session.StartBehindVerification();
+
+                int id = session.Place("TXFN7", OrderPType.StopLimit, BuySell.Buy, 100, 99, 1, placed: false);
+
+                var reply = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id);
+                Assert.Equal(MasterOrderState.Null, reply.Item1);
+                Assert.Contains("一般商品設定錯誤", reply.Item5);
+            }
+        }
+    }
+}
