@@ -34,6 +34,8 @@ namespace Tests.Engine
         public BlockingCollection<Tuple<string, string[], string>> AccountLists { get; } = new BlockingCollection<Tuple<string, string[], string>>();
         public BlockingCollection<Tuple<MasterOrderState, int, string, double, string>> OrderReplies { get; } = new BlockingCollection<Tuple<MasterOrderState, int, string, double, string>>();
         public BlockingCollection<Tuple<MasterOrder, DealReplyData>> Deals { get; } = new BlockingCollection<Tuple<MasterOrder, DealReplyData>>();
+        public BlockingCollection<Tuple<RpInventory[], BrokerWrapper>> Inventories { get; } = new BlockingCollection<Tuple<RpInventory[], BrokerWrapper>>();
+        public BlockingCollection<Tuple<Order[], BrokerWrapper>> OrderLists { get; } = new BlockingCollection<Tuple<Order[], BrokerWrapper>>();
 
         /// <param name="orderGroup">The Default order group's text (symbol settings, then the default setting).</param>
         public EngineSession(string orderGroup = "Default#Y#MasterSymbol=主圖代號,SymbolMod=主圖代號|")
@@ -62,6 +64,8 @@ namespace Tests.Engine
             Engine.OnAccountList += (broker, accs, msg) => AccountLists.Add(Tuple.Create(broker, accs, msg));
             Engine.OnOrderReply += (state, id, no, price, trigger, msg) => OrderReplies.Add(Tuple.Create(state, id, no, price, msg));
             Engine.OnDealReply += (master, no, deal, msg) => Deals.Add(Tuple.Create(master, deal));
+            Engine.OnQueryInventoryReply += (inventories, broker) => Inventories.Add(Tuple.Create(inventories, broker));
+            Engine.OnQueryOrderReply += (orders, broker) => OrderLists.Add(Tuple.Create(orders, broker));
         }
 
         /// <summary>
@@ -89,10 +93,11 @@ namespace Tests.Engine
         /// <summary>
         /// Places an order as the host does, with a new order id.
         /// </summary>
-        public int Place(string symbol, OrderPType ptype, BuySell action, double price, double trigger, int quantity, bool placed = true)
+        /// <param name="isAutoOrder">false: placed by hand (the host's trader -2), a market order stays ROD.</param>
+        public int Place(string symbol, OrderPType ptype, BuySell action, double price, double trigger, int quantity, bool placed = true, bool isAutoOrder = true)
         {
             int id = Engine.GetMCOrderID();
-            bool result = Engine.PlaceOrder(id, ACCOUNT, "TAIFEX", symbol, "Default", ptype, TimeInForce.ROD, action, OrderEType.New, price, trigger, quantity, true, true, 0, 1, "");
+            bool result = Engine.PlaceOrder(id, ACCOUNT, "TAIFEX", symbol, "Default", ptype, TimeInForce.ROD, action, OrderEType.New, price, trigger, quantity, isAutoOrder, true, 0, isAutoOrder ? 1 : -2, "");
             if (result != placed)
                 throw new Exception("PlaceOrder returned " + result);
             return id;

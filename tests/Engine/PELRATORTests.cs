@@ -61,9 +61,7 @@ namespace Tests.Engine
             using (var session = new EngineSession())
             {
                 session.StartBehindVerification();
-                int id = session.Engine.GetMCOrderID();
-                Assert.True(session.Engine.PlaceOrder(id, EngineSession.ACCOUNT, "TAIFEX", "TXFJ7", "Default", OrderPType.Market, TimeInForce.ROD,
-                    BuySell.Buy, OrderEType.New, 0, 0, 2, false, true, 0, -2, ""));
+                int id = session.Place("TXFJ7", OrderPType.Market, BuySell.Buy, 0, 0, 2, isAutoOrder: false);
                 EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
 
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFJ7", 20270101, 100000, 17250));
@@ -131,6 +129,33 @@ namespace Tests.Engine
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100002, 99));
                 var deal = EngineSession.Wait(session.Deals, d => d.Item1.OrderID == id);
                 Assert.Equal(99, deal.Item2.ThisDealPrice);
+            }
+        }
+
+        // The broker's inventory holds a filled position, and its order list the filled order.
+        [Fact]
+        public void Queries_InventoryAndOrdersOfTheBroker()
+        {
+            using (var session = new EngineSession())
+            {
+                session.StartBehindVerification();
+                int id = session.Place("TXFQ7", OrderPType.Market, BuySell.Sell, 0, 0, 3, isAutoOrder: false);
+                string orderNo = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK).Item3;
+                session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFQ7", 20270101, 100000, 16800);
+                EngineSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+
+                session.Engine.QueryInventory();
+
+                var inventory = EngineSession.Wait(session.Inventories, i => i.Item1.Any(p => p.Symbol.M_Code == "TXFQ7"));
+                var position = inventory.Item1.Single(p => p.Symbol.M_Code == "TXFQ7");
+                Assert.Equal(BuySell.Sell, position.BuySell);
+                Assert.Equal(3, position.Quantity);
+
+                session.Engine.QueryOrder(inventory.Item2, position.Account);
+
+                var order = EngineSession.Wait(session.OrderLists, l => l.Item1.Any(o => o.OrderNo == orderNo)).Item1.Single(o => o.OrderNo == orderNo);
+                Assert.Equal(OrderState.Filled, order.State);
+                Assert.Equal(16800, order.FilledAvgPrice);
             }
         }
 

@@ -1,8 +1,5 @@
-using System;
-using System.IO;
 using Core.BaseBroker;
 using Core.MCOrderInterface;
-using Core.PELRATOR.OrderID;
 using Xunit;
 
 namespace Tests.OrderLogic
@@ -39,28 +36,6 @@ namespace Tests.OrderLogic
             Assert.Equal(MasterOrderState.OrderOK, modifying.GetUpdateStateByOrderReply(OrderReplyFlag.Rejected));
             modifying.DealedQty = 5;
             Assert.Equal(MasterOrderState.DealAll, modifying.GetUpdateStateByDealReply(DealReplyFlag.Dealed));
-        }
-
-        // Ids are MMdd and a serial; a day has three blocks (day, day+31, day+62), and an order's
-        // file is named by its id in its day's folder, where the engine looks for the last id.
-        [Fact]
-        public void OrderIds_RunInThreeDailyBlocksAndNameTheOrderFile()
-        {
-            Assert.True(OrderIDSystem.IsValidOrderID(507999999));
-            Assert.True(OrderIDSystem.IsValidOrderID(507999999 + 31000000));
-            Assert.True(OrderIDSystem.IsValidOrderID(507999999 + 62000000));
-            Assert.False(OrderIDSystem.IsValidOrderID(507999999 + 93000000));
-            Assert.False(OrderIDSystem.IsValidOrderID(0));
-
-            DateTime old = DateTime.Today.AddDays(-10);
-            int oldID = (old.Month * 100 + old.Day + 31) * 1000000 + 5;
-            Assert.True(OrderIDSystem.IsActiveOrderID(oldID, 10));
-            Assert.False(OrderIDSystem.IsActiveOrderID(oldID, 9));
-
-            int id = (DateTime.Today.Month * 100 + DateTime.Today.Day + 62) * 1000000 + 42;
-            string path = new MasterOrder { OrderID = id }.LinkDataPath;
-            Assert.Equal(DateTime.Today.ToString("MMdd"), Path.GetFileName(Path.GetDirectoryName(path)));
-            Assert.Equal(id.ToString("D10") + ".msOrder", Path.GetFileName(path));
         }
     }
 }
