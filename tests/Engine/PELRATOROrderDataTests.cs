@@ -50,14 +50,19 @@ namespace Tests.Engine
             }
         }
 
+        /// <summary>
+        /// Read sharing the file with the engine's writer, so that its write never fails on it.
+        /// </summary>
         private static MasterOrderState? SavedState(string file)
         {
             try
             {
-                return JsonHelper.Deserialize<MasterOrder_DataObject>(File.ReadAllText(file))?.State;
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                    return JsonHelper.Deserialize<MasterOrder_DataObject>(reader.ReadToEnd())?.State;
             }
-            catch (IOException)
+            catch (Exception)
             {
+                // not there yet, or half written
                 return null;
             }
         }
