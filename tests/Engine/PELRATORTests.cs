@@ -110,16 +110,19 @@ namespace Tests.Engine
         }
 
         // A limit order of a group that washes limit orders into allowance (concession) orders
-        // waits for a tick that crosses its price, then goes to the broker as a limit order at that
+        // asks the host for the symbol's ticks and waits for one that crosses its price, then goes to the broker as a limit order at that
         // tick's price and fills on the next tick.
         [Fact]
         public void WashOrder_IsSentWhenATickCrossesItsPrice()
         {
             using (var session = new EngineSession("MasterSymbol=TXFM7,SymbolMod=主圖代號,LimitOrder=2|Default#Y#MasterSymbol=主圖代號,SymbolMod=主圖代號|"))
             {
+                var quoteRequests = new System.Collections.Concurrent.ConcurrentQueue<string>();
+                session.Engine.OnWashSubscribeQuotation += (exch, symbol) => quoteRequests.Enqueue(exch + "/" + symbol);
                 session.StartBehindVerification();
                 int id = session.Place("TXFM7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
                 EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.Washing);
+                Assert.Contains("TAIFEX/TXFM7", quoteRequests);
 
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100000, 101));
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100001, 99));
