@@ -1138,18 +1138,18 @@ namespace Core.BaseImplMCTP
                 MTPA_OrdrsStatus Mstatus;
                 switch (flag)
                 {
-                    case MasterOrderState.None:
-                    case MasterOrderState.OS_WAIT_REPLY_PRE_ORDER:
+                    case MasterOrderState.Null:
+                    case MasterOrderState.MCSaved:
                         return;
 
-                    case MasterOrderState.OS_WAIT_REPLY: //下單要求
-                    case MasterOrderState.OS_REPLY_SYMBOLORDER: //商品狀態回報
+                    case MasterOrderState.Sending: //下單要求
+                    case MasterOrderState.SendOK: //商品狀態回報
                         Mstatus = MTPA_OrdrsStatus.eMTPA_OS_Sent;
                         break;
 
-                    case MasterOrderState.OS_SUBMITTED: //正常
-                    case MasterOrderState.OS_DEALT: //失敗時
-                    case MasterOrderState.OS_CANCELED: //刪單
+                    case MasterOrderState.OrderOK: //正常
+                    case MasterOrderState.PreOrder: //下單機委託成功
+                    case MasterOrderState.Cancelling: //刪單
                         {
                             temporder.OrderPrice = orderPrice;
                             temporder.TriggerPrice = triggerPrice;
@@ -1157,7 +1157,7 @@ namespace Core.BaseImplMCTP
                         }
                         break;
 
-                    case MasterOrderState.OS_FINISHED: //成功，刪除紀錄
+                    case MasterOrderState.DealAll: //成功，刪除紀錄
                         {
                             Mstatus = MTPA_OrdrsStatus.eMTPA_OS_Filled;
                             FinishTempOrderToPosition(temporder);
@@ -1168,7 +1168,7 @@ namespace Core.BaseImplMCTP
                         }
                         break;
 
-                    case MasterOrderState.OS_CANCEL_SUCCESS: //已撤
+                    case MasterOrderState.Canceled: //已撤
                         {
                             Mstatus = MTPA_OrdrsStatus.eMTPA_OS_Cancelled;
                             lock (OrderListLocker)
@@ -1178,7 +1178,7 @@ namespace Core.BaseImplMCTP
                         }
                         break;
 
-                    case MasterOrderState.OS_CANCEL_FAIL: //失敗，刪除紀錄
+                    case MasterOrderState.Rejected: //失敗，刪除紀錄
                         {
                             Mstatus = MTPA_OrdrsStatus.eMTPA_OS_Rejected;
                             lock (OrderListLocker)
@@ -1188,21 +1188,21 @@ namespace Core.BaseImplMCTP
                         }
                         break;
 
-                    case MasterOrderState.OS_PARTIALLY_FILLED: //部分成交
+                    case MasterOrderState.PartDeal: //部分成交
                         {
                             Mstatus = MTPA_OrdrsStatus.eMTPA_OS_PartiallyFilled;
                         }
                         break;
 
-                    case MasterOrderState.OS_MODIFY_PREMODIFIED: //尚未完成的改價
-                    case MasterOrderState.OS_MODIFY_SUBMITTED: //已完成改價 or 改價失敗
+                    case MasterOrderState.Modify_Cancelling: //尚未完成的改價
+                    case MasterOrderState.Modify_Ordering: //已完成改價 or 改價失敗
                         {
                             Mstatus = MTPA_OrdrsStatus.eMTPA_OS_PreModified;
                         }
                         break;
 
-                    case MasterOrderState.OS_NOTCLOSED: //沒平完
-                    case MasterOrderState.OS_WAIT_REPLY_REPLACE: //改價要求
+                    case MasterOrderState.AutoSwitching: //沒平完
+                    case MasterOrderState.Washing: //洗價中
                     default:
                         return;
                 }
@@ -1239,7 +1239,7 @@ namespace Core.BaseImplMCTP
                 MTPA_OrdrsStatus Mstatus = MTPA_OrdrsStatus.eMTPA_OS_PartiallyFilled;
                 switch (masterOrder.State)
                 {
-                    case MasterOrderState.OS_PARTIALLY_FILLED: //部分成交
+                    case MasterOrderState.PartDeal: //部分成交
 
                         Mstatus = MTPA_OrdrsStatus.eMTPA_OS_PartiallyFilled;
                         temporder.DealQty = action == MTPA_OrdrActn.eMTPA_OA_Buy ? masterOrder.OrigFilledQty : -masterOrder.OrigFilledQty;
@@ -1249,7 +1249,7 @@ namespace Core.BaseImplMCTP
                         Adviser3_.OnOrderState(MCSymbolName, Account, WorkOrderTag, temporder.Order, Mstatus, temporder.DealQty_Track, temporder.AvgPrice, temporder.LastDealPrice_Track, orderNo, message);
                         break;
 
-                    case MasterOrderState.OS_FINISHED: //成功
+                    case MasterOrderState.DealAll: //成功
                         Mstatus = MTPA_OrdrsStatus.eMTPA_OS_Filled;
                         // 成交均價
                         if (masterOrder.IsPreOrder)
@@ -1301,19 +1301,19 @@ namespace Core.BaseImplMCTP
 
                         break;
 
-                    case MasterOrderState.None:
-                    case MasterOrderState.OS_WAIT_REPLY_PRE_ORDER:
-                    case MasterOrderState.OS_WAIT_REPLY: //下單要求
-                    case MasterOrderState.OS_REPLY_SYMBOLORDER: //商品狀態回報
-                    case MasterOrderState.OS_SUBMITTED: //正常
-                    case MasterOrderState.OS_DEALT: //失敗時
-                    case MasterOrderState.OS_CANCELED: //刪單
-                    case MasterOrderState.OS_CANCEL_SUCCESS: //已撤
-                    case MasterOrderState.OS_CANCEL_FAIL: //失敗，刪除紀錄
-                    case MasterOrderState.OS_MODIFY_PREMODIFIED: //尚未完成的改價
-                    case MasterOrderState.OS_MODIFY_SUBMITTED: //已完成改價 or 改價失敗
-                    case MasterOrderState.OS_NOTCLOSED: //沒平完
-                    case MasterOrderState.OS_WAIT_REPLY_REPLACE: //改價要求
+                    case MasterOrderState.Null:
+                    case MasterOrderState.MCSaved:
+                    case MasterOrderState.Sending: //下單要求
+                    case MasterOrderState.SendOK: //商品狀態回報
+                    case MasterOrderState.OrderOK: //正常
+                    case MasterOrderState.PreOrder: //下單機委託成功
+                    case MasterOrderState.Cancelling: //刪單
+                    case MasterOrderState.Canceled: //已撤
+                    case MasterOrderState.Rejected: //失敗，刪除紀錄
+                    case MasterOrderState.Modify_Cancelling: //尚未完成的改價
+                    case MasterOrderState.Modify_Ordering: //已完成改價 or 改價失敗
+                    case MasterOrderState.AutoSwitching: //沒平完
+                    case MasterOrderState.Washing: //洗價中
                     default:
                         break;
                 }
@@ -1326,7 +1326,7 @@ namespace Core.BaseImplMCTP
             MCIsConnected_ = false;
             switch (flag)
             {
-                case StateFlag.Ready:
+                case StateFlag.Connected:
                     WriteLogMsg(MessageLevel.Information, "連線狀態(MCTP): 連線成功, Msg=" + message);
                     Adviser3_.OnConnectionState(MTPA_ConnectionState.eMTPA_CS_Connected, message);
                     pelratorApi.SendAppNotify_MCConnect();
@@ -1335,9 +1335,9 @@ namespace Core.BaseImplMCTP
                     break;
 
                 case StateFlag.Error:
-                case StateFlag.Waiting:
-                case StateFlag.NoLine:
-                case StateFlag.Closed:
+                case StateFlag.TimeoutDisconnected:
+                case StateFlag.Disconnected:
+                case StateFlag.LogonDisconnected:
                     lock (OrderListLocker)
                     {
                         tempOrderList.Clear();
@@ -1348,7 +1348,7 @@ namespace Core.BaseImplMCTP
                     pelratorApi.SendAppNotify_MCDisconnect();
                     break;
 
-                case StateFlag.Init:
+                case StateFlag.NotConnected:
                     WriteLogMsg(MessageLevel.Information, "連線狀態(MCTP): 連線中, Msg=" + message);
                     Adviser3_.OnConnectionState(MTPA_ConnectionState.eMTPA_CS_Connecting, message);
                     break;
