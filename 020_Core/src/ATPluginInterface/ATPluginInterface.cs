@@ -9,7 +9,7 @@ namespace ATPluginInterface
     /// COM interop declaration keyed by this GUID; the GUID, DispIds and member order must match
     /// the host's type library, or calls bind to the wrong member.
     /// </summary>
-    [Guid("90C2928F-F68B-416B-B595-84E9682922DF"), TypeIdentifier]
+    [Guid("90C2928F-F68B-416B-B595-84E9682922DF")]
     [ComImport]
     public interface MTPA_ITraderPropertiesInfo
     {
@@ -21,7 +21,7 @@ namespace ATPluginInterface
         object this[[In] int TraderId, [In, MarshalAs(UnmanagedType.Struct)] object _additional_params, [In] MTPA_TraderProperties _property] { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.Struct)] get; }
     }
 
-    [Guid("100B922C-8BD2-4176-801E-F12F38FA01EC"), TypeIdentifier]
+    [Guid("100B922C-8BD2-4176-801E-F12F38FA01EC")]
     [ComImport]
     public interface MTPA_ITradingPlugin
     {
@@ -57,7 +57,7 @@ namespace ATPluginInterface
         void CancelOrder([In] int TraderId, [In] int OrderID);
     }
 
-    [Guid("74E204AE-51B6-428A-B19A-3359B10689E8"), TypeIdentifier]
+    [Guid("74E204AE-51B6-428A-B19A-3359B10689E8")]
     [ComImport]
     public interface MTPA_ITradingPluginInfo
     {
@@ -71,7 +71,7 @@ namespace ATPluginInterface
         string PropertyWindowCLSID { [DispId(2), MethodImpl(MethodImplOptions.InternalCall)] [return: MarshalAs(UnmanagedType.BStr)] get; }
     }
 
-    [Guid("306ED88B-AE78-4F17-8FCC-31D03AD2785A"), TypeIdentifier]
+    [Guid("306ED88B-AE78-4F17-8FCC-31D03AD2785A")]
     [ComImport]
     public interface MTPA_ITradingPluginInfo2
     {
@@ -85,7 +85,7 @@ namespace ATPluginInterface
         string[] AccountNames { [DispId(2), MethodImpl(MethodImplOptions.InternalCall)] get; }
     }
 
-    [Guid("22777D93-A810-4F1E-B005-2357A495AC0D"), TypeIdentifier]
+    [Guid("22777D93-A810-4F1E-B005-2357A495AC0D")]
     [ComImport]
     public interface MTPA_ITradingPluginOrdersModify
     {
@@ -95,7 +95,7 @@ namespace ATPluginInterface
         void ModifyOrder([In] int TraderId, [In] int OrderID, [In, MarshalAs(UnmanagedType.BStr)] string BrokerSymbolName, [In, MarshalAs(UnmanagedType.BStr)] string Account, [In, MarshalAs(UnmanagedType.Struct)] object AdditionalParams, [In] MTPA_SOrder Order, [In] MTPA_ModifiableOrderFields fFields);
     }
 
-    [Guid("076548CB-73CF-4ADF-BB82-C30E7563A014"), TypeIdentifier]
+    [Guid("076548CB-73CF-4ADF-BB82-C30E7563A014")]
     [ComImport]
     public interface MTPA_ITradingPluginPropertiesWindow
     {
@@ -109,7 +109,7 @@ namespace ATPluginInterface
         bool SetDefaultProperties([In, MarshalAs(UnmanagedType.Interface)] MTPA_HOST_ITradingPlugin Host, [In] MTPA_MCSymbolInfo MCSymbolInfo);
     }
 
-    [Guid("AC9C1939-CBEC-4827-A64C-ADC4497C2D2C"), TypeIdentifier]
+    [Guid("AC9C1939-CBEC-4827-A64C-ADC4497C2D2C")]
     [ComImport]
     public interface MTPA_ITradingPluginPropertiesWindow2
     {
@@ -119,7 +119,7 @@ namespace ATPluginInterface
         bool SetDefaultProperties([In, MarshalAs(UnmanagedType.Interface)] MTPA_HOST_ITradingPlugin Host, [In] MTPA_MCSymbolInfo2 _SymbolInfo);
     }
 
-    [Guid("8C6AF7B6-51AD-4838-A16D-C23EEEC9515F"), TypeIdentifier]
+    [Guid("8C6AF7B6-51AD-4838-A16D-C23EEEC9515F")]
     [ComImport]
     public interface MTPA_ITradingPluginSymbology
     {
@@ -137,7 +137,7 @@ namespace ATPluginInterface
         void UnsubscribeFromRT([In, MarshalAs(UnmanagedType.BStr)] string BrokerSymbolName);
     }
 
-    [Guid("79A10AF4-F358-4EDC-B36B-3424788D0885"), TypeIdentifier]
+    [Guid("79A10AF4-F358-4EDC-B36B-3424788D0885")]
     [ComImport]
     public interface MTPA_ITradingPluginSymbology2
     {
@@ -145,7 +145,7 @@ namespace ATPluginInterface
         MTPA_MCSymbolCategories this[[In, MarshalAs(UnmanagedType.BStr)] string BrokerSymbolName] { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] get; }
     }
 
-    [Guid("6719EDFB-3E83-4E1C-A15D-AAF2963E2C58"), TypeIdentifier]
+    [Guid("6719EDFB-3E83-4E1C-A15D-AAF2963E2C58")]
     [ComImport]
     public interface MTPA_ITradingPluginSymbology3
     {
@@ -161,7 +161,6 @@ namespace ATPluginInterface
     /// <summary>
     /// Enum values are fixed by the host type library; the numbers are not a continuous range.
     /// </summary>
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_MCSymbolCategories")]
     public enum MTPA_MCSymbolCategories
     {
         eMTPA_MCSC_FUTURE = 0,
@@ -187,7 +186,6 @@ namespace ATPluginInterface
         eMTPA_MCSC_CRYPTO = 20
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_MCSymbolCurrency")]
     public enum MTPA_MCSymbolCurrency
     {
         eMTPA_MCSC_NONE = 0,
@@ -211,7 +209,7 @@ namespace ATPluginInterface
     /// Sequential layout with Pack=8 must match the native struct, so fields cannot be reordered,
     /// added or removed.
     /// </summary>
-    [Guid("9B317B02-5D4E-4EE0-9258-D8144B84C498"), StructLayout(LayoutKind.Sequential, Pack=8), TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_MCSymbolInfo")]
+    [Guid("9B317B02-5D4E-4EE0-9258-D8144B84C498"), StructLayout(LayoutKind.Sequential, Pack=8)]
     public struct MTPA_MCSymbolInfo
     {
         [MarshalAs(UnmanagedType.BStr)]
@@ -231,7 +229,7 @@ namespace ATPluginInterface
         public DateTime SymbolExpiry;
     }
 
-    [Guid("CF1DA0DB-0B92-4950-843C-07666F2A9689"), StructLayout(LayoutKind.Sequential, Pack=8), TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_MCSymbolInfo2")]
+    [Guid("CF1DA0DB-0B92-4950-843C-07666F2A9689"), StructLayout(LayoutKind.Sequential, Pack=8)]
     public struct MTPA_MCSymbolInfo2
     {
         [MarshalAs(UnmanagedType.BStr)]
@@ -256,7 +254,6 @@ namespace ATPluginInterface
         public ATPluginInterface.MTPA_SymbolFields UnsupportedFields;
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_ModifiableOrderFields")]
     public enum MTPA_ModifiableOrderFields
     {
         eMTPA_MOF_Price = 1,
@@ -265,7 +262,6 @@ namespace ATPluginInterface
         eMTPA_MOF_TimeInForce = 8
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrActn")]
     public enum MTPA_OrdrActn
     {
         eMTPA_OA_Buy = 1,
@@ -280,7 +276,6 @@ namespace ATPluginInterface
         eMTPA_OA_SellShort = 0x10
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrCtgry")]
     public enum MTPA_OrdrCtgry
     {
         eMTPA_OC_Unsupported = 0,
@@ -292,7 +287,6 @@ namespace ATPluginInterface
         eMTPA_OC_BracketOrder = 6
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrTimeInForce")]
     public enum MTPA_OrdrTimeInForce
     {
         /// <summary>
@@ -308,7 +302,6 @@ namespace ATPluginInterface
         eMTPA_TIF_AON = 6
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrType")]
     public enum MTPA_OrdrType
     {
         eMTPA_OT_Entry = 1,
@@ -316,14 +309,12 @@ namespace ATPluginInterface
         eMTPA_OT_StopLimitLevels = 3
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrsProcessingBasis")]
     public enum MTPA_OrdrsProcessingBasis
     {
         eMTPA_OPB_PerPositionBasis = 0,
         eMTPA_OPB_PerTradeBasis = 1
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_OrdrsStatus")]
     public enum MTPA_OrdrsStatus
     {
         /// <summary>
@@ -342,7 +333,6 @@ namespace ATPluginInterface
         eMTPA_OS_Ignored = 9
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_PositionAttribites")]
     public enum MTPA_PositionAttribites
     {
         eMTPA_PA_MarketPositionValue = 1,
@@ -351,7 +341,6 @@ namespace ATPluginInterface
         eMTPA_PA_RealizedPL = 4
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_RTPriceType")]
     public enum MTPA_RTPriceType
     {
         eMTPA_RTPT_Ask = 0,
@@ -359,7 +348,7 @@ namespace ATPluginInterface
         eMTPA_RTPT_Trade = 2
     }
 
-    [Guid("16AA814C-36FD-401F-90B5-0A1B639CEDB8"), StructLayout(LayoutKind.Sequential, Pack=8), TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_SOrder")]
+    [Guid("16AA814C-36FD-401F-90B5-0A1B639CEDB8"), StructLayout(LayoutKind.Sequential, Pack=8)]
     public struct MTPA_SOrder
     {
         public ATPluginInterface.MTPA_OrdrActn Action;
@@ -374,7 +363,7 @@ namespace ATPluginInterface
         public long tag;
     }
 
-    [Guid("B260A6C3-8837-4B24-95F8-29E37D0B8AC6"), StructLayout(LayoutKind.Sequential, Pack=8), TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_SOrder3")]
+    [Guid("B260A6C3-8837-4B24-95F8-29E37D0B8AC6"), StructLayout(LayoutKind.Sequential, Pack=8)]
     public struct MTPA_SOrder3
     {
         public ATPluginInterface.MTPA_OrdrActn Action;
@@ -393,7 +382,6 @@ namespace ATPluginInterface
         public DateTime TIFGTDDate;
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_SymbolFields")]
     public enum MTPA_SymbolFields
     {
         /// <summary>
@@ -412,13 +400,11 @@ namespace ATPluginInterface
         eMTPA_SF_Currency = 0x200
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_TraderProperties")]
     public enum MTPA_TraderProperties
     {
         eMTPA_TP_Account = 0
     }
 
-    [TypeIdentifier("53048946-a978-47a2-92ea-e864d5829986", "ATPluginInterface.MTPA_UpdatableItems")]
     public enum MTPA_UpdatableItems
     {
         /// <summary>

@@ -23,13 +23,13 @@ namespace Core.BaseBroker
     }
 
     /// <summary>
-    /// 下單機權限驗證狀態
+    /// 下單機權限驗證狀態; an ID never verified reads as Disconnect (the default), not Verifying
     /// </summary>
     public enum VerifyStateFlag
     {
+        [Description("斷線")] Disconnect,
         [Description("驗證中")] Verifying,
         [Description("已驗證")] Verifyed,
-        [Description("斷線")] Disconnect,
         [Description("無權限")] NoPermission,
         [Description("被踢出")] TickOut,
         [Description("服務異常")] ServiceError,
