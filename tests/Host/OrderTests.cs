@@ -6,8 +6,9 @@ using Xunit;
 namespace Tests.Host
 {
     /// <summary>
-    /// The host's order calls through the TallaLio brand's ImplMCTP, behind the verification, with
-    /// FentaVio over the SOR gateway stand-in; prices are ticks the host serves on the quote pipe.
+    /// The host's order and quote calls through the TallaLio brand's ImplMCTP, behind the
+    /// verification, with FentaVio over the SOR gateway stand-in; prices are ticks the host serves
+    /// on the quote pipe.
     /// </summary>
     [Collection(TestCertificate.COLLECTION)]
     public class OrderTests : IClassFixture<TestCertificate>
@@ -27,6 +28,20 @@ namespace Tests.Host
             ((MTPA_ITradingPlugin)session.Plugin).CreateTrader(HostSession.SYMBOL, TRADER);
             session.Tick("TAIFEX", "MXFB7", 17250);
             return session;
+        }
+
+        // A subscribed symbol's served ticks reach the host as its real-time ask, trade and bid.
+        [Fact]
+        public void SubscribeToRT_ServedTicksReachTheHost()
+        {
+            using (HostSession session = Connected())
+            {
+                ((MTPA_ITradingPluginSymbology)session.Plugin).SubscribeToRT(HostSession.SYMBOL);
+                session.Tick("TAIFEX", "MXFB7", 17260);
+
+                var tick = HostSession.Wait(session.Host.Ticks, t => t.Item2 == MTPA_RTPriceType.eMTPA_RTPT_Trade);
+                Assert.Equal((HostSession.SYMBOL, 17260.0), (tick.Item1, tick.Item3));
+            }
         }
 
         // A market order is filled at the served price: the host is told the fill and the new
