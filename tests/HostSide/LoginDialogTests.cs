@@ -21,6 +21,27 @@ namespace Tests.HostSide
         [Fact]
         public void TallaLioLogin_SignInServerDown_ReportsFailureAndReturnsFalse()
         {
+            Assert.Equal("登入失敗: ", Login(new DallaTix.FenviviaLogin().ShowLoginDialog));
+        }
+
+        // YF: the sign-in server (an .example host) cannot be reached, so the login is refused with
+        // the connection's error.
+        [Fact]
+        public void YFLogin_SignInServerDown_ReportsFailureAndReturnsFalse()
+        {
+            string message = Login(new RALVERIX.FenviviaLogin().ShowLoginDialog);
+
+            Assert.StartsWith("登入失敗: ", message);
+            Assert.NotEqual("登入失敗: ", message);
+        }
+
+        private delegate bool ShowLoginDialog(out string mcUser, out string mcLicence);
+
+        /// <summary>
+        /// Runs the launcher's login, filling and sending the form from a timer; the message shown.
+        /// </summary>
+        private static string Login(ShowLoginDialog launcher)
+        {
             string message = null;
             bool sent = false;
             var timer = new Timer { Interval = 200 };
@@ -53,11 +74,11 @@ namespace Tests.HostSide
             timer.Start();
             try
             {
-                bool ok = new DallaTix.FenviviaLogin().ShowLoginDialog(out string mcUser, out string mcLicence);
+                bool ok = launcher(out string mcUser, out string mcLicence);
 
                 Assert.False(ok);
                 Assert.Equal(("", ""), (mcUser, mcLicence));
-                Assert.Equal("登入失敗: ", message);
+                return message;
             }
             finally
             {
