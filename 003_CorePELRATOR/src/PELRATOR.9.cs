@@ -102,6 +102,12 @@ namespace Core.PELRATOR
                                 StrategyLog_ForAPP log;
                                 this._strategyLogs.TryDequeue(out log);
                             }
+                            this._strategyLogs.Enqueue(new StrategyLog_ForAPP()
+                            {
+                                msg = item.Msg,
+                                s_symb = item.StrategySymbol,
+                                time = item.LogTime.ToString("yyyyMMddHHmmss")
+                            });
                         }
                         lock (_strategyLogInfosForAPPLocker)
                         {
