@@ -15,10 +15,18 @@ namespace Tests.Host
     {
         private const int TRADER = 7;
 
+        // The order group and account as the property window hands them over.
+        private static readonly TraderAdditionalParams Chosen = new TraderAdditionalParams();
+
+        static OrderTests()
+        {
+            Chosen.ParseAccountInformation("[期]Default", HostSession.ACCOUNT);
+        }
+
         private static int Place(HostSession session, MTPA_OrdrCtgry category, int quantity, double limit = 0)
         {
             var order = new MTPA_SOrder3 { Action = MTPA_OrdrActn.eMTPA_OA_Buy, Type = MTPA_OrdrType.eMTPA_OT_Entry, Category = category, Quantity = quantity, LimitPrice = limit };
-            return ((MTPA_ITradingPlugin3)session.Plugin).PlaceOrder(TRADER, HostSession.SYMBOL, HostSession.ACCOUNT, new TraderAdditionalParams { StrategyName = "Default" }, order);
+            return ((MTPA_ITradingPlugin3)session.Plugin).PlaceOrder(TRADER, HostSession.SYMBOL, Chosen.AcInfo, Chosen, order);
         }
 
         private static HostSession Connected()
@@ -57,7 +65,7 @@ namespace Tests.Host
                 var filled = HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Filled);
                 Assert.Equal((2, 17250.0), (filled.Item3, filled.Item4));
                 var position = HostSession.Wait(session.Host.Positions, p => p.Item3 != 0);
-                Assert.Equal((HostSession.SYMBOL, HostSession.ACCOUNT, 2, 17250.0), (position.Item1, position.Item2, position.Item3, position.Item4));
+                Assert.Equal((HostSession.SYMBOL, Chosen.AcInfo, 2, 17250.0), (position.Item1, position.Item2, position.Item3, position.Item4));
             }
         }
 
@@ -73,7 +81,7 @@ namespace Tests.Host
                 HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Submitted && o.Item5 == "委託成功");
 
                 var order = new MTPA_SOrder3 { Action = MTPA_OrdrActn.eMTPA_OA_Buy, Type = MTPA_OrdrType.eMTPA_OT_Entry, Category = MTPA_OrdrCtgry.eMTPA_OC_Limit, Quantity = 1, LimitPrice = 17300 };
-                ((MTPA_ITradingPluginOrders3Modify)session.Plugin).ModifyOrder(TRADER, id, HostSession.SYMBOL, HostSession.ACCOUNT, new TraderAdditionalParams { StrategyName = "Default" }, order, MTPA_ModifiableOrderFields.eMTPA_MOF_Price);
+                ((MTPA_ITradingPluginOrders3Modify)session.Plugin).ModifyOrder(TRADER, id, HostSession.SYMBOL, Chosen.AcInfo, Chosen, order, MTPA_ModifiableOrderFields.eMTPA_MOF_Price);
                 HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_PreModified);
                 HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Submitted && o.Item5 == "委託成功");
                 session.Tick("TAIFEX", "MXFB7", 17250);

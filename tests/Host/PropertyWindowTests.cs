@@ -3,6 +3,10 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ATPluginInterface;
+using Core;
+using Core.BaseBroker;
+using Core.PELRATOR;
+using Core.PELRATOR.SettingList;
 using Core.BaseImplMCTP.AP_Side.TraderAdditionalForm;
 using Tests.Broker;
 using Xunit;
@@ -24,15 +28,21 @@ namespace Tests.Host
             public object Plugin { get; set; }
         }
 
-        // The account typed and the order group chosen in the window reach the host as the
-        // trader's parameters.
+        // The window offers the order groups and broker accounts the settings keep; the ones chosen
+        // there reach the host as the trader's parameters.
         [Fact]
-        public void ShowProperties_HandsTheChosenAccountAndOrderGroupToTheHost()
+        public void ShowProperties_OffersTheStoredGroupsAndAccounts_HandsTheChosenToTheHost()
         {
             using (var session = new HostSession())
             {
+                using (var list = new SettingList())
+                {
+                    var setting = list.CreateSetting(ETradeModule.Future, MCKind.Tallalio, "", MCTP.TallaLio.ImplMCTP.CommonRegKey, "").Base;
+                    setting.AccList.Add(AccRec.FetchAccRec(HostSession.ACCOUNT));
+                    setting.SaveAccList();
+                }
                 var host = new PropertyHost { Plugin = session.Plugin };
-                string offered = null;
+                Tuple<string[], string[]> offered = null;
                 var timer = new Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
                 {
@@ -40,9 +50,10 @@ namespace Tests.Host
                     if (form == null || offered != null)
                         return;
                     var groups = (ComboBox)form.GetType().GetField("cbStrategyName", Members).GetValue(form);
+                    var accounts = (ListBox)form.GetType().GetField("lbAccList", Members).GetValue(form);
+                    offered = Tuple.Create(groups.Items.Cast<object>().Select(i => i.ToString()).ToArray(), accounts.Items.Cast<object>().Select(i => i.ToString()).ToArray());
                     groups.SelectedIndex = 0;
-                    offered = groups.SelectedItem.ToString();
-                    ((TextBox)form.GetType().GetField("edAccNo", Members).GetValue(form)).Text = HostSession.ACCOUNT;
+                    accounts.SelectedIndex = 0;
                     ((Button)form.GetType().GetField("btnSave", Members).GetValue(form)).PerformClick();
                 };
                 timer.Start();
@@ -53,7 +64,9 @@ namespace Tests.Host
 
                     Assert.True(saved);
                     var chosen = (TraderAdditionalParams)host.TraderAdditionalParams;
-                    Assert.Equal((offered, "F001", TestCertificate.USER), (chosen.StrategyName, chosen.BranchID, chosen.AcNo));
+                    Assert.Equal(new[] { "[期]Default" }, offered.Item1);
+                    Assert.Equal(new[] { HostSession.ACCOUNT }, offered.Item2);
+                    Assert.Equal(("[期]Default", HostSession.ACCOUNT + "-"), (chosen.StrategyName, chosen.AcInfo));
                 }
                 finally
                 {

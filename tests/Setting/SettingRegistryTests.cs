@@ -87,8 +87,9 @@ namespace SettingTests
             }
         }
 
-        // The order engine finds a symbol's order setting in the named group, falls back to the
-        // group's default setting, and finds nothing in a group that does not exist.
+        // The order engine finds a symbol's order setting in the named group, also as the property
+        // window names it after its module, falls back to the group's default setting, and finds
+        // nothing in a group that does not exist or in another module.
         [Fact]
         public void GetOrderSetting_SymbolThenDefault_UnknownGroupNone()
         {
@@ -102,6 +103,11 @@ namespace SettingTests
                 Assert.Equal(LimitOrderType.Market, list.GetOrderSetting(ref groupName, "TXF", out Setting found).LimitOrder);
                 Assert.Same(list[ETradeModule.Future], found);
                 Assert.Equal("主圖代號", list.GetOrderSetting(ref groupName, "MXF", out found).MasterSymbol);
+
+                string windowName = "[期]Default", stockName = "[證]Default";
+                Assert.NotNull(list.GetOrderSetting(ref windowName, "TXF", out found));
+                Assert.Equal("Default", windowName);
+                Assert.Null(list.GetOrderSetting(ref stockName, "TXF", out found));
 
                 string missing = "NoSuchGroup";
                 Assert.Null(list.GetOrderSetting(ref missing, "TXF", out found));

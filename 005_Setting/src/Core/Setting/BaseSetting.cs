@@ -202,6 +202,9 @@ namespace Core.Setting
             {
                 EnableClearOrder = ReadBool(key, "EnableClearOrder", false);
                 TimeToClearOrder = Read(key, "TimeToClearOrder", "");
+                // Without any group no order can be placed, so a first start gets one that uses
+                // the default order setting for every symbol.
+                OrderGroupList.Load(Read(key, "OrderGroup", "Default[" + new OrderGroup { UseDefault = true, DefaultSetting = OrderGroup.DefaultSettingBuildString } + "]"));
             }
             using (RegistryKey key = OpenKey("Common"))
             {
@@ -211,14 +214,6 @@ namespace Core.Setting
                 Common.WashPriceRange = ReadInt(key, "WashPriceRange", 0);
                 Common.VerifyOnStart = ReadBool(key, "VerifyOnStart", false);
                 Common.SendApp = ReadBool(key, "SendApp", false);
-            }
-            using (RegistryKey key = OpenKey("OrderGroup"))
-            {
-                // Without any group no order can be placed, so a first start gets one that uses
-                // the default order setting for every symbol.
-                if (key.ValueCount == 0)
-                    key.SetValue("Default", new OrderGroup { UseDefault = true, DefaultSetting = OrderGroup.DefaultSettingBuildString }.ToString());
-                OrderGroupList.Load(key);
             }
             LoadLogInformation();
             LoadAppSend();
@@ -256,6 +251,7 @@ namespace Core.Setting
             {
                 key.SetValue("EnableClearOrder", Flag(EnableClearOrder));
                 key.SetValue("TimeToClearOrder", TimeToClearOrder ?? "");
+                key.SetValue("OrderGroup", OrderGroupList.ToString());
             }
             using (RegistryKey key = OpenKey("Common"))
             {
@@ -274,8 +270,6 @@ namespace Core.Setting
             }
             using (RegistryKey key = OpenKey("App"))
                 key.SetValue("AppSend", Flag(AppSetting.AppSend));
-            using (RegistryKey key = OpenKey("OrderGroup"))
-                OrderGroupList.Save(key);
             SaveBrokerConnect();
         }
 
@@ -345,17 +339,17 @@ namespace Core.Setting
         }
 
         /// <summary>
-        /// "OrderAccount": account name = account key; "OrderAccountGroup": group name = account
-        /// names joined by ';'.
+        /// The module key's "OrderAccount" value: "name[account key]name[account key]";
+        /// "OrderAccountGroup": group name = account names joined by ';'.
         /// </summary>
         private void LoadOrderAccounts()
         {
             OrderAccountList.Clear();
             OrderAccountGroupList.Clear();
-            using (RegistryKey key = OpenKey("OrderAccount"))
+            using (RegistryKey key = OpenKey())
             {
-                foreach (string name in key.GetValueNames())
-                    OrderAccountList[name] = new OrderAccountInfo { Key = key.GetValue(name)?.ToString() };
+                foreach (string[] parts in (key.GetValue("OrderAccount")?.ToString() ?? "").Split(']').Select(e => e.Split('[')).Where(p => p.Length == 2))
+                    OrderAccountList[parts[0]] = new OrderAccountInfo { Key = parts[1] };
             }
             using (RegistryKey key = OpenKey("OrderAccountGroup"))
             {
@@ -374,22 +368,27 @@ namespace Core.Setting
         }
 
         /// <summary>
-        /// The broker accounts last reported, as account keys joined by ';' in "AccList".
+        /// The broker accounts last reported, as the value names (account keys) of the "AccList" key.
         /// </summary>
         private void LoadAccList()
         {
             AccList.Clear();
-            using (RegistryKey key = OpenKey())
+            using (RegistryKey key = OpenKey("AccList"))
             {
-                foreach (string accKey in Read(key, "AccList", "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                foreach (string accKey in key.GetValueNames())
                     AccList.Add(AccRec.FetchAccRec(accKey));
             }
         }
 
         public void SaveAccList()
         {
-            using (RegistryKey key = OpenKey())
-                key.SetValue("AccList", string.Join(";", AccList.Select(a => a.AccKey)));
+            using (RegistryKey key = OpenKey("AccList"))
+            {
+                foreach (string accKey in key.GetValueNames().Except(AccList.Select(a => a.AccKey)))
+                    key.DeleteValue(accKey);
+                foreach (AccRec acc in AccList)
+                    key.SetValue(acc.AccKey, "");
+            }
         }
 
         public void ClearAllInventory()

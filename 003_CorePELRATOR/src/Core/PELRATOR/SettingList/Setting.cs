@@ -107,14 +107,18 @@ namespace Core.PELRATOR.SettingList
         }
 
         /// <summary>
-        /// A named order account, or a broker account of this setting by its account key.
+        /// A named order account, or a broker account of this setting by its account key; the
+        /// property window hands the latter over as "branch-account-subaccount" with empty parts
+        /// kept (TraderAdditionalParams.AcInfo), which the key leaves out.
         /// </summary>
         public OrderAccountInfo GetOrderAccount(string name)
         {
             OrderAccountInfo info;
             if (Base.OrderAccountList.TryGetValue(name ?? "", out info))
                 return info;
-            return Base.AccList.Any(a => a.AccKey == name) ? new OrderAccountInfo { Key = name } : null;
+            string[] parts = (name ?? "").Split('-');
+            string accKey = AccRec.GenerateAccKey(parts[0], parts.Length > 1 ? parts[1] : "", parts.Length > 2 ? parts[2] : "");
+            return Base.AccList.Any(a => a.AccKey == accKey) ? new OrderAccountInfo { Key = accKey } : null;
         }
 
         public OrderAccountGroup GetOrderAccountGroup(string name)

@@ -19,7 +19,9 @@ namespace Core.PELRATOR.SettingList
         /// <summary>
         /// Finds the order setting of a symbol in the named order group of any module: the
         /// symbol's own setting, or the group's default setting when the group uses it. An empty
-        /// group name means the first group of the first module that has one.
+        /// group name means the first group of the first module that has one. A name as the
+        /// property window offers it, "[期]name" or "[證]name", is looked for in the futures or
+        /// stock module only, and comes back without the prefix.
         /// </summary>
         public OrderSetting GetOrderSetting(ref string orderGroupName, string masterSymbol, out Setting setting)
         {
@@ -34,8 +36,10 @@ namespace Core.PELRATOR.SettingList
                     }
                 }
 
+                string prefix = item.Module == ETradeModule.Stock ? "[證]" : "[期]";
+                string groupName = orderGroupName != null && orderGroupName.StartsWith(prefix) ? orderGroupName.Substring(prefix.Length) : orderGroupName;
                 OrderGroup group;
-                if (orderGroupName == null || !item.Base.OrderGroupList.TryGetValue(orderGroupName, out group))
+                if (groupName == null || !item.Base.OrderGroupList.TryGetValue(groupName, out group))
                     continue;
 
                 OrderSetting orderSetting = group.Get(masterSymbol);
@@ -43,6 +47,7 @@ namespace Core.PELRATOR.SettingList
                     orderSetting = group.DefaultSetting;
                 if (orderSetting != null)
                 {
+                    orderGroupName = groupName;
                     setting = item;
                     return orderSetting;
                 }

@@ -1,36 +1,32 @@
 using System.Collections.Generic;
-using Microsoft.Win32;
+using System.Linq;
 
 namespace Core.Setting.OrderGroupList
 {
     /// <summary>
-    /// The named order groups (委託模組) of one setting. Each group is kept in the registry as one
-    /// string value, written by OrderGroup.ToString and read by OrderGroup.FromString.
+    /// The named order groups (委託模組) of one setting. All groups are kept in the registry as one
+    /// string value, "name[group]name[group]", each group written by OrderGroup.ToString and read
+    /// by OrderGroup.FromString.
     /// </summary>
     public class OrderGroupList : Dictionary<string, OrderGroup>
     {
-        public void Load(RegistryKey key)
+        public void Load(string text)
         {
             Clear();
-            foreach (string name in key.GetValueNames())
+            foreach (string entry in (text ?? "").Split(']'))
             {
-                OrderGroup group = new OrderGroup(key.GetValue(name)?.ToString());
-                group.GroupName = name;
-                Add(name, group);
+                string[] parts = entry.Split('[');
+                if (parts.Length != 2)
+                    continue;
+                OrderGroup group = new OrderGroup(parts[1]);
+                group.GroupName = parts[0];
+                this[parts[0]] = group;
             }
         }
 
-        public void Save(RegistryKey key)
+        public override string ToString()
         {
-            foreach (string name in key.GetValueNames())
-            {
-                if (!ContainsKey(name))
-                    key.DeleteValue(name);
-            }
-            foreach (var pair in this)
-            {
-                key.SetValue(pair.Key, pair.Value.ToString());
-            }
+            return string.Concat(this.Select(pair => pair.Key + "[" + pair.Value + "]"));
         }
     }
 }
