@@ -70,7 +70,8 @@ namespace Tests.Host
         }
 
         // A buy limit below the market rests; modified above the market (the engine cancels it and
-        // sends it again at the new price) it is filled at the next tick.
+        // sends it again at the new price) it is filled at the next tick, and the broker counts
+        // no working order.
         [Fact]
         public void RestingLimitOrder_ModifiedAcrossTheMarket_IsFilled()
         {
@@ -89,6 +90,7 @@ namespace Tests.Host
                 var filled = HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Filled);
                 Assert.Equal(1, filled.Item3);
                 Assert.Equal(1, HostSession.Wait(session.Host.Positions, p => p.Item3 != 0).Item3);
+                Assert.Equal(0, session.BrokerOrderCount);
             }
         }
 
