@@ -12,6 +12,7 @@ using Core.Setting.BrokerConnect;
 using Microsoft.Win32;
 using SettingTests;
 using Tests.Broker;
+using Tests.Host;
 
 namespace Tests.Engine
 {
@@ -23,7 +24,6 @@ namespace Tests.Engine
     public sealed class EngineSession : IDisposable
     {
         public const string ACCOUNT = "F001-" + TestCertificate.USER;
-        private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(10);
 
         private readonly TestRegistryKey _reg = new TestRegistryKey();
         private readonly string _logPath = Path.Combine(Path.GetTempPath(), "mctp-engine-" + Guid.NewGuid().ToString("N"));
@@ -84,10 +84,10 @@ namespace Tests.Engine
         public void StartBehindVerification()
         {
             Engine.Start();
-            Wait(States, s => s.Item1 == StateFlag.Error);
+            HostSession.Wait(States, s => s.Item1 == StateFlag.Error);
             typeof(PELRATOR).GetMethod("VerifyApi_OnLogonState", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(Engine, new object[] { "", "", new FentaVio.FentaVio().ArkOrdID, 5, "" });
-            Wait(States, s => s.Item1 == StateFlag.Connected);
+            HostSession.Wait(States, s => s.Item1 == StateFlag.Connected);
         }
 
         /// <summary>
@@ -101,22 +101,6 @@ namespace Tests.Engine
             if (result != placed)
                 throw new Exception("PlaceOrder returned " + result);
             return id;
-        }
-
-        /// <summary>
-        /// The first recorded item that matches, waiting for it; the constructing thread's messages
-        /// (the engine's UI-thread calls) are handled meanwhile.
-        /// </summary>
-        public static T Wait<T>(BlockingCollection<T> items, Func<T, bool> match)
-        {
-            var deadline = DateTime.Now + TIMEOUT;
-            while (DateTime.Now < deadline)
-            {
-                Application.DoEvents();
-                if (items.TryTake(out T item, 20) && match(item))
-                    return item;
-            }
-            throw new TimeoutException("no matching report");
         }
 
         public void Dispose()

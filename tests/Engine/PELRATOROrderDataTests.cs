@@ -6,6 +6,7 @@ using Core.BaseBroker;
 using Core.MCOrderInterface;
 using EvbeLia.JsonSupport;
 using Tests.Broker;
+using Tests.Host;
 using Xunit;
 
 namespace Tests.Engine
@@ -29,7 +30,7 @@ namespace Tests.Engine
             {
                 session.StartBehindVerification();
                 int id = session.Place("TXFP7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
-                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
                 Assert.Equal(id + 1, session.Engine.GetMCOrderID());
 
                 string file = Path.Combine(TODAY, id.ToString("D10") + ".msOrder");

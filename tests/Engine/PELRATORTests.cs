@@ -3,6 +3,7 @@ using AlriNex;
 using Core.BaseBroker;
 using Core.MCOrderInterface;
 using Tests.Broker;
+using Tests.Host;
 using Xunit;
 
 namespace Tests.Engine
@@ -22,7 +23,7 @@ namespace Tests.Engine
             {
                 session.Engine.Start();
 
-                var refusal = EngineSession.Wait(session.States, s => s.Item1 == StateFlag.Error);
+                var refusal = HostSession.Wait(session.States, s => s.Item1 == StateFlag.Error);
                 Assert.Contains("下單機驗證失敗", refusal.Item2);
                 Assert.False(session.Engine.IsConnected);
                 Assert.Empty(session.AccountLists);
@@ -39,7 +40,7 @@ namespace Tests.Engine
             {
                 session.StartBehindVerification();
 
-                var accounts = EngineSession.Wait(session.AccountLists, a => true);
+                var accounts = HostSession.Wait(session.AccountLists, a => true);
                 Assert.Equal("HN", accounts.Item1);
                 Assert.Equal(new[] { EngineSession.ACCOUNT }, accounts.Item2);
                 Assert.True(session.Engine.IsConnected);
@@ -47,7 +48,7 @@ namespace Tests.Engine
 
                 session.Engine.Close();
 
-                EngineSession.Wait(session.States, s => s.Item1 == StateFlag.LogonDisconnected);
+                HostSession.Wait(session.States, s => s.Item1 == StateFlag.LogonDisconnected);
                 Assert.False(session.Engine.IsConnected);
             }
         }
@@ -62,11 +63,11 @@ namespace Tests.Engine
             {
                 session.StartBehindVerification();
                 int id = session.Place("TXFJ7", OrderPType.Market, BuySell.Buy, 0, 0, 2, isAutoOrder: false);
-                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
 
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFJ7", 20270101, 100000, 17250));
 
-                var deal = EngineSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id);
                 Assert.Equal(17250, deal.Item2.ThisDealPrice);
                 Assert.Equal(MasterOrderState.DealAll, deal.Item1.State);
                 Assert.Equal(2, deal.Item1.DealedQty);
@@ -81,11 +82,11 @@ namespace Tests.Engine
             {
                 session.StartBehindVerification();
                 int id = session.Place("TXFK7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
-                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
 
                 session.Engine.CancelOrder(id);
 
-                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.Canceled);
+                HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.Canceled);
             }
         }
 
@@ -97,11 +98,11 @@ namespace Tests.Engine
             {
                 session.StartBehindVerification();
                 int id = session.Place("TXFL7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
-                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
 
                 Assert.Equal(id, session.Engine.ModifyOrder(id, 101, 0, 3));
 
-                var resent = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                var resent = HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
                 Assert.Equal(101, resent.Item4);
                 var order = session.Engine.GetNowAllMasterOrderDatasForDisplay().Single(o => o.OrderID == id);
                 Assert.Equal(3, order.OrigQty);
@@ -121,16 +122,16 @@ namespace Tests.Engine
                 session.Engine.OnWashSubscribeQuotation += (exch, symbol) => quoteRequests.Enqueue(exch + "/" + symbol);
                 session.StartBehindVerification();
                 int id = session.Place("TXFM7", OrderPType.Limit, BuySell.Buy, 100, 0, 1);
-                EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.Washing);
+                HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.Washing);
                 Assert.Contains("TAIFEX/TXFM7", quoteRequests);
 
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100000, 101));
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100001, 99));
 
-                var sent = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
+                var sent = HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
                 Assert.Equal(99, sent.Item4);
                 Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100002, 99));
-                var deal = EngineSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id);
                 Assert.Equal(99, deal.Item2.ThisDealPrice);
             }
         }
@@ -143,20 +144,20 @@ namespace Tests.Engine
             {
                 session.StartBehindVerification();
                 int id = session.Place("TXFQ7", OrderPType.Market, BuySell.Sell, 0, 0, 3, isAutoOrder: false);
-                string orderNo = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK).Item3;
+                string orderNo = HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK).Item3;
                 session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFQ7", 20270101, 100000, 16800);
-                EngineSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                HostSession.Wait(session.Deals, d => d.Item1.OrderID == id);
 
                 session.Engine.QueryInventory();
 
-                var inventory = EngineSession.Wait(session.Inventories, i => i.Item1.Any(p => p.Symbol.M_Code == "TXFQ7"));
+                var inventory = HostSession.Wait(session.Inventories, i => i.Item1.Any(p => p.Symbol.M_Code == "TXFQ7"));
                 var position = inventory.Item1.Single(p => p.Symbol.M_Code == "TXFQ7");
                 Assert.Equal(BuySell.Sell, position.BuySell);
                 Assert.Equal(3, position.Quantity);
 
                 session.Engine.QueryOrder(inventory.Item2, position.Account);
 
-                var order = EngineSession.Wait(session.OrderLists, l => l.Item1.Any(o => o.OrderNo == orderNo)).Item1.Single(o => o.OrderNo == orderNo);
+                var order = HostSession.Wait(session.OrderLists, l => l.Item1.Any(o => o.OrderNo == orderNo)).Item1.Single(o => o.OrderNo == orderNo);
                 Assert.Equal(OrderState.Filled, order.State);
                 Assert.Equal(16800, order.FilledAvgPrice);
             }
@@ -173,7 +174,7 @@ namespace Tests.Engine
 
                 int id = session.Place("TXFN7", OrderPType.StopLimit, BuySell.Buy, 100, 99, 1, placed: false);
 
-                var reply = EngineSession.Wait(session.OrderReplies, r => r.Item2 == id);
+                var reply = HostSession.Wait(session.OrderReplies, r => r.Item2 == id);
                 Assert.Equal(MasterOrderState.Null, reply.Item1);
                 Assert.Contains("一般商品設定錯誤", reply.Item5);
             }
