@@ -216,6 +216,7 @@ namespace Core.PELRATOR
                 mockQ.OnUnsubscribeSymbol += MockQuote_OnUnsubscribeSymbol;
                 step = "初始化Kway網路傳輸服務";
                 InitFenviviaPlus();
+                InitializeAppSender();
                 // Web login happens only for MultiCharts and only when verification on start is
                 // enabled. It runs off the constructing thread, so construction does not wait for
                 // it.

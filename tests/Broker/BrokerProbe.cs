@@ -48,14 +48,18 @@ namespace Tests.Broker
         }
 
         /// <summary>
-        /// The first recorded item that matches, waiting for it
+        /// The first recorded item that matches, waiting for it; the price that the match waits on
+        /// (<paramref name="tick"/>) is given again whenever nothing came (a price that reaches the
+        /// mock exchange before the order is in its book fills nothing).
         /// </summary>
-        public static T Wait<T>(BlockingCollection<T> items, Func<T, bool> match)
+        public static T Wait<T>(BlockingCollection<T> items, Func<T, bool> match, Action tick = null)
         {
             var deadline = DateTime.Now + TIMEOUT;
             while (DateTime.Now < deadline)
             {
-                if (items.TryTake(out T item, 100) && match(item))
+                if (!items.TryTake(out T item, 100))
+                    tick?.Invoke();
+                else if (match(item))
                     return item;
             }
             throw new TimeoutException("no matching report");

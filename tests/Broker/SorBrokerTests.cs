@@ -39,9 +39,8 @@ namespace Tests.Broker
             Assert.Equal("", probe.Broker.SendOrder(order));
             var ack = BrokerProbe.Wait(probe.OrderReplies, r => r.Item1 == OrderReplyFlag.SendSucessed);
             Assert.Same(order, ack.Item2);
-            MockQuote.GetInstance().InsertQuote("MXFB7", "TAIFEX", 17250m);
 
-            var deal = BrokerProbe.Wait(probe.Deals, d => d.Item1 == DealReplyFlag.Dealed);
+            var deal = BrokerProbe.Wait(probe.Deals, d => d.Item1 == DealReplyFlag.Dealed, () => MockQuote.GetInstance().InsertQuote("MXFB7", "TAIFEX", 17250m));
             Assert.Same(order, deal.Item2);
             Assert.Equal(17250, deal.Item3.ThisDealPrice);
             Assert.Equal(2, order.FilledQuantity);
@@ -74,8 +73,7 @@ namespace Tests.Broker
             var order = probe.Broker.CreateOrder(acc, TaifexSymbol("MXFD7"), 0, -3, OrderPType.Market, OrderEType.New, TimeInForce.ROD, "");
             probe.Broker.SendOrder(order);
             BrokerProbe.Wait(probe.OrderReplies, r => r.Item1 == OrderReplyFlag.SendSucessed);
-            MockQuote.GetInstance().InsertQuote("MXFD7", "TAIFEX", 16800m);
-            BrokerProbe.Wait(probe.Deals, d => d.Item1 == DealReplyFlag.Dealed);
+            BrokerProbe.Wait(probe.Deals, d => d.Item1 == DealReplyFlag.Dealed, () => MockQuote.GetInstance().InsertQuote("MXFD7", "TAIFEX", 16800m));
 
             probe.Broker.QueryInventory(acc);
 
@@ -94,8 +92,7 @@ namespace Tests.Broker
             var order = probe.Broker.CreateOrder(acc, TaifexSymbol("MXFE7"), 0, 1, OrderPType.Market, OrderEType.New, TimeInForce.ROD, "");
             probe.Broker.SendOrder(order);
             BrokerProbe.Wait(probe.OrderReplies, r => r.Item1 == OrderReplyFlag.SendSucessed);
-            MockQuote.GetInstance().InsertQuote("MXFE7", "TAIFEX", 16500m);
-            BrokerProbe.Wait(probe.Deals, d => d.Item1 == DealReplyFlag.Dealed);
+            BrokerProbe.Wait(probe.Deals, d => d.Item1 == DealReplyFlag.Dealed, () => MockQuote.GetInstance().InsertQuote("MXFE7", "TAIFEX", 16500m));
 
             probe.Broker.QueryOrder(acc);
 

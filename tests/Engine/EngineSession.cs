@@ -107,8 +107,7 @@ namespace Tests.Engine
         {
             Engine.Dispose();
             _reg.Dispose();
-            if (Directory.Exists(_logPath))
-                Directory.Delete(_logPath, true);
+            HostSession.DeleteFolder(_logPath);
         }
     }
 }

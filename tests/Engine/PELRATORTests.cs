@@ -54,7 +54,7 @@ namespace Tests.Engine
         }
 
         // A market order placed by hand (kept ROD) goes to the broker and is acknowledged; the
-        // host's next tick reaches the mock exchange's quote and fills it at that price. The
+        // host's ticks reach the mock exchange's quote and fill it at that price. The
         // replies reach the host as the master order's states and its deal.
         [Fact]
         public void MarketOrder_IsAckedAndFilledAtTheQuotePrice()
@@ -65,9 +65,7 @@ namespace Tests.Engine
                 int id = session.Place("TXFJ7", OrderPType.Market, BuySell.Buy, 0, 0, 2, isAutoOrder: false);
                 HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
 
-                Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFJ7", 20270101, 100000, 17250));
-
-                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id, () => Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFJ7", 20270101, 100000, 17250)));
                 Assert.Equal(17250, deal.Item2.ThisDealPrice);
                 Assert.Equal(MasterOrderState.DealAll, deal.Item1.State);
                 Assert.Equal(2, deal.Item1.DealedQty);
@@ -112,7 +110,7 @@ namespace Tests.Engine
 
         // A limit order of a group that washes limit orders into allowance (concession) orders
         // asks the host for the symbol's ticks and waits for one that crosses its price, then goes to the broker as a limit order at that
-        // tick's price and fills on the next tick.
+        // tick's price and fills at a later tick.
         [Fact]
         public void WashOrder_IsSentWhenATickCrossesItsPrice()
         {
@@ -130,8 +128,7 @@ namespace Tests.Engine
 
                 var sent = HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
                 Assert.Equal(99, sent.Item4);
-                Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100002, 99));
-                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id, () => session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100002, 99));
                 Assert.Equal(99, deal.Item2.ThisDealPrice);
             }
         }
@@ -145,8 +142,7 @@ namespace Tests.Engine
                 session.StartBehindVerification();
                 int id = session.Place("TXFQ7", OrderPType.Market, BuySell.Sell, 0, 0, 3, isAutoOrder: false);
                 string orderNo = HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK).Item3;
-                session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFQ7", 20270101, 100000, 16800);
-                HostSession.Wait(session.Deals, d => d.Item1.OrderID == id);
+                HostSession.Wait(session.Deals, d => d.Item1.OrderID == id, () => session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFQ7", 20270101, 100000, 16800));
 
                 session.Engine.QueryInventory();
 

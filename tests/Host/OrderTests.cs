@@ -60,9 +60,8 @@ namespace Tests.Host
             using (HostSession session = Connected())
             {
                 int id = Place(session, MTPA_OrdrCtgry.eMTPA_OC_Market, 2);
-                session.Tick("TAIFEX", "MXFB7", 17250);
 
-                var filled = HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Filled);
+                var filled = HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Filled, () => session.Tick("TAIFEX", "MXFB7", 17250));
                 Assert.Equal((2, 17250.0), (filled.Item3, filled.Item4));
                 var position = HostSession.Wait(session.Host.Positions, p => p.Item3 != 0);
                 Assert.Equal((HostSession.SYMBOL, Chosen.AcInfo, 2, 17250.0), (position.Item1, position.Item2, position.Item3, position.Item4));
@@ -70,7 +69,7 @@ namespace Tests.Host
         }
 
         // A buy limit below the market rests; modified above the market (the engine cancels it and
-        // sends it again at the new price) it is filled at the next tick, and the broker counts
+        // sends it again at the new price) it is filled at a later tick, and the broker counts
         // no working order.
         [Fact]
         public void RestingLimitOrder_ModifiedAcrossTheMarket_IsFilled()
@@ -85,9 +84,8 @@ namespace Tests.Host
                 ((MTPA_ITradingPluginOrders3Modify)session.Plugin).ModifyOrder(TRADER, id, HostSession.SYMBOL, Chosen.AcInfo, Chosen, order, MTPA_ModifiableOrderFields.eMTPA_MOF_Price);
                 HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_PreModified);
                 HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Submitted && o.Item5 == "委託成功");
-                session.Tick("TAIFEX", "MXFB7", 17250);
 
-                var filled = HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Filled);
+                var filled = HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Filled, () => session.Tick("TAIFEX", "MXFB7", 17250));
                 Assert.Equal(1, filled.Item3);
                 Assert.Equal(1, HostSession.Wait(session.Host.Positions, p => p.Item3 != 0).Item3);
                 Assert.Equal(0, session.BrokerOrderCount);
