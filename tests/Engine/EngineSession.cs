@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Core;
@@ -84,7 +85,8 @@ namespace Tests.Engine
         public void StartBehindVerification()
         {
             Engine.Start();
-            HostSession.Wait(States, s => s.Item1 == StateFlag.Error);
+            // The refusal, and the broker's line that it closed: both are told before the answer.
+            HostSession.Wait(() => States.Any(s => s.Item1 == StateFlag.Error) && States.Any(s => s.Item1 == StateFlag.LogonDisconnected));
             typeof(PELRATOR).GetMethod("VerifyApi_OnLogonState", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(Engine, new object[] { "", "", new FentaVio.FentaVio().ArkOrdID, 5, "" });
             HostSession.Wait(States, s => s.Item1 == StateFlag.Connected);
