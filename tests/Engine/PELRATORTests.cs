@@ -128,7 +128,7 @@ namespace Tests.Engine
 
                 var sent = HostSession.Wait(session.OrderReplies, r => r.Item2 == id && r.Item1 == MasterOrderState.OrderOK);
                 Assert.Equal(99, sent.Item4);
-                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id, () => session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100002, 99));
+                var deal = HostSession.Wait(session.Deals, d => d.Item1.OrderID == id, () => Assert.True(session.Engine.QuoteApi_OnReceive("TAIFEX", "TXFM7", 20270101, 100002, 99)));
                 Assert.Equal(99, deal.Item2.ThisDealPrice);
             }
         }
