@@ -748,9 +748,12 @@ namespace Core.BaseBroker.BaseSorBroker
                 // acknowledgement, which carries the RegID, can never arrive before the pool knows
                 // the order.
                 _orderPool.OnOrderSend(order.RegID, order);
-                // The result of SendSorRequest is not checked. A failed send still returns true,
-                // and the order stays in the pool until a reply or timeout arrives.
-                SendSorRequest(order_String);
+                // A failed send is reported as a send failure, as a failure to build the request is.
+                if (!SendSorRequest(order_String))
+                {
+                    OnOrderReply(OrderReplyFlag.SendFailed, order, "送單失敗", 0);
+                    return false;
+                }
                 InfoLog("Sor 送單流程結束");
                 return true;
             }
@@ -823,7 +826,12 @@ namespace Core.BaseBroker.BaseSorBroker
 
             // Frame layout: "-----" + RegID + _SPLIT + table id, a newline, then the _SPLIT-joined
             // field values in request-table order.
-            return $"-----{order.RegID}{_SPLIT}{denoteOfMsg}\n" + BuildNewOrderStringBody(order, method); // ReqTableID + 指令表內容
+            string body = BuildNewOrderStringBody(order, method);
+            if (body.Length == 0)
+            {
+                throw new Exception("組合電文失敗");
+            }
+            return $"-----{order.RegID}{_SPLIT}{denoteOfMsg}\n" + body; // ReqTableID + 指令表內容
         }
 
         protected string GetNewOrderMethodNameByOrder(Order order)
@@ -868,7 +876,7 @@ namespace Core.BaseBroker.BaseSorBroker
             catch (Exception e)
             {
                 // On failure, listeners are notified and an empty string is returned.
-                // BuildNewOrderString still prefixes the header and sends a request with no body.
+                // BuildNewOrderString treats an empty body as a failure and sends nothing.
                 OnOrderReply?.Invoke(OrderReplyFlag.Rejected, order, $"組合電文失敗: TradeID={order.TradeID}, OrderID={order.OrderID}, RegID={order.RegID}, Symbol={order.Symbol.SymbolCode}, Qty={order.O_Quantity}, Price={order.O_Price}" + " |原因:" + e.Message + "|" + e.GetSimplifiedStackTrace(), 0);
             }
 
