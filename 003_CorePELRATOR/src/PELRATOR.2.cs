@@ -172,8 +172,12 @@ namespace Core.PELRATOR
                         NotificationManager.Warning("載入Broker失敗[" + key + "]： " + ex.Message, null, 5000);
                         WarningLog("載入Broker失敗[" + key + "]： " + ex.Message + ", " + ex.GetSimplifiedStackTrace());
                         // One broker failing to load ends Start at once, so later settings and
-                        // brokers are not loaded and nothing is connected. IsConnectionBusy has
-                        // already been set to true at this point.
+                        // brokers are not loaded and nothing is connected. IsConnectionBusy is
+                        // released before returning.
+                        lock (_connectionLocker)
+                        {
+                            IsConnectionBusy = false;
+                        }
                         return;
                     }
                 }
