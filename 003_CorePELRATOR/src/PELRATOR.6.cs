@@ -650,8 +650,8 @@ namespace Core.PELRATOR
         }
 
         /// <summary>
-        /// An order is left out of the resend only when it is Cancelled and its filled quantity has
-        /// reached its ordered quantity.
+        /// An order is resent only when it is Cancelled and its filled quantity is below its
+        /// ordered quantity.
         /// </summary>
         private void ProcessOrderResend(string source, MasterOrder masterOrder)
         {
@@ -660,8 +660,7 @@ namespace Core.PELRATOR
 
             List<Order> needResendOrders = masterOrder.Orders.Where((o) =>
             {
-                return o.State != OrderState.Cancelled ||
-                    (o.State == OrderState.Cancelled && (o.FilledQuantity < o.O_Quantity));
+                return o.State == OrderState.Cancelled && (o.FilledQuantity < o.O_Quantity);
             }).ToList();
 
             List<Order> newOrders = needResendOrders.SelectMany((o) =>
