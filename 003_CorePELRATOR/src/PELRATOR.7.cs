@@ -49,6 +49,7 @@ namespace Core.PELRATOR
                     var now = DateTime.Now.Date;
 
                     var keys = items.Keys.ToList();
+                    var origKeys = keys.ToArray();
 
                     for (int i = 0; i < keys.Count; i++)
                     {
@@ -61,7 +62,9 @@ namespace Core.PELRATOR
                     }
                     
                     //排序
-                    keys.Sort();
+                    var shiftedKeys = keys.ToArray();
+                    Array.Sort(shiftedKeys, origKeys);
+                    keys = origKeys.ToList();
 
                     // Walks from the newest key down. Today's key does not count toward the limit,
                     // so the result holds today plus at most two earlier days. With keys for
@@ -793,6 +796,8 @@ namespace Core.PELRATOR
                 // Without web permission, the form is created but never shown.
                 if (!_globalData.FenviviaPlusPermissions)
                 {
+                    settingForm.Dispose();
+                    settingForm = null;
                     return;
                 }
                 var result = settingForm.ShowDialog();
