@@ -39,7 +39,7 @@ namespace Core.PELRATOR
                 {
                     state = -1,
                     msg = "已登出",
-                    time = DateTime.Now.ToString("yyyyMMddhhmmss")
+                    time = DateTime.Now.ToString("yyyyMMddHHmmss")
                 };
                 PublishAppDataTaskJob(
                     $"{userguid}/{oldDeviceID}/signon",
@@ -51,7 +51,7 @@ namespace Core.PELRATOR
             {
                 state = 0,
                 msg = "已登入",
-                time = DateTime.Now.ToString("yyyyMMddhhmmss")
+                time = DateTime.Now.ToString("yyyyMMddHHmmss")
             };
 
             BelveLiaAPI.CurrentDeviceID = devicetoken;
