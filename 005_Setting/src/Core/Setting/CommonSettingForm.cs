@@ -162,6 +162,7 @@ namespace Core.Setting
                 if (_IsCommonSettingChanged)
                 {
                     WriteCommonSetting();
+                    OnCommonSettingChange?.Invoke(_commonSetting);
                 }
                 if (_IsLogSettingChanged)
                 {
