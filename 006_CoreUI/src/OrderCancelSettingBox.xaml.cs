@@ -386,8 +386,16 @@ namespace Core.UI
         {
             // A pending edit on another item is settled first. If the user cancels, this click is
             // ignored.
+            int pendingIndex = _currentEditingIndex;
+            int countBefore = _timeItems.Count;
             if (!TryResolvePendingEdit(keepPanelOpen: true))
                 return;
+
+            // 若先前编辑的项目已被删除且位于点击项目之前，索引需要减1
+            if (pendingIndex >= 0 && pendingIndex < index && _timeItems.Count < countBefore)
+            {
+                index--;
+            }
 
             // 取得被点击的项目控件
             var previousControl = sender as TimeItemControl;
@@ -602,6 +610,11 @@ namespace Core.UI
             if (_currentEditingIndex > index)
             {
                 _currentEditingIndex--;
+                var editPanel = FindName("BottomPanel") as EditPanel;
+                if (editPanel != null)
+                {
+                    editPanel.EditIndex = _currentEditingIndex;
+                }
             }
 
             RebuildTimeEditUI();
