@@ -39,7 +39,7 @@ namespace Core.UI
 
         protected override void OnLeave(EventArgs e)
         {
-            _real = Text ?? "";
+            if (!_masked) _real = Text ?? "";
             ApplyMask();
             base.OnLeave(e);
         }
