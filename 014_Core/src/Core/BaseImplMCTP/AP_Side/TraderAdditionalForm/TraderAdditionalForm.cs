@@ -119,9 +119,15 @@ namespace Core.BaseImplMCTP.AP_Side.TraderAdditionalForm
                     this.StrategyName = value.Substring(0, index);
                     value = value.Substring(index + 1);
                 }
+                this.BranchID = String.Empty;
+                this.AcNo = String.Empty;
+                this.SubAcNo = String.Empty;
+                this.AcGrp = String.Empty;
+                if (!value.Contains('-'))
+                    this.AcGrp = value;
                 string[] acctstr = value.Split(new Char[] { '-' });
-                // The account is restored only when there are at least three parts. A group, or a
-                // two-part account, is not read back, and AcGrp is never set here.
+                // A value without '-' is restored as a group. Otherwise the account is restored
+                // only when there are at least three parts; a two-part account is not read back.
                 if (acctstr.Length >= 3)
                 {
                     this.BranchID = acctstr[0];
@@ -290,13 +296,13 @@ namespace Core.BaseImplMCTP.AP_Side.TraderAdditionalForm
                 {
                     // Results are written only into this form's own TraderAdditionalParams, even
                     // when the caller passed another object.
-                    TraderAdditionalParams.ParseAccountInformation(cbStrategyName.SelectedItem.ToString(), this.edAccNo.Text);
+                    TraderAdditionalParams.ParseAccountInformation(Convert.ToString(cbStrategyName.SelectedItem), this.edAccNo.Text);
                     TraderAdditionalParams.FenviviaSignalStrategyName = this.edStrategyName.Text;
                 }));
 
             else
             {
-                TraderAdditionalParams.ParseAccountInformation(cbStrategyName.SelectedItem.ToString(), this.edAccNo.Text);
+                TraderAdditionalParams.ParseAccountInformation(Convert.ToString(cbStrategyName.SelectedItem), this.edAccNo.Text);
                 TraderAdditionalParams.FenviviaSignalStrategyName = this.edStrategyName.Text;
             }
          
