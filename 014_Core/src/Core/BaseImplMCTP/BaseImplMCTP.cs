@@ -576,7 +576,7 @@ namespace Core.BaseImplMCTP
             TraderAdditionalForm.TraderAdditionalParams ScriptData = AdditionalParams as TraderAdditionalForm.TraderAdditionalParams;
 
             WriteLogMsg(Core.BaseImplMCTP.Tools.MessageLevel.Information, string.Format("下單(MCTP) to PELRATOR: ({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}, {8}, {9}, {10}, {11}, {12})",
-                Account, MCSymbolInfo2.SymbolExchange, MCSymbolInfo2.SymbolName, ScriptData.StrategyName,
+                Account, MCSymbolInfo2.SymbolExchange, MCSymbolInfo2.SymbolName, ScriptData?.StrategyName,
                 OrderType, OrderTif, BSorder, OEntryExit, Temp, StopPrice, Order.Quantity, TraderId, GotQuote));
 
             lock (OrderListLocker)
@@ -584,9 +584,9 @@ namespace Core.BaseImplMCTP
                 tempOrderList.Add(mcOrderId, new TempOrder(BrokerSymbolName, MCSymbolInfo2, Account, mcOrderId, Order));
             }
 
-            bool result = pelratorApi.PlaceOrder(mcOrderId, Account, MCSymbolInfo2.SymbolExchange, MCSymbolInfo2.SymbolName, ScriptData.StrategyName,
+            bool result = pelratorApi.PlaceOrder(mcOrderId, Account, MCSymbolInfo2.SymbolExchange, MCSymbolInfo2.SymbolName, ScriptData?.StrategyName,
                                  OrderType, OrderTif, BSorder, OEntryExit, Temp, StopPrice, Order.Quantity, !(TraderId == -2), GotQuote, LastDealPrice,
-                                 TraderId, ScriptData.FenviviaSignalStrategyName);
+                                 TraderId, ScriptData?.FenviviaSignalStrategyName);
 
             WriteLogMsg(Core.BaseImplMCTP.Tools.MessageLevel.Information, string.Format("下單(MCTP) to PELRATOR Result: {0}", result));
             if (result)
@@ -850,7 +850,7 @@ namespace Core.BaseImplMCTP
 
                 string Symbol;
                 GlobalData gData = GlobalData.GetInstance();
-                if (gData.TraderMCSymbols.TryGetValue(TraderId, out Symbol))
+                if (_additional_paramsCapFut != null && gData.TraderMCSymbols.TryGetValue(TraderId, out Symbol))
                 {
                     string FenviviaSignalStrategyName = _additional_paramsCapFut.FenviviaSignalStrategyName;
                     gData.StrategySymbolTraderIDs[Symbol + "_" + FenviviaSignalStrategyName] = TraderId;
@@ -1342,7 +1342,10 @@ namespace Core.BaseImplMCTP
                     {
                         tempOrderList.Clear();
                     }
-                    _positioninfos.Clear();
+                    lock (_positioninfos)
+                    {
+                        _positioninfos.Clear();
+                    }
                     WriteLogMsg(MessageLevel.Information, "連線狀態(MCTP): 中斷連線, Msg=" + message);
                     Adviser3_.OnConnectionState(MTPA_ConnectionState.eMTPA_CS_Disconnected, message);
                     pelratorApi.SendAppNotify_MCDisconnect();
@@ -1472,10 +1475,13 @@ namespace Core.BaseImplMCTP
         {
             string key = temp.Key;
             PositionInfo found;
-            if (!this._positioninfos.TryGetValue(key, out found))
+            lock (_positioninfos)
             {
-                found = new PositionInfo(temp.Symbol, temp.SymbolInfo, temp.Account);
-                this._positioninfos.Add(key, found);
+                if (!this._positioninfos.TryGetValue(key, out found))
+                {
+                    found = new PositionInfo(temp.Symbol, temp.SymbolInfo, temp.Account);
+                    this._positioninfos.Add(key, found);
+                }
             }
             return found;
         }
@@ -1518,7 +1524,12 @@ namespace Core.BaseImplMCTP
 
         private void RenewPositionInfoCurrentPrice(string symbolName, double price)
         {
-            foreach (PositionInfo position in _positioninfos.Values)
+            PositionInfo[] positions;
+            lock (_positioninfos)
+            {
+                positions = _positioninfos.Values.ToArray();
+            }
+            foreach (PositionInfo position in positions)
             {
                 if (position.SymbolInfo.SymbolName != symbolName)
                     continue;
@@ -1644,21 +1655,27 @@ namespace Core.BaseImplMCTP
 
             internal void RegistOrder(TempOrder order)
             {
-                if (!_workingTempOrders.Contains(order))
+                lock (_qtyLock)
                 {
-                    _workingTempOrders.Add(order);
+                    if (!_workingTempOrders.Contains(order))
+                    {
+                        _workingTempOrders.Add(order);
+                    }
                 }
             }
 
             internal void FinishOrder(TempOrder order)
             {
-                if (_workingTempOrders.Contains(order))
+                lock (_qtyLock)
                 {
-                    _workingTempOrders.Remove(order);
-                }
+                    if (_workingTempOrders.Contains(order))
+                    {
+                        _workingTempOrders.Remove(order);
+                    }
 
-                SubmittedQty += order.DealQty;
-                SubmittedAmount += order.TotalAmount;
+                    SubmittedQty += order.DealQty;
+                    SubmittedAmount += order.TotalAmount;
+                }
             }
 
             public string View()
