@@ -54,15 +54,24 @@ namespace Core.BaseImplMCTP.Tools
                     PendingMessages_.RemoveAt(0);
                 }
                 sleepTime = 0;
-                HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(msg.URL);
-                WebResponse rsp = req.GetResponse();
-                StreamReader sr = msg.CodePage > 0
-                                         ? new StreamReader(rsp.GetResponseStream(), Encoding.GetEncoding(msg.CodePage))
-                                         : new StreamReader(rsp.GetResponseStream());
-                string result = sr.ReadToEnd();
+                try
+                {
+                    HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(msg.URL);
+                    using (WebResponse rsp = req.GetResponse())
+                    using (StreamReader sr = msg.CodePage > 0
+                                             ? new StreamReader(rsp.GetResponseStream(), Encoding.GetEncoding(msg.CodePage))
+                                             : new StreamReader(rsp.GetResponseStream()))
+                    {
+                        string result = sr.ReadToEnd();
 
-                if (!string.IsNullOrEmpty(msg.SuccessKeyword) && result.IndexOf(msg.SuccessKeyword) >= 0)
-                    result = msg.SuccessKeyword;
+                        if (!string.IsNullOrEmpty(msg.SuccessKeyword) && result.IndexOf(msg.SuccessKeyword) >= 0)
+                            result = msg.SuccessKeyword;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    AddLogMessage(msg.ID + ex.Message);
+                }
             }
 
             ThrEvent_.Set();
