@@ -480,6 +480,10 @@ namespace Core.BaseImplMCTP.Tools
             if (e == null)
             {
                 index = dgv.Rows.Count - 1;
+                if (index < 0)
+                {
+                    return;
+                }
             }
             else
             {
