@@ -222,7 +222,7 @@ namespace RALVERIX
                 }
             }
 
-            Regex acct_regex = new Regex("^YTF.*");
+            Regex acct_regex = new Regex("^YTF.*", RegexOptions.IgnoreCase);
             if (acct_regex.IsMatch(loginInfo.BrokerAcct))
             {
                 YFBrokerLogin.OnSchoolModeLogin(loginInfo);
