@@ -302,14 +302,14 @@ namespace ObberaBroker
                     break;
                 case OrderPType.Stop:
                     priceType = "4";
-                    // The trigger is converted using O_Price as the numeric value, while only its
-                    // string comes from O_TriggerPrice.
-                    GetRFPrice(border.Symbol.SymbolID, border.O_TriggerPrice.ToString(), border.O_Price, out pri2);
+                    // The trigger is converted from O_TriggerPrice, both as the string and as the
+                    // numeric value.
+                    GetRFPrice(border.Symbol.SymbolID, border.O_TriggerPrice.ToString(), border.O_TriggerPrice, out pri2);
                     break;
                 case OrderPType.StopLimit:
                     priceType = "8";
                     GetRFPrice(border.Symbol.SymbolID, border.O_Price.ToString(), border.O_Price, out pri1);
-                    GetRFPrice(border.Symbol.SymbolID, border.O_TriggerPrice.ToString(), border.O_Price, out pri2);
+                    GetRFPrice(border.Symbol.SymbolID, border.O_TriggerPrice.ToString(), border.O_TriggerPrice, out pri2);
                     break;
             }
 
@@ -926,9 +926,9 @@ namespace ObberaBroker
                 _ = dict.TryGetValue("O_DATE", out string o_date);
                 _ = dict.TryGetValue("O_TIME", out string o_time);
 
-                // TryGetValue leaves null for a missing key. null is not "", so ParseExact would
-                // then be reached and throw.
-                if (o_date != "" && o_time != "")
+                // TryGetValue leaves null for a missing key, so both null and "" skip
+                // ParseExact.
+                if (!String.IsNullOrEmpty(o_date) && !String.IsNullOrEmpty(o_time))
                 {
                     border.LastTime = DateTime.ParseExact(o_date + o_time, "yyyyMMddHHmmss", null);
                 }
