@@ -19,16 +19,13 @@ namespace AlriNex.MatchEngine
         public static AllDealEngine GetInstance(string symbol)
         {
             AllDealEngine engine;
-            // Double-checked creation keeps one engine per symbol for the process.
-            if (!_ENGINES.TryGetValue(symbol, out engine))
+            // Creation under the lock keeps one engine per symbol for the process.
+            lock (_LOCK)
             {
-                lock (_LOCK)
+                if (!_ENGINES.TryGetValue(symbol, out engine))
                 {
-                    if (!_ENGINES.TryGetValue(symbol, out engine))
-                    {
-                        engine = new AllDealEngine(symbol);
-                        _ENGINES.Add(symbol, engine);
-                    }
+                    engine = new AllDealEngine(symbol);
+                    _ENGINES.Add(symbol, engine);
                 }
             }
 

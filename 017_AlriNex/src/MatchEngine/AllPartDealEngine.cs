@@ -17,15 +17,12 @@ namespace AlriNex.MatchEngine
         public static AllPartDealEngine GetInstance(string symbol)
         {
             AllPartDealEngine engine;
-            if (!_ENGINES.TryGetValue(symbol, out engine))
+            lock (_LOCK)
             {
-                lock (_LOCK)
+                if (!_ENGINES.TryGetValue(symbol, out engine))
                 {
-                    if (!_ENGINES.TryGetValue(symbol, out engine))
-                    {
-                        engine = new AllPartDealEngine(symbol);
-                        _ENGINES.Add(symbol, engine);
-                    }
+                    engine = new AllPartDealEngine(symbol);
+                    _ENGINES.Add(symbol, engine);
                 }
             }
 

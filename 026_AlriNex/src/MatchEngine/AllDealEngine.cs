@@ -16,14 +16,13 @@ namespace AlriNex.MatchEngine
 		public static AllDealEngine GetInstance(string symbol)
 		{
 			// Engines are cached per symbol and shared across the process.
-			if (!(_ENGINES.TryGetValue(symbol, out var meg))) {
-				lock (_LOCK) {
-					if (!_ENGINES.TryGetValue(symbol, out meg)) {
-						meg = new AllDealEngine(symbol);
-						_ENGINES.Add(symbol, meg);
-					}
+			AllDealEngine meg;
+			lock (_LOCK) {
+				if (!_ENGINES.TryGetValue(symbol, out meg)) {
+					meg = new AllDealEngine(symbol);
+					_ENGINES.Add(symbol, meg);
 				}
-			}	
+			}
 			return meg;
 		}
 		private AllDealEngine(string symbol) : base(symbol, EMatchMode.AllDeal)
