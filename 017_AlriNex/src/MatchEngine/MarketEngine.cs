@@ -2,6 +2,7 @@ using AlriNex.Enum;
 using AlriNex.Model;
 using AlriNex.Support;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -25,7 +26,7 @@ namespace AlriNex.MatchEngine
         #region Singleton
 
         private static object _LOCK = new object();
-        private static IDictionary<string, MarketEngine> _ENGINES = new Dictionary<string, MarketEngine>();
+        private static IDictionary<string, MarketEngine> _ENGINES = new ConcurrentDictionary<string, MarketEngine>();
         public static MarketEngine GetInstance(string symbol)
         {
             MarketEngine _instance;
@@ -277,19 +278,24 @@ namespace AlriNex.MatchEngine
                         || FindAndRemoveFromStopBuyOrderBook(ModifyOrder.OrigOrderID, out origOrder)
                         || FindAndRemoveFromStopSellOrderBook(ModifyOrder.OrigOrderID, out origOrder))
                     {
+                        var cancelQty = origOrder.PendingQty;
                         origOrder.Cancel();   // 做刪單動作
                         // 重製一筆新的 NewOrder
                         NewOrder newOrder = new NewOrder(
                             origOrder.Account, origOrder.SymbolName, origOrder.OrdType, origOrder.Direction, 
                             origOrder.OrdTIF, ModifyOrder.Qty, ModifyOrder.Price, ModifyOrder.TriggerPrice);
-                        // Uses the plain Enqueue because this thread is the only consumer; the
-                        // replacement goes through the NewOrder path again.
-                        if (_orderQueue.Enqueue(newOrder))
+                        // Uses the thread-safe enqueue because API threads also produce into
+                        // this queue; the replacement goes through the NewOrder path again.
+                        if (_orderQueue.ThreadSafeEnqueue(newOrder))
                         {
                             OnModifyReply(ModifyOrder.OrderID, origOrder.OrderID, newOrder.OrderID, ModifyOrder.Account, ModifyOrder.SymbolName, ModifyOrder.Qty, ModifyOrder.Price, ModifyOrder.TriggerPrice);
                         }
                         else
                         {
+                            if (cancelQty > 0)
+                            {
+                                OnCancelReply(origOrder.OrderID, origOrder.Qty, cancelQty, "委託改單失敗，原委託已刪單");
+                            }
                             OnRejectReply(ModifyOrder.OrderID, "委託改單失敗，佇列已滿" + ModifyOrder.OrigOrderID);
                         }
                     }
@@ -329,6 +335,7 @@ namespace AlriNex.MatchEngine
                     {
                         lock (_stopSellLock)
                         {
+                            if (this.StopSellBook.First() != buyerOrder) continue;
                             this.StopSellBook.Remove(buyerOrder);
                         }
 
@@ -365,6 +372,7 @@ namespace AlriNex.MatchEngine
                     {
                         lock (_stopBuyLock)
                         {
+                            if (this.StopBuyBook.First() != sellerOrder) continue;
                             this.StopBuyBook.Remove(sellerOrder);
                         }
                         // StopMarket || StopLimit, 市價時，立即成交
@@ -400,6 +408,7 @@ namespace AlriNex.MatchEngine
                     {
                         lock (_sellLock)
                         {
+                            if (this.SellBook.First() != sellOrder) continue;
                             this.SellBook.Remove(sellOrder);
                         }
                         sellOrder.Deal();
@@ -422,6 +431,7 @@ namespace AlriNex.MatchEngine
                     {
                         lock (_buyLock)
                         {
+                            if (this.BuyBook.First() != buyOrder) continue;
                             this.BuyBook.Remove(buyOrder);
                         }
                         buyOrder.Deal();
