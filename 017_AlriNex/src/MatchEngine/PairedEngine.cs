@@ -2,6 +2,7 @@ using AlriNex.Enum;
 using AlriNex.Model;
 using AlriNex.Support;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -13,11 +14,11 @@ namespace AlriNex.MatchEngine
 
         #region Singleton
         static object _LOCK = new object();
-        static IDictionary<string, PairedEngine> _ENGINES = new Dictionary<string, PairedEngine>();
+        static IDictionary<string, PairedEngine> _ENGINES = new ConcurrentDictionary<string, PairedEngine>();
 
         /// <summary>
-        /// Creates one engine per symbol on first request. The unlocked lookup can race with an Add
-        /// made under the lock.
+        /// Creates one engine per symbol on first request. The unlocked lookup is safe alongside an
+        /// Add made under the lock, as the dictionary is concurrent.
         /// </summary>
         public static PairedEngine GetInstance(string symbol)
         {
@@ -85,15 +86,18 @@ namespace AlriNex.MatchEngine
         /// </summary>
         private bool FindAndRemoveFromOrderBook(string orderID, OrderBook book, out NewOrder origOrder)
         {
-            origOrder = book.Find(orderID);
-            bool has = origOrder != null;
-
-            if (has)
+            lock (book == StopBuyBook ? _stopBuyLock : book == StopSellBook ? _stopSellLock : book)
             {
-                book.Remove(origOrder);
-            }
+                origOrder = book.Find(orderID);
+                bool has = origOrder != null;
 
-            return has;
+                if (has)
+                {
+                    book.Remove(origOrder);
+                }
+
+                return has;
+            }
         }
 
         /// <summary>
@@ -127,9 +131,9 @@ namespace AlriNex.MatchEngine
                                 OnDealReply(mkOrder, record.Price, record.Qty);
                             }
 
-                            // After the fills are reported, any unfilled rest of an IOC order is
-                            // cancelled. MatchOrder never books IOC or FOK orders.
-                            if (o.OrdTIF == ETimeInForce.IOC && o.PendingQty > 0)
+                            // After the fills are reported, any unfilled rest of an IOC or FOK
+                            // order is cancelled. MatchOrder never books IOC or FOK orders.
+                            if ((o.OrdTIF == ETimeInForce.IOC || o.OrdTIF == ETimeInForce.FOK) && o.PendingQty > 0)
                             {
                                 OnCancelReply(o.OrderID, o.Qty, o.PendingQty, "IOC退單");
                             }
@@ -182,27 +186,43 @@ namespace AlriNex.MatchEngine
                         var mo = o as ModifyOrder;
 
                         NewOrder origOrder;
-                        if (FindAndRemoveFromOrderBook(mo.OrigOrderID, BuyBook, out origOrder) ||
+                        OrderBook origBook;
+                        if (FindAndRemoveFromOrderBook(mo.OrigOrderID, origBook = BuyBook, out origOrder) ||
                         //找委託簿
-                            FindAndRemoveFromOrderBook(mo.OrigOrderID, SellBook, out origOrder) ||
+                            FindAndRemoveFromOrderBook(mo.OrigOrderID, origBook = SellBook, out origOrder) ||
                         //找停損
-                            FindAndRemoveFromOrderBook(mo.OrigOrderID, StopBuyBook, out origOrder) ||
-                            FindAndRemoveFromOrderBook(mo.OrigOrderID, StopSellBook, out origOrder))
+                            FindAndRemoveFromOrderBook(mo.OrigOrderID, origBook = StopBuyBook, out origOrder) ||
+                            FindAndRemoveFromOrderBook(mo.OrigOrderID, origBook = StopSellBook, out origOrder))
                         {
-                            // The modify cancels the old order and queues a new order with a new
-                            // ID. If the queue is full, the old order is already gone.
-                            origOrder.Cancel();
-
+                            // The modify cancels the old order and places a new order with a new
+                            // ID: stop orders go back to their stop book, others are queued. If the
+                            // queue is full, the old order is put back in its book.
                             NewOrder modifyOrder = new NewOrder(origOrder.Account, origOrder.SymbolName, origOrder.OrdType, origOrder.Direction, origOrder.OrdTIF, mo.Qty, mo.Price, mo.TriggerPrice);
 
-                            //成功修改
-                            if (_orderQueue.Enqueue(modifyOrder))
+                            bool ok;
+                            if (origBook == StopBuyBook || origBook == StopSellBook)
                             {
+                                lock (origBook == StopBuyBook ? _stopBuyLock : _stopSellLock)
+                                {
+                                    origBook.Add(modifyOrder);
+                                }
+                                ok = true;
+                            }
+                            else
+                            {
+                                ok = _orderQueue.ThreadSafeEnqueue(modifyOrder);
+                            }
+
+                            //成功修改
+                            if (ok)
+                            {
+                                origOrder.Cancel();
                                 OnModifyReply(mo.OrderID, origOrder.OrderID, modifyOrder.OrderID, mo.Account, mo.SymbolName, mo.Qty, mo.Price, mo.TriggerPrice);
                             }
                             else
                             //失敗，佇列已滿
                             {
+                                origBook.Add(origOrder);
                                 OnRejectReply(mo.OrderID, "委託改單失敗，佇列已滿" + mo.OrigOrderID);
                             }
                         }
@@ -236,6 +256,11 @@ namespace AlriNex.MatchEngine
         {
             //成交紀錄
             MatchResult res = new MatchResult(takerOrder);
+
+            if (takerOrder.OrdTIF == ETimeInForce.FOK && !CanFillAll(takerOrder, makerBook))
+            {
+                return res;
+            }
 
             // Each pass fills against the best maker from another account; orders from the same
             // account never match each other.
@@ -351,7 +376,7 @@ namespace AlriNex.MatchEngine
                         break;
                     //沒有全成立刻刪除
                     case ETimeInForce.FOK:
-                        // FOK shares the IOC path here: any fills already made stand, and the
+                        // An FOK order reaches here only when nothing was filled, and the
                         // order is not booked.
                         break;
                     //當日有效則掛到交易簿,now以外都可能在交易簿
@@ -367,6 +392,31 @@ namespace AlriNex.MatchEngine
             }
             //之交易完成的撮合
             return res;
+        }
+
+        private bool CanFillAll(NewOrder takerOrder, OrderBook makerBook)
+        {
+            bool takerLimit = (takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit);
+            ulong avail = 0;
+            foreach (NewOrder makerOrder in makerBook.Where(b => b.Account != takerOrder.Account))
+            {
+                bool makerLimit = (makerOrder.OrdType == EOrderType.Limit || makerOrder.OrdType == EOrderType.StopLimit);
+                if (takerLimit && makerLimit
+                    && (takerOrder.Direction == EDirection.Buy ? takerOrder.Price < makerOrder.Price : takerOrder.Price > makerOrder.Price))
+                {
+                    break;
+                }
+                if (!takerLimit && !makerLimit)
+                {
+                    break;
+                }
+                avail += makerOrder.PendingQty;
+                if (avail >= takerOrder.PendingQty)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         #region 執行條件委託處理
@@ -403,7 +453,10 @@ namespace AlriNex.MatchEngine
                 if (price <= stopSellOrder.TriggerPrice)
                 {
                     //引動停損賣單成為正式委託SEll
-                    _orderQueue.ThreadSafeEnqueue(stopSellOrder);
+                    if (!_orderQueue.ThreadSafeEnqueue(stopSellOrder))
+                    {
+                        break;
+                    }
                     lock (_stopSellLock)
                     {
                         StopSellBook.Remove(stopSellOrder);
@@ -419,7 +472,10 @@ namespace AlriNex.MatchEngine
                 // Fires every stop buy whose trigger is at or below the trade price.
                 if (price >= stopBuyOrder.TriggerPrice)
                 {
-                    _orderQueue.ThreadSafeEnqueue(stopBuyOrder);
+                    if (!_orderQueue.ThreadSafeEnqueue(stopBuyOrder))
+                    {
+                        break;
+                    }
                     lock (_stopBuyLock)
                     {
                         StopBuyBook.Remove(stopBuyOrder);
