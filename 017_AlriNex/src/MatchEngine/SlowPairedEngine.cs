@@ -14,7 +14,7 @@ namespace AlriNex.MatchEngine
     class SlowPairedEngine : AMatchEngine
     {
         private static object _LOCK = new object();
-        private static IDictionary<string, SlowPairedEngine> _ENGINES = new Dictionary<string, SlowPairedEngine>();
+        private static IDictionary<string, SlowPairedEngine> _ENGINES = new System.Collections.Concurrent.ConcurrentDictionary<string, SlowPairedEngine>();
 
         public static SlowPairedEngine GetInstance(string symbol)
         {
@@ -77,13 +77,16 @@ namespace AlriNex.MatchEngine
         /// </summary>
         private bool FindAndRemoveFromOrderBook(string orderID, OrderBook book, out NewOrder origOrder)
         {
-            origOrder = book.Find(orderID);
+            lock (book == this.StopBuyBook ? this._stopBuyLock : book == this.StopSellBook ? this._stopSellLock : book)
+            {
+                origOrder = book.Find(orderID);
 
-            bool found = origOrder != null;
-            if (found)
-                book.Remove(origOrder);
+                bool found = origOrder != null;
+                if (found)
+                    book.Remove(origOrder);
 
-            return found;
+                return found;
+            }
         }
 
         /// <summary>
@@ -116,9 +119,9 @@ namespace AlriNex.MatchEngine
                             this.OnDealReply(makerOrder, rec.Price, rec.Qty);
                         }
 
-                        // Whatever IOC quantity is left after matching is cancelled rather than
-                        // booked.
-                        if (order.OrdTIF == ETimeInForce.IOC && order.PendingQty > 0)
+                        // Whatever IOC or FOK quantity is left after matching is cancelled rather
+                        // than booked.
+                        if ((order.OrdTIF == ETimeInForce.IOC || order.OrdTIF == ETimeInForce.FOK) && order.PendingQty > 0)
                         {
                             this.OnCancelReply(order.OrderID, order.Qty, order.PendingQty, "IOC退單");
                         }
@@ -169,10 +172,11 @@ namespace AlriNex.MatchEngine
                     ModifyOrder modifyOrder = order as ModifyOrder;
 
                     NewOrder origOrder;
+                    bool fromStopBook = false;
                     if (this.FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, this.BuyBook, out origOrder)
                         || this.FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, this.SellBook, out origOrder)
-                        || this.FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, this.StopBuyBook, out origOrder)
-                        || this.FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, this.StopSellBook, out origOrder)
+                        || (fromStopBook = this.FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, this.StopBuyBook, out origOrder))
+                        || (fromStopBook = this.FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, this.StopSellBook, out origOrder))
                     )
                     {
                         // A modify is a cancel plus a fresh order with a new order ID; account,
@@ -190,9 +194,30 @@ namespace AlriNex.MatchEngine
                             modifyOrder.Price,
                             modifyOrder.TriggerPrice
                         );
-                        // Called from the match thread itself, so the non-locking enqueue is used
-                        // here.
-                        if (this._orderQueue.Enqueue(newOrder))
+                        // Untriggered stop orders go back to the stop books; others use the locking
+                        // enqueue, as client threads enqueue at the same time.
+                        bool queued;
+                        if (fromStopBook)
+                        {
+                            if (newOrder.Direction == EDirection.Buy)
+                            {
+                                lock (this._stopBuyLock)
+                                {
+                                    this.StopBuyBook.Add(newOrder);
+                                }
+                            }
+                            else
+                            {
+                                lock (this._stopSellLock)
+                                {
+                                    this.StopSellBook.Add(newOrder);
+                                }
+                            }
+                            queued = true;
+                        }
+                        else
+                            queued = this._orderQueue.ThreadSafeEnqueue(newOrder);
+                        if (queued)
                         {
                             this.OnModifyReply(
                                 modifyOrder.OrderID,
@@ -245,6 +270,26 @@ namespace AlriNex.MatchEngine
         {
             MatchResult result = new MatchResult(takerOrder);
 
+            // A fill-or-kill order only matches when the crossing makers can fill all of it.
+            if (takerOrder.OrdTIF == ETimeInForce.FOK)
+            {
+                bool takerIsLimit = takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit;
+                ulong available = 0;
+                foreach (NewOrder maker in makerBook.Where(b => b.Account != takerOrder.Account))
+                {
+                    bool makerIsLimit = maker.OrdType == EOrderType.Limit || maker.OrdType == EOrderType.StopLimit;
+                    if (!takerIsLimit && !makerIsLimit)
+                        break;
+                    if (takerIsLimit && makerIsLimit
+                        && (takerOrder.Direction == EDirection.Buy && takerOrder.Price < maker.Price
+                            || takerOrder.Direction == EDirection.Sell && takerOrder.Price > maker.Price))
+                        break;
+                    available += maker.PendingQty;
+                }
+                if (available < takerOrder.PendingQty)
+                    return result;
+            }
+
             while (true)
             {
                 // Get first maker
@@ -280,7 +325,7 @@ namespace AlriNex.MatchEngine
                 else if (takerIsLimitOrder)
                     dealPrice = takerOrder.Price;
                 else
-                    continue;
+                    break;
 
                 // Deal
                 uint dealQty = Math.Min(takerOrder.PendingQty, makerOrder.PendingQty);
@@ -307,8 +352,8 @@ namespace AlriNex.MatchEngine
             // If not deal all, keep ROD order in home book
             if (takerOrder.PendingQty != 0)
             {
-                // Only ROD leftovers rest in the book; the match thread cancels IOC leftovers
-                // after this returns.
+                // Only ROD leftovers rest in the book; the match thread cancels IOC and FOK
+                // leftovers after this returns.
                 switch (takerOrder.OrdTIF)
                 {
                     case ETimeInForce.IOC:
@@ -349,21 +394,23 @@ namespace AlriNex.MatchEngine
             NewOrder order;
             // Stop sells fire when price falls to or below the trigger, stop buys when it rises to
             // or above; the books are sorted so the first entry fires first.
-            while ((order = this.StopSellBook.First()) != null && price <= order.TriggerPrice)
+            lock (this._stopSellLock)
             {
-                // Triggered stops go back through the order queue and are matched like new orders.
-                this._orderQueue.ThreadSafeEnqueue(order);
-                lock (this._stopSellLock)
+                while ((order = this.StopSellBook.First()) != null && price <= order.TriggerPrice)
                 {
+                    // Triggered stops go back through the order queue and are matched like new orders.
+                    if (!this._orderQueue.ThreadSafeEnqueue(order))
+                        break;
                     this.StopSellBook.Remove(order);
                 }
             }
 
-            while ((order = this.StopBuyBook.First()) != null && price >= order.TriggerPrice)
+            lock (this._stopBuyLock)
             {
-                this._orderQueue.ThreadSafeEnqueue(order);
-                lock (this._stopBuyLock)
+                while ((order = this.StopBuyBook.First()) != null && price >= order.TriggerPrice)
                 {
+                    if (!this._orderQueue.ThreadSafeEnqueue(order))
+                        break;
                     this.StopBuyBook.Remove(order);
                 }
             }
