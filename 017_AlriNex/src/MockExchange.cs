@@ -148,7 +148,9 @@ namespace AlriNex
 		public void ImportMarketPrice(string symbol, decimal price)
 		{
 			IMatchEngine engine;
-			if (this._matchEngines.TryGetValue(symbol, out engine))
+			bool found;
+			lock(_engineLock) found = this._matchEngines.TryGetValue(symbol, out engine);
+			if (found)
 			{
 				engine.ImportMarketPrice(price);
 			}
@@ -168,7 +170,9 @@ namespace AlriNex
 		private IMatchEngine GetMatchEngine(string symbol)
 		{
 			IMatchEngine ret;
-			if (!_matchEngines.TryGetValue(symbol, out ret))
+			bool found;
+			lock(_engineLock) found = _matchEngines.TryGetValue(symbol, out ret);
+			if (!found)
 			{
 				lock(_engineLock)
 				{
