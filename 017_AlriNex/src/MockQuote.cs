@@ -60,27 +60,27 @@ namespace AlriNex
 			HashSet<IMatchEngine> subs;
 			// Engines are grouped by Symbol; a set makes registering the same engine twice a
 			// no-op.
-			if (!this._subscribers.TryGetValue(engine.Symbol, out subs))
+			lock(this._sub_lock)
 			{
-				lock(this._sub_lock)
+				if (!this._subscribers.TryGetValue(engine.Symbol, out subs))
 				{
-					if (!this._subscribers.TryGetValue(engine.Symbol, out subs))
-					{
-						subs = new HashSet<IMatchEngine>();
-						this._subscribers.Add(engine.Symbol, subs);
-					}
+					subs = new HashSet<IMatchEngine>();
+					this._subscribers.Add(engine.Symbol, subs);
 				}
-			}
 
-			subs.Add(engine);
+				subs.Add(engine);
+			}
 		}
 
 		public void UnregisterMatchEngine(IMatchEngine engine)
 		{
 			HashSet<IMatchEngine> subs;
-			if (this._subscribers.TryGetValue(engine.Symbol, out subs))
+			lock(this._sub_lock)
 			{
-				subs.Remove(engine);
+				if (this._subscribers.TryGetValue(engine.Symbol, out subs))
+				{
+					subs.Remove(engine);
+				}
 			}
 		}
 
@@ -100,9 +100,15 @@ namespace AlriNex
             // price reaches engines only when Symbol already has this form.
             string key = symbol + "|" + exchange;
 			HashSet<IMatchEngine> engines;
-			if (this._subscribers.TryGetValue(key, out engines))
+			List<IMatchEngine> snapshot = null;
+			lock(this._sub_lock)
 			{
-				foreach (var eng in engines)
+				if (this._subscribers.TryGetValue(key, out engines))
+					snapshot = new List<IMatchEngine>(engines);
+			}
+			if (snapshot != null)
+			{
+				foreach (var eng in snapshot)
 					eng.ImportMarketPrice(price);
 			}
 		}
