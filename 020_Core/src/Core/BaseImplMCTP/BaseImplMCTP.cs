@@ -239,23 +239,29 @@ namespace Core.BaseImplMCTP
 
             internal void RegistOrder(TempOrder order)
             {
-                if (!_workingTempOrders.Contains(order))
+                lock (_qtyLock)
                 {
-                    _workingTempOrders.Add(order);
+                    if (!_workingTempOrders.Contains(order))
+                    {
+                        _workingTempOrders.Add(order);
+                    }
                 }
             }
 
             internal void FinishOrder(TempOrder order)
             {
-                if (_workingTempOrders.Contains(order))
+                lock (_qtyLock)
                 {
-                    _workingTempOrders.Remove(order);
+                    if (_workingTempOrders.Contains(order))
+                    {
+                        _workingTempOrders.Remove(order);
+                    }
+                    // The order's fills move into the settled totals even when it was never registered
+                    // as working. A FILLED reply with no earlier PARTFILLED reply goes through this
+                    // path.
+                    SubmittedQty += order.DealQty;
+                    SubmittedAmount += order.TotalAmount;
                 }
-                // The order's fills move into the settled totals even when it was never registered
-                // as working. A FILLED reply with no earlier PARTFILLED reply goes through this
-                // path.
-                SubmittedQty += order.DealQty;
-                SubmittedAmount += order.TotalAmount;
             }
         }
 
@@ -635,7 +641,7 @@ namespace Core.BaseImplMCTP
             AP_Side.TraderAdditionalForm.TraderAdditionalParams AdditionalParams2 = AdditionalParams as TraderAdditionalParams;
 
             WriteLogMsg(MessageLevel.Information, $"下單(MCTP) to PELRATOR: ({Account}, {MCSymbolInfo2.SymbolExchange}, {MCSymbolInfo2.SymbolName}, " +
-                $"{AdditionalParams2.StrategyName}, {OrderPriceCategory}, {OrderTimeInForce}, {OrderBuySell}, {OrderEntryKind}, {dQuotePrice}," +
+                $"{AdditionalParams2?.StrategyName}, {OrderPriceCategory}, {OrderTimeInForce}, {OrderBuySell}, {OrderEntryKind}, {dQuotePrice}," +
                 $" {dStopPrice}, {Order.Quantity}, {TraderId}, {isUsedDisplayPrice})");
 
             lock (OrderListLocker)
@@ -653,7 +659,7 @@ namespace Core.BaseImplMCTP
                  Account,                                       // 帳號
                  MCSymbolInfo2.SymbolExchange,                  // 交易所
                  MCSymbolInfo2.SymbolName,                      // 商品名稱
-                 AdditionalParams2.StrategyName,                // 請於配置區設定, 券商代碼或名稱部分支援填寫
+                 AdditionalParams2?.StrategyName,               // 請於配置區設定, 券商代碼或名稱部分支援填寫
                  OrderPriceCategory,                            // 委託條件
                  OrderTimeInForce,                              // 委託效期 (Time in force)
                  OrderBuySell,                                  // 買 / 賣
@@ -1141,19 +1147,27 @@ namespace Core.BaseImplMCTP
             // Positions are keyed by TempOrder.Key, and one is created on the first fill seen for
             // that key.
             string key = temp.Key;
-            if (!_positioninfos.TryGetValue(key, out PositionInfo info))
+            lock (_positioninfos)
             {
-                info = new PositionInfo(temp.Symbol, temp.SymbolInfo, temp.Account);
-                _positioninfos.Add(key, info);
+                if (!_positioninfos.TryGetValue(key, out PositionInfo info))
+                {
+                    info = new PositionInfo(temp.Symbol, temp.SymbolInfo, temp.Account);
+                    _positioninfos.Add(key, info);
+                }
+                return info;
             }
-            return info;
         }
         /// <summary>
         /// Every account that holds this symbol gets the new price and an updated open profit.
         /// </summary>
         private void RenewPositionInfoCurrentPrice(string symbolName, double price)
         {
-            foreach (var info in _positioninfos.Values)
+            PositionInfo[] infos;
+            lock (_positioninfos)
+            {
+                infos = _positioninfos.Values.ToArray();
+            }
+            foreach (var info in infos)
             {
                 if (info.SymbolInfo.SymbolName != symbolName)
                 {
@@ -1391,7 +1405,10 @@ namespace Core.BaseImplMCTP
                             // TryGetValue guards.
                             tempOrderList.Clear();
                         }
-                        _positioninfos.Clear();
+                        lock (_positioninfos)
+                        {
+                            _positioninfos.Clear();
+                        }
 
                         WriteLogMsg(MessageLevel.Information, $"連線狀態(MCTP): 中斷連線, Msg={message}");
                         Adviser3_.OnConnectionState(MTPA_ConnectionState.eMTPA_CS_Disconnected, message);
