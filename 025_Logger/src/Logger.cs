@@ -49,15 +49,12 @@ namespace Logger
 
             MCLogger instance = null;
 
-            if (!_pool.TryGetValue(key, out instance))
+            lock (_singolLock)
             {
-                lock (_singolLock)
+                if (!_pool.TryGetValue(key, out instance))
                 {
-                    if (!_pool.TryGetValue(key, out instance))
-                    {
-                        instance = new MCLogger(channel, path, buffer);
-                        _pool.Add(key, instance);
-                    }
+                    instance = new MCLogger(channel, path, buffer);
+                    _pool.Add(key, instance);
                 }
             }
 
@@ -135,6 +132,14 @@ namespace Logger
 
                 this._eventGate = false;
                 this._eventThread = null;
+
+                lock (_singolLock)
+                {
+                    string key = this._path + "\\" + this._channel;
+                    MCLogger current;
+                    if (_pool.TryGetValue(key, out current) && ReferenceEquals(current, this))
+                        _pool.Remove(key);
+                }
             }
             catch (Exception)
             {
@@ -233,6 +238,10 @@ namespace Logger
 
                     foreach (var info in infos)
                         OnWritten?.Invoke(info);
+                }
+                catch (Exception e)
+                {
+                    try { OnLoggerError?.Invoke("Logger事件錯誤 原因:" + e.Message + "|" + e.StackTrace); } catch (Exception) { }
                 }
                 finally
                 {
