@@ -20,26 +20,22 @@ namespace AlriNex.MatchEngine
         #region Singleton
 
         /// <summary>
-        /// Guards creation only; lookups first read the dictionary without the lock and repeat the
-        /// read under it, so two threads asking for a new symbol still end up sharing one engine.
+        /// Guards every lookup, so two threads asking for a new symbol end up sharing one engine.
         /// </summary>
         private static object _LOCK = new object();
         private static IDictionary<string, IOCReversedPairedEngine> _ENGINES = new Dictionary<string, IOCReversedPairedEngine>();
         public static IOCReversedPairedEngine GetInstance(string symbol)
         {
             IOCReversedPairedEngine _instance;
-            if (!_ENGINES.TryGetValue(symbol, out _instance))
+            lock (_LOCK)
             {
-                lock (_LOCK)
+                if (!_ENGINES.TryGetValue(symbol, out _instance))
                 {
-                    if (!_ENGINES.TryGetValue(symbol, out _instance))
-                    {
-                        // Creating the engine starts its two background threads, so each symbol
-                        // gets exactly one matching thread and one stop-trigger thread for the
-                        // life of the process.
-                        _instance = new IOCReversedPairedEngine(symbol);
-                        _ENGINES.Add(symbol, _instance);
-                    }
+                    // Creating the engine starts its two background threads, so each symbol
+                    // gets exactly one matching thread and one stop-trigger thread for the
+                    // life of the process.
+                    _instance = new IOCReversedPairedEngine(symbol);
+                    _ENGINES.Add(symbol, _instance);
                 }
             }
             return _instance;
@@ -115,14 +111,16 @@ namespace AlriNex.MatchEngine
         /// 同步檢查且刪除
         /// </summary>
         private bool FindAndRemoveFromOrderBook(string orderID, OrderBook book, out NewOrder origOrder) {
-            // Takes no lock, unlike the stop books' use in NewOrder and TriggerStopOrder, so this
-            // relies on the caller being the matching thread.
-            origOrder = book.Find(orderID);
-            var rt = origOrder != null;
-            if (rt) {
-                book.Remove(origOrder);
+            // The stop books take the locks that NewOrder and TriggerStopOrder use; the other
+            // books are only changed by the matching thread.
+            lock (book == StopBuyBook ? _stopBuyLock : book == StopSellBook ? _stopSellLock : book) {
+                origOrder = book.Find(orderID);
+                var rt = origOrder != null;
+                if (rt) {
+                    book.Remove(origOrder);
+                }
+                return rt;
             }
-            return rt;
         }
 
         #region Thread & Function
@@ -155,7 +153,7 @@ namespace AlriNex.MatchEngine
                         MatchResult result = MatchOrder((NewOrder)order);
 
                         // IOC 一律刪單
-                        if (order.OrdTIF == ETimeInForce.IOC && order.PendingQty > 0)
+                        if ((order.OrdTIF == ETimeInForce.IOC || order.OrdTIF == ETimeInForce.FOK) && order.PendingQty > 0)
                         {
                             // The remaining PendingQty is reported as cancelled; for example, an
                             // IOC for 10 that fills 4 sends a cancel for 6.
@@ -225,10 +223,11 @@ namespace AlriNex.MatchEngine
                     #region ModifyOrder
                     ModifyOrder ModifyOrder = order as ModifyOrder;
                     NewOrder origOrder;
+                    bool fromStopBook = false;
                     if (FindAndRemoveFromOrderBook(ModifyOrder.OrigOrderID, BuyBook, out origOrder)
                         || FindAndRemoveFromOrderBook(ModifyOrder.OrigOrderID, SellBook, out origOrder)
-                        || FindAndRemoveFromOrderBook(ModifyOrder.OrigOrderID, StopBuyBook, out origOrder)
-                        || FindAndRemoveFromOrderBook(ModifyOrder.OrigOrderID, StopSellBook, out origOrder))
+                        || (fromStopBook = FindAndRemoveFromOrderBook(ModifyOrder.OrigOrderID, StopBuyBook, out origOrder))
+                        || (fromStopBook = FindAndRemoveFromOrderBook(ModifyOrder.OrigOrderID, StopSellBook, out origOrder)))
                     {
                         // The original is cancelled and the replacement gets a new OrderID; the
                         // reply links the old and new IDs so the client can follow the order.
@@ -237,9 +236,21 @@ namespace AlriNex.MatchEngine
                         NewOrder newOrder = new NewOrder(
                             origOrder.Account, origOrder.SymbolName, origOrder.OrdType, origOrder.Direction, 
                             origOrder.OrdTIF, ModifyOrder.Qty, ModifyOrder.Price, ModifyOrder.TriggerPrice);
-                        // Uses the plain Enqueue because this thread is the only consumer; the
+                        // An untriggered stop goes back to its stop book; otherwise the plain
+                        // Enqueue is used because this thread is the only consumer, and the
                         // replacement is matched again later as a fresh order.
-                        if (_orderQueue.Enqueue(newOrder))
+                        bool queued;
+                        if (fromStopBook)
+                        {
+                            lock (newOrder.Direction == EDirection.Buy ? _stopBuyLock : _stopSellLock)
+                            {
+                                (newOrder.Direction == EDirection.Buy ? StopBuyBook : StopSellBook).Add(newOrder);
+                            }
+                            queued = true;
+                        }
+                        else
+                            queued = _orderQueue.Enqueue(newOrder);
+                        if (queued)
                         {
                             OnModifyReply(ModifyOrder.OrderID, origOrder.OrderID, newOrder.OrderID, ModifyOrder.Account, ModifyOrder.SymbolName, ModifyOrder.Qty, ModifyOrder.Price, ModifyOrder.TriggerPrice);
                         }
@@ -285,6 +296,8 @@ namespace AlriNex.MatchEngine
         private MatchResult MatchOrder(NewOrder takerOrder, OrderBook makerBook, OrderBook homeBook)
         {
             MatchResult result = new MatchResult(takerOrder);
+            if (takerOrder.OrdTIF == ETimeInForce.FOK && !CanFillAll(takerOrder, makerBook))
+                return result;
 
             while (true)
             {
@@ -376,8 +389,7 @@ namespace AlriNex.MatchEngine
             // IOC 剩餘直接刪單
             if (takerOrder.PendingQty != 0)
             {
-                // FOK is treated like IOC here: a partial fill is kept and the rest is dropped,
-                // with no all-or-nothing check.
+                // An FOK order gets here only when nothing was filled; like IOC it is not booked.
                 switch (takerOrder.OrdTIF)
                 {
                     case ETimeInForce.IOC:
@@ -393,6 +405,26 @@ namespace AlriNex.MatchEngine
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Whether the makers MatchOrder would take can fill all of an FOK order.
+        /// </summary>
+        private bool CanFillAll(NewOrder takerOrder, OrderBook makerBook)
+        {
+            bool tkLmt = (takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit);
+            ulong available = 0;
+            foreach (NewOrder makerOrder in makerBook.Where(b => b.Account != takerOrder.Account
+                && (tkLmt || b.OrdType == EOrderType.Limit || b.OrdType == EOrderType.StopLimit)))
+            {
+                bool mkLmt = (makerOrder.OrdType == EOrderType.Limit || makerOrder.OrdType == EOrderType.StopLimit);
+                if (tkLmt && mkLmt && (takerOrder.Direction == EDirection.Buy ? takerOrder.Price < makerOrder.Price : takerOrder.Price > makerOrder.Price))
+                    break;
+                available += makerOrder.PendingQty;
+                if (available >= takerOrder.PendingQty)
+                    return true;
+            }
+            return false;
         }
 
         private void Thread_StopOrderTrigger()
@@ -418,39 +450,42 @@ namespace AlriNex.MatchEngine
         private void TriggerStopOrder(decimal price)
         {
             NewOrder stopOrder;
-            while ((stopOrder = StopSellBook.First()) != null)
+            lock (_stopSellLock)
             {
-                // A sell stop triggers when the price falls to or below its trigger price; a buy
-                // stop triggers when the price rises to or above it.
-                if (price <= stopOrder.TriggerPrice)
+                while ((stopOrder = StopSellBook.First()) != null)
                 {
-                    // Triggered stops go back through the order queue and are matched by the
-                    // matching thread as ordinary orders of the same type.
-                    this._orderQueue.ThreadSafeEnqueue(stopOrder);
-                    lock (_stopSellLock)
+                    // A sell stop triggers when the price falls to or below its trigger price; a buy
+                    // stop triggers when the price rises to or above it.
+                    if (price <= stopOrder.TriggerPrice)
                     {
+                        // Triggered stops go back through the order queue and are matched by the
+                        // matching thread as ordinary orders of the same type; a stop the full
+                        // queue refuses stays in its book.
+                        if (!this._orderQueue.ThreadSafeEnqueue(stopOrder))
+                            break;
                         this.StopSellBook.Remove(stopOrder);
                     }
-                }
-                else
-                {
-                    break;
+                    else
+                    {
+                        break;
+                    }
                 }
             }
 
-            while ((stopOrder = StopBuyBook.First()) != null)
+            lock (_stopBuyLock)
             {
-                if (price >= stopOrder.TriggerPrice)
+                while ((stopOrder = StopBuyBook.First()) != null)
                 {
-                    this._orderQueue.ThreadSafeEnqueue(stopOrder);
-                    lock (_stopBuyLock)
+                    if (price >= stopOrder.TriggerPrice)
                     {
+                        if (!this._orderQueue.ThreadSafeEnqueue(stopOrder))
+                            break;
                         this.StopBuyBook.Remove(stopOrder);
                     }
-                }
-                else
-                {
-                    break;
+                    else
+                    {
+                        break;
+                    }
                 }
             }
         }

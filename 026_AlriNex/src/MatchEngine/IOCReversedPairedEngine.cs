@@ -18,15 +18,14 @@ namespace AlriNex.MatchEngine
 
         #region constructor
         /// <summary>
-        /// Double-checked lookup gives one engine per symbol. The second TryGetValue inside the
+        /// A lookup under the lock gives one engine per symbol. The TryGetValue inside the
         /// lock keeps two racing callers from both constructing an engine and hitting a
         /// duplicate-key Add.
         /// </summary>
         public static IOCReversedPairedEngine GetInstance(string symbol)
         {
             IOCReversedPairedEngine engine;
-            if (!_ENGINES.TryGetValue(symbol, out engine))
-                lock (_LOCK)
+            lock (_LOCK)
                 {
                     if (!_ENGINES.TryGetValue(symbol, out engine))
                     {
@@ -79,6 +78,32 @@ namespace AlriNex.MatchEngine
                 book.Remove(origOrder);
             return found;
         }
+
+        private bool FindAndRemoveFromStopBook(string orderID, OrderBook book, object bookLock, out NewOrder origOrder)
+        {
+            lock (bookLock)
+            {
+                return FindAndRemoveFromOrderBook(orderID, book, out origOrder);
+            }
+        }
+
+        private bool CanFillAll(NewOrder takerOrder, OrderBook makerBook)
+        {
+            bool takerLimit = takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit;
+            ulong available = 0;
+            foreach (NewOrder maker in makerBook.Where((b) => b.Account != takerOrder.Account))
+            {
+                bool makerLimit = maker.OrdType == EOrderType.Limit || maker.OrdType == EOrderType.StopLimit;
+                if (!takerLimit && !makerLimit)
+                    break;
+                if (takerLimit && makerLimit && (takerOrder.Direction == EDirection.Buy ? takerOrder.Price < maker.Price : takerOrder.Price > maker.Price))
+                    break;
+                available += maker.PendingQty;
+                if (available >= takerOrder.PendingQty)
+                    return true;
+            }
+            return false;
+        }
         protected virtual void Thread_Match()
         {
             while (true)
@@ -99,9 +124,9 @@ namespace AlriNex.MatchEngine
                     {
                         MatchResult result = MatchOrder((NewOrder)order);
 
-                        // This runs after MatchOrder, so any IOC quantity still pending was never
+                        // This runs after MatchOrder, so any IOC or FOK quantity still pending was never
                         // booked and is reported cancelled.
-                        if (order.OrdTIF == ETimeInForce.IOC && order.PendingQty != 0)
+                        if ((order.OrdTIF == ETimeInForce.IOC || order.OrdTIF == ETimeInForce.FOK) && order.PendingQty != 0)
                             OnCancelReply(order.OrderID, order.Qty, order.PendingQty, "IOC退單");
 
                         foreach (MatchRecord record in result.Records)
@@ -128,8 +153,8 @@ namespace AlriNex.MatchEngine
                     // removed from at most one book.
                     if (FindAndRemoveFromOrderBook(d.OrigOrderID, BuyBook, out origOrder) ||
                         FindAndRemoveFromOrderBook(d.OrigOrderID, SellBook, out origOrder) ||
-                        FindAndRemoveFromOrderBook(d.OrigOrderID, StopBuyBook, out origOrder) ||
-                        FindAndRemoveFromOrderBook(d.OrigOrderID, StopSellBook, out origOrder))
+                        FindAndRemoveFromStopBook(d.OrigOrderID, StopBuyBook, _stopBuyLock, out origOrder) ||
+                        FindAndRemoveFromStopBook(d.OrigOrderID, StopSellBook, _stopSellLock, out origOrder))
                     {
                         // PendingQty is captured before Cancel. A fully filled order still in a
                         // book yields a reject instead of a zero-quantity cancel.
@@ -148,18 +173,30 @@ namespace AlriNex.MatchEngine
                     ModifyOrder d = order as ModifyOrder;
 
                     NewOrder origOrder;
+                    bool fromStopBook = false;
                     if (FindAndRemoveFromOrderBook(d.OrigOrderID, BuyBook, out origOrder) ||
                         FindAndRemoveFromOrderBook(d.OrigOrderID, SellBook, out origOrder) ||
-                        FindAndRemoveFromOrderBook(d.OrigOrderID, StopBuyBook, out origOrder) ||
-                        FindAndRemoveFromOrderBook(d.OrigOrderID, StopSellBook, out origOrder))
+                        (fromStopBook = FindAndRemoveFromStopBook(d.OrigOrderID, StopBuyBook, _stopBuyLock, out origOrder)) ||
+                        (fromStopBook = FindAndRemoveFromStopBook(d.OrigOrderID, StopSellBook, _stopSellLock, out origOrder)))
                     {
                         // An amendment cancels the original and queues a fresh order with a new
-                        // OrderID. Account, type, direction and TIF are kept, and time priority is
+                        // OrderID, or returns it to its stop book if the original was waiting there.
+                        // Account, type, direction and TIF are kept, and time priority is
                         // lost. The plain Enqueue is used because this runs on the match thread
                         // that dequeues.
                         origOrder.Cancel();
                         NewOrder newOrder = new NewOrder(origOrder.Account, origOrder.SymbolName, origOrder.OrdType, origOrder.Direction, origOrder.OrdTIF, d.Qty, d.Price, d.TriggerPrice);
-                        bool success = _orderQueue.Enqueue(newOrder);
+                        bool success;
+                        if (fromStopBook)
+                        {
+                            lock (newOrder.Direction == EDirection.Buy ? _stopBuyLock : _stopSellLock)
+                            {
+                                (newOrder.Direction == EDirection.Buy ? StopBuyBook : StopSellBook).Add(newOrder);
+                            }
+                            success = true;
+                        }
+                        else
+                            success = _orderQueue.Enqueue(newOrder);
                         if (success)
                         {
                             OnModifyReply(d.OrderID, origOrder.OrderID, newOrder.OrderID, d.Account, d.SymbolName, d.Qty, d.Price, d.TriggerPrice);
@@ -199,6 +236,8 @@ namespace AlriNex.MatchEngine
         private MatchResult MatchOrder(NewOrder takerOrder, OrderBook makerBook, OrderBook homeBook)
         {
             MatchResult result = new MatchResult(takerOrder);
+            if (takerOrder.OrdTIF == ETimeInForce.FOK && !CanFillAll(takerOrder, makerBook))
+                return result;
 
             while (true)
             {
@@ -270,7 +309,7 @@ namespace AlriNex.MatchEngine
                     break;
             }
             // Leftover quantity rests in the book only for ROD. IOC and FOK leftovers are dropped
-            // here, and Thread_Match sends the cancel reply only for IOC. Any other TIF throws,
+            // here, and Thread_Match sends the cancel reply for both. Any other TIF throws,
             // which Thread_Match turns into a reject.
             if (takerOrder.PendingQty != 0)
             {
@@ -310,31 +349,33 @@ namespace AlriNex.MatchEngine
             // A stop sell fires when the trade price is at or below its trigger. The loop stops at
             // the first order that is not triggered, which relies on the stop-sell sort putting
             // the highest trigger first.
-            while ((order = StopSellBook.First()) != null)
+            while (true)
             {
-                if (price > order.TriggerPrice)
-                    break;
-                // A triggered stop order is re-queued as a NewOrder and matched by its own type.
-                // It is enqueued before it is removed from the stop book under the lock that
-                // NewOrder also uses.
-                _orderQueue.ThreadSafeEnqueue(order);
                 lock (_stopSellLock)
                 {
+                    if ((order = StopSellBook.First()) == null || price > order.TriggerPrice)
+                        break;
                     StopSellBook.Remove(order);
                 }
+                // A triggered stop order is re-queued as a NewOrder and matched by its own type.
+                // It is read and removed from the stop book under the lock that NewOrder also
+                // uses, then enqueued; a full queue gets a reject reply.
+                if (!_orderQueue.ThreadSafeEnqueue(order))
+                    OnRejectReply(order.OrderID, "佇列已滿");
             }
 
-            while ((order = StopBuyBook.First()) != null)
+            while (true)
             {
                 // A stop buy fires when the trade price is at or above its trigger. This uses
                 // return rather than break because it is the last loop.
-                if (price < order.TriggerPrice)
-                    return;
-                _orderQueue.ThreadSafeEnqueue(order);
                 lock (_stopBuyLock)
                 {
+                    if ((order = StopBuyBook.First()) == null || price < order.TriggerPrice)
+                        return;
                     StopBuyBook.Remove(order);
                 }
+                if (!_orderQueue.ThreadSafeEnqueue(order))
+                    OnRejectReply(order.OrderID, "佇列已滿");
             }
         }
 
