@@ -59,15 +59,12 @@ namespace AlriNex.MatchEngine
         public static MarketEngine GetInstance(string symbol)
         {
             MarketEngine engine;
-            if (!_ENGINES.TryGetValue(symbol, out engine))
+            lock (_LOCK)
             {
-                lock (_LOCK)
+                if (!_ENGINES.TryGetValue(symbol, out engine))
                 {
-                    if (!_ENGINES.TryGetValue(symbol, out engine))
-                    {
-                        engine = new MarketEngine(symbol);
-                        _ENGINES.Add(symbol, engine);
-                    }
+                    engine = new MarketEngine(symbol);
+                    _ENGINES.Add(symbol, engine);
                 }
             }
 
@@ -221,6 +218,7 @@ namespace AlriNex.MatchEngine
                         || FindAndRemoveFromStopSellOrderBook(modifyOrder.OrigOrderID, out origOrder))
                     {
                         //找到原始委託單並取消
+                        uint cancelQty = origOrder.PendingQty;
                         origOrder.Cancel();
                         // The amendment is carried out as cancel and re-submit. The replacement
                         // gets its own order ID and keeps the original's account, symbol, type,
@@ -236,8 +234,8 @@ namespace AlriNex.MatchEngine
                             , modifyOrder.TriggerPrice);
 
                         // On a full queue the original has already been removed and cancelled at
-                        // this point, and only the reject is reported.
-                        bool enqueueOk = _orderQueue.Enqueue(newOrder);
+                        // this point, so its cancellation is reported along with the reject.
+                        bool enqueueOk = _orderQueue.ThreadSafeEnqueue(newOrder);
                         if (enqueueOk)
                         {
                             OnModifyReply(modifyOrder.OrderID, origOrder.OrderID, newOrder.OrderID, modifyOrder.Account
@@ -245,6 +243,8 @@ namespace AlriNex.MatchEngine
                         }
                         else
                         {
+                            if (cancelQty != 0)
+                                OnCancelReply(origOrder.OrderID, origOrder.Qty, cancelQty, "委託改單失敗，原委託已刪除，改單單號" + modifyOrder.OrderID);
                             OnRejectReply(modifyOrder.OrderID, "委託改單失敗，佇列已滿" + modifyOrder.OrigOrderID);
                         }
                     }
@@ -334,15 +334,16 @@ namespace AlriNex.MatchEngine
                 }
 
                 NewOrder sellOrder;
-                while ((sellOrder = SellBook.First()) != null)
+                while (true)
                 {
                     // Market orders in the book fill at any price. A sell limit fills when price
                     // >= Price. Every fill is for the full Qty at the incoming price, never at the
                     // limit.
-                    if (sellOrder.OrdType != EOrderType.Market && price < sellOrder.Price) break;
-
                     lock (_sellLock)
                     {
+                        sellOrder = SellBook.First();
+                        if (sellOrder == null) break;
+                        if (sellOrder.OrdType != EOrderType.Market && price < sellOrder.Price) break;
                         SellBook.Remove(sellOrder);
                     }
 
