@@ -29,8 +29,12 @@ namespace AlriNex.MatchEngine
         /// </summary>
         public static readonly IComparer<OrderKey> SORT_SELL = GenericComparer<OrderKey>.Create((x, y) =>
             {
-                if (x.OrdType == EOrderType.Market)
+                if (x.OrdType == EOrderType.Market || y.OrdType == EOrderType.Market)
                 {
+                    if (x.OrdType != y.OrdType)
+                    {
+                        return x.OrdType == EOrderType.Market ? -1 : 1;
+                    }
                     return CompareFirst(x, y);
                 }
 
@@ -44,8 +48,12 @@ namespace AlriNex.MatchEngine
         /// </summary>
         public static readonly IComparer<OrderKey> SORT_BUY = GenericComparer<OrderKey>.Create((x, y) =>
             {
-                if (x.OrdType == EOrderType.Market)
+                if (x.OrdType == EOrderType.Market || y.OrdType == EOrderType.Market)
                 {
+                    if (x.OrdType != y.OrdType)
+                    {
+                        return x.OrdType == EOrderType.Market ? -1 : 1;
+                    }
                     return CompareFirst(x, y);
                 }
 
