@@ -2,6 +2,7 @@ using AlriNex.Enum;
 using AlriNex.Model;
 using AlriNex.Support;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -14,7 +15,7 @@ namespace AlriNex.MatchEngine
     internal class PairedEngine : AMatchEngine
     {
         private static object _LOCK = new object();
-        private static IDictionary<string, PairedEngine> _ENGINES = new Dictionary<string, PairedEngine>();
+        private static IDictionary<string, PairedEngine> _ENGINES = new ConcurrentDictionary<string, PairedEngine>();
 
         /// <summary>
         /// 依 symbol 取得對應的比對引擎
@@ -108,16 +109,21 @@ namespace AlriNex.MatchEngine
         /// <returns></returns>
         private bool FindAndRemoveFromOrderBook(string orderID, OrderBook book, out NewOrder origOrder)
         {
-            origOrder = book.Find(orderID);
+            var bookLock = book == StopBuyBook ? _stopBuyLock : book == StopSellBook ? _stopSellLock : (object)book;
 
-            var result = origOrder != null;
-
-            if (result)
+            lock (bookLock)
             {
-                book.Remove(origOrder);
-            }
+                origOrder = book.Find(orderID);
 
-            return result;
+                var result = origOrder != null;
+
+                if (result)
+                {
+                    book.Remove(origOrder);
+                }
+
+                return result;
+            }
         }
 
         /// <summary>
@@ -150,8 +156,8 @@ namespace AlriNex.MatchEngine
                             OnDealReply(matchedOriger, rec.Price, rec.Qty);
                         }
 
-                        //IOC 委託剩餘可成交量不為 0 則送取消單
-                        if (aOrder.OrdTIF == ETimeInForce.IOC && aOrder.PendingQty != 0)
+                        //IOC/FOK 委託剩餘可成交量不為 0 則送取消單
+                        if ((aOrder.OrdTIF == ETimeInForce.IOC || aOrder.OrdTIF == ETimeInForce.FOK) && aOrder.PendingQty != 0)
                         {
                             OnCancelReply(aOrder.OrderID, aOrder.Qty, aOrder.PendingQty, "IOC退單");
                         }
@@ -194,19 +200,31 @@ namespace AlriNex.MatchEngine
                 {
                     var modifyOrder = aOrder as ModifyOrder;
                     NewOrder origOrder;
+                    bool fromStopBook = false;
 
                     if (
                         FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, BuyBook, out origOrder) ||
                         FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, SellBook, out origOrder) ||
-                        FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, StopBuyBook, out origOrder) ||
-                        FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, StopSellBook, out origOrder))
+                        (fromStopBook = FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, StopBuyBook, out origOrder)) ||
+                        (fromStopBook = FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, StopSellBook, out origOrder)))
                     {
                         origOrder.Cancel();
 
                         var newOrder = new NewOrder(origOrder.Account, origOrder.SymbolName, origOrder.OrdType,
                                         origOrder.Direction, origOrder.OrdTIF,
                                         modifyOrder.Qty, modifyOrder.Price, modifyOrder.TriggerPrice);
-                        var result = _orderQueue.Enqueue(newOrder);
+                        bool result;
+
+                        if (fromStopBook)
+                        {
+                            lock (newOrder.Direction == EDirection.Buy ? _stopBuyLock : _stopSellLock)
+                            {
+                                (newOrder.Direction == EDirection.Buy ? StopBuyBook : StopSellBook).Add(newOrder);
+                            }
+                            result = true;
+                        }
+                        else
+                            result = _orderQueue.ThreadSafeEnqueue(newOrder);
 
                         if (result)
                         {
@@ -260,6 +278,9 @@ namespace AlriNex.MatchEngine
         private MatchResult MatchOrder(NewOrder takerOrder, OrderBook makerBook, OrderBook homeBook)
         {
             var result = new MatchResult(takerOrder);
+
+            if (takerOrder.OrdTIF == ETimeInForce.FOK && !CanFillAll(takerOrder, makerBook))
+                return result;
 
             while (true)
             {
@@ -353,6 +374,30 @@ namespace AlriNex.MatchEngine
             return result;
         }
 
+        private static bool CanFillAll(NewOrder takerOrder, OrderBook makerBook)
+        {
+            bool takerLimit = takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit;
+            uint available = 0;
+
+            foreach (var makerOrder in makerBook.Where(b => b.Account != takerOrder.Account))
+            {
+                bool makerLimit = makerOrder.OrdType == EOrderType.Limit || makerOrder.OrdType == EOrderType.StopLimit;
+
+                if (takerOrder.Direction == EDirection.Buy && takerLimit && makerLimit && takerOrder.Price < makerOrder.Price)
+                    break;
+                if (takerOrder.Direction == EDirection.Sell && takerLimit && makerLimit && takerOrder.Price > makerOrder.Price)
+                    break;
+                if (!takerLimit && !makerLimit)
+                    break;
+
+                available += makerOrder.PendingQty;
+                if (available >= takerOrder.PendingQty)
+                    return true;
+            }
+
+            return false;
+        }
+
         /// <summary>
         /// 委託觸發執行緒作業內容
         /// </summary>
@@ -379,29 +424,31 @@ namespace AlriNex.MatchEngine
         {
             NewOrder item;
 
-            while ((item = StopSellBook.First()) != null)
+            lock (_stopSellLock)
             {
-                if (price > item.TriggerPrice)
+                while ((item = StopSellBook.First()) != null)
                 {
-                    break;
-                }
+                    if (price > item.TriggerPrice)
+                    {
+                        break;
+                    }
 
-                _orderQueue.ThreadSafeEnqueue(item);
-                lock (_stopSellLock)
-                {
+                    if (!_orderQueue.ThreadSafeEnqueue(item))
+                        break;
                     StopSellBook.Remove(item);
                 }
             }
 
             NewOrder item1;
 
-            while ((item1 = StopBuyBook.First()) != null)
+            lock (_stopBuyLock)
             {
-                if (price < item1.TriggerPrice) return;
-
-                _orderQueue.ThreadSafeEnqueue(item1);
-                lock (_stopBuyLock)
+                while ((item1 = StopBuyBook.First()) != null)
                 {
+                    if (price < item1.TriggerPrice) return;
+
+                    if (!_orderQueue.ThreadSafeEnqueue(item1))
+                        return;
                     StopBuyBook.Remove(item1);
                 }
             }
