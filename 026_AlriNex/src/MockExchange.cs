@@ -23,7 +23,7 @@ namespace AlriNex
 		#region [ Constructor ]
 
 		/// <summary>
-		/// Guards only the creation of engines; reads of _matchEngines happen outside this lock.
+		/// Guards the creation of engines and every read of _matchEngines.
 		/// </summary>
 		private object _engineLock = new object();
 		/// <summary>
@@ -230,7 +230,12 @@ namespace AlriNex
 		{
 			// Only looks up engines that already exist; a price for an unseen symbol is dropped
 			// and creates no engine.
-			if (this._matchEngines.TryGetValue(symbol, out var meg)) {
+			IMatchEngine meg;
+			bool found;
+			lock (_engineLock) {
+				found = this._matchEngines.TryGetValue(symbol, out meg);
+			}
+			if (found) {
 				meg.ImportMarketPrice(price);
 			}
 		}
@@ -247,9 +252,14 @@ namespace AlriNex
 		
 		private IMatchEngine GetMatchEngine(string symbol)
 		{
-			// Double-checked lookup: the first TryGetValue is unlocked, and the second repeats it
-			// under the lock so two threads cannot both create and Add the same symbol.
-			if (!(_matchEngines.TryGetValue(symbol, out var meg))) {
+			// Double-checked lookup: both TryGetValue calls are made under the lock, and the second
+			// repeats the first so two threads cannot both create and Add the same symbol.
+			IMatchEngine meg;
+			bool found;
+			lock (_engineLock) {
+				found = _matchEngines.TryGetValue(symbol, out meg);
+			}
+			if (!found) {
 				lock (_engineLock) {
 					if (!_matchEngines.TryGetValue(symbol, out meg)) {
 						// The factory may hand back a shared instance; handlers are attached only
@@ -266,7 +276,7 @@ namespace AlriNex
 					}
 				}
 			}
-			// On the unlocked hit path meg comes from the first TryGetValue; otherwise it comes
+			// On the first hit path meg comes from the first TryGetValue; otherwise it comes
 			// from the locked lookup or creation.
 			return meg;
 		}
