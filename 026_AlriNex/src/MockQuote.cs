@@ -69,21 +69,17 @@ namespace AlriNex
 		/// <param name="engine"></param>
 		public void RegisterMatchEngine(IMatchEngine engine)
 		{
-			// Engines are grouped by engine.Symbol; the set is created under the lock, but Add and
-			// Remove on it are not locked.
-			if (!(_subscribers.TryGetValue(engine.Symbol, out var set)))
+			// Engines are grouped by engine.Symbol; the set is created and changed under the lock.
+			lock (_sub_lock)
 			{
-				lock (_sub_lock)
+				if (!_subscribers.TryGetValue(engine.Symbol, out var set))
 				{
-					if (!_subscribers.TryGetValue(engine.Symbol, out set))
-					{
-						set = new HashSet<IMatchEngine>();
-						_subscribers.Add(engine.Symbol, set);
-					}
+					set = new HashSet<IMatchEngine>();
+					_subscribers.Add(engine.Symbol, set);
 				}
+				// HashSet ignores a repeated registration of the same engine.
+				set.Add(engine);
 			}
-			// HashSet ignores a repeated registration of the same engine.
-			set.Add(engine);
 		}
 
 		/// <summary>
@@ -92,9 +88,12 @@ namespace AlriNex
 		/// <param name="engine"></param>
 		public void UnregisterMatchEngine(IMatchEngine engine)
 		{
-			if (_subscribers.TryGetValue(engine.Symbol, out var set))
+			lock (_sub_lock)
 			{
-				set.Remove(engine);
+				if (_subscribers.TryGetValue(engine.Symbol, out var set))
+				{
+					set.Remove(engine);
+				}
 			}
 		}
 
@@ -131,7 +130,15 @@ namespace AlriNex
 			// alone; engines receive this quote only when their Symbol has this combined form,
 			// e.g. "ABC|XYZ".
 			var key = $"{symbol}|{exchange}";
-			if (_subscribers.TryGetValue(key, out var engines))
+			List<IMatchEngine> engines = null;
+			lock (_sub_lock)
+			{
+				if (_subscribers.TryGetValue(key, out var set))
+				{
+					engines = new List<IMatchEngine>(set);
+				}
+			}
+			if (engines != null)
 			{
 				foreach (var meg in engines)
 				{
