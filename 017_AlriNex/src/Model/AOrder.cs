@@ -56,10 +56,15 @@ namespace AlriNex.Model
         public ushort ID { get { return _ID; } }
 
         /// <summary>
-        /// Day of month and ID in hex; e.g. day 15 and ID 26 give "0f001a". The day is read at each
-        /// call, so the value changes after midnight.
+        /// Day of month the order was created on.
         /// </summary>
-        public string OrderID { get {  return DateTime.Now.Day.ToString("x").PadLeft(2, '0') + _ID.ToString("x").PadLeft(4, '0'); } }
+        private readonly int _Day = DateTime.Now.Day;
+
+        /// <summary>
+        /// Day of month and ID in hex; e.g. day 15 and ID 26 give "0f001a". The day is the one the
+        /// order was created on, so the value stays the same after midnight.
+        /// </summary>
+        public string OrderID { get {  return _Day.ToString("x").PadLeft(2, '0') + _ID.ToString("x").PadLeft(4, '0'); } }
 
         public OrderKey Key { get; protected set; }
         public string SymbolName { get; internal set; }

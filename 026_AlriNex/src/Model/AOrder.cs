@@ -46,6 +46,11 @@ namespace AlriNex.Model
 		private readonly UInt16 _ID = NextSequence();
 
 		/// <summary>
+		/// 建立時的委託日
+		/// </summary>
+		private readonly int _Day = DateTime.Now.Day;
+
+		/// <summary>
 		/// 模擬所內部交易ID 
 		/// UInt16 範圍內循環使用
 		/// </summary>
@@ -54,7 +59,7 @@ namespace AlriNex.Model
 		/// <summary>
 		/// 指委託日與委託編號的單號
 		/// </summary>
-		public string OrderID => $"{DateTime.Now.Day.ToString("x").PadLeft(2,'0')}{ID.ToString("x").PadLeft(4,'0')}";
+		public string OrderID => $"{_Day.ToString("x").PadLeft(2,'0')}{ID.ToString("x").PadLeft(4,'0')}";
 		#endregion [ Id ]
 
 		#region [ Key ]
