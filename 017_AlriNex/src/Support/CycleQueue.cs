@@ -35,12 +35,25 @@ namespace AlriNex.Support
         public void SetMaxCount(int iMax)
 		{
 			// With iMax 3, four slots exist and at most three items are queued.
+			int iOldCount = (null == m_Data) ? 0 : this.Count;
 			m_iMax = iMax + 1;
 			if(null == m_Data)
 			{
 				m_Data = new T[iMax + 1];
 				m_iBeg = 0;
 				m_iEnd = 0;
+			}
+			else
+			{
+				// Queued items move, in order, into an array of the new size; any beyond the new
+				// capacity are dropped.
+				T[] newData = new T[iMax + 1];
+				int iKeep = Math.Min(iOldCount, iMax);
+				for(int i = 0; i < iKeep; i++)
+					newData[i] = m_Data[(m_iBeg + i) % m_Data.Length];
+				m_Data = newData;
+				m_iBeg = 0;
+				m_iEnd = iKeep;
 			}
 		}
 

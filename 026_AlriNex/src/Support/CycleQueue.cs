@@ -27,6 +27,7 @@ namespace AlriNex.Support
 		public void SetMaxCount(Int32 iMax)
 		{
 			// With iMax 3: m_iMax is 4, four slots, and Enqueue fails once Count reaches 3.
+			Int32 iOldCount = (m_Data == null) ? 0 : Count;
 			m_iMax = iMax + 1;
 
 			if (m_Data == null)
@@ -39,8 +40,16 @@ namespace AlriNex.Support
 			{
 				///
 				/// 前面在用佇列的時候可能已經放置好幾個可用的物件
-				/// 目前先不做重新排列,直接使用就可以
-				/// 當然如果有需求也可以自己做
+				/// 依原順序搬到新大小的陣列,超出新容量的部分不保留
+				T[] newData = new T[iMax + 1];
+				Int32 iKeep = Math.Min(iOldCount, iMax);
+				for (Int32 i = 0; i < iKeep; i++)
+				{
+					newData[i] = m_Data[(m_iBeg + i) % m_Data.Length];
+				}
+				m_Data = newData;
+				m_iBeg = 0;
+				m_iEnd = iKeep;
 				/// 
 			}
 		}
