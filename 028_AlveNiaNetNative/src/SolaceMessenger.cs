@@ -90,8 +90,9 @@ namespace AlveNia.Net.Native
             }
             catch { }
 
-            // The trust store is every certificate readable from every StoreName in both
-            // CurrentUser and LocalMachine. A store that cannot be opened is skipped.
+            // The trust store is every certificate readable from the root and certificate
+            // authority stores in both CurrentUser and LocalMachine. A store that cannot be
+            // opened is skipped.
             X509CertificateCollection certs = GetAllCertificates();
             if (useSSL && !host.StartsWith("tcps://")) { host = "tcps://" + host; }
             var sessionProperties = new SessionProperties()
@@ -397,6 +398,7 @@ namespace AlveNia.Net.Native
                     // A non-OK code leaves response null.
                     response = resMsg.BinaryAttachment;
                 }
+                if (resMsg != null) resMsg.Dispose();
                 InfoLog("SendRequest ReturnCode = " + rtn);
                 return (SolRtnCode)rtn;
             }
@@ -538,10 +540,12 @@ namespace AlveNia.Net.Native
             do
             {
                 hasSubErr = false;
-                // Iterates the dictionary without taking _subscriptionLocker. A concurrent
-                // SubscribeTopic or UnSubscribeTopic that changes the dictionary makes the
-                // enumerator throw outside the per-topic try.
-                foreach (var sub in _subscribedTopics)
+                // Iterates a copy of the dictionary taken under _subscriptionLocker, so a
+                // concurrent SubscribeTopic or UnSubscribeTopic cannot break the enumeration.
+                List<KeyValuePair<SolaceTopic, ISubscription>> subs;
+                lock (_subscriptionLocker)
+                    subs = _subscribedTopics.ToList();
+                foreach (var sub in subs)
                 {
                     InfoLog(string.Format("reSub:{0}", sub));
                     try
@@ -612,7 +616,7 @@ namespace AlveNia.Net.Native
             X509CertificateCollection certCollection = new X509CertificateCollection();
 
             StoreLocation[] locations = { StoreLocation.CurrentUser, StoreLocation.LocalMachine };
-            StoreName[] storeNames = (StoreName[])Enum.GetValues(typeof(StoreName));
+            StoreName[] storeNames = { StoreName.Root, StoreName.AuthRoot, StoreName.CertificateAuthority };
 
             foreach (var location in locations)
             {
