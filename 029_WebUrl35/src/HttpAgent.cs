@@ -77,8 +77,19 @@ namespace WebUrl35
         }
         public void WithHeader(HttpRequestHeader header, string value)
         {
-            String i = header.ToString();
+            String i = GetHeaderName(header);
             this.WithHeader(i, value);
+        }
+        private static string GetHeaderName(HttpRequestHeader header)
+        {
+            StringBuilder name = new StringBuilder();
+            foreach (char c in header.ToString())
+            {
+                if (Char.IsUpper(c) && name.Length > 0)
+                    name.Append('-');
+                name.Append(c);
+            }
+            return name.ToString();
         }
         public void WithHeader(string header, string value)
         {
@@ -89,7 +100,7 @@ namespace WebUrl35
         }
         public void RemoveHeader(HttpRequestHeader header)
         {
-            String i = header.ToString();
+            String i = GetHeaderName(header);
             this.RemoveHeader(i);
         }
         public void RemoveHeader(string header)
