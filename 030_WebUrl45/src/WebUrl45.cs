@@ -638,8 +638,20 @@ namespace WebUrl45
         /// <param name="value"></param>
         public void WithHeader(System.Net.HttpRequestHeader header, string value)
         {
-            var key = header.ToString();
+            var key = HeaderName(header);
             WithHeader(key, value);
+        }
+
+        private static string HeaderName(HttpRequestHeader header)
+        {
+            var name = header.ToString();
+            var builder = new StringBuilder();
+            for (int i = 0; i < name.Length; i++)
+            {
+                if (i > 0 && char.IsUpper(name[i])) builder.Append('-');
+                builder.Append(name[i]);
+            }
+            return builder.ToString();
         }
 
         /// <summary>
@@ -662,7 +674,7 @@ namespace WebUrl45
         /// <param name="header"></param>
         public void RemoveHeader(HttpRequestHeader header)
         {
-            var key = header.ToString();
+            var key = HeaderName(header);
             RemoveHeader(key);
         }
 
@@ -745,8 +757,9 @@ namespace WebUrl45
             {
                 if (string.IsNullOrWhiteSpace(file_name)) file_name = _DEFAULT_FILE_NAME;
 
-                // The stream must support Length and Seek; bytes are read from the current
-                // position and the stream is then rewound to the start for the caller.
+                // The stream must support Length and Seek; bytes are read from the start
+                // and the stream is then rewound to the start for the caller.
+                stream.Seek(0, SeekOrigin.Begin);
                 byte[] bytes = new byte[stream.Length];
                 stream.Read(bytes, 0, bytes.Length);
                 stream.Seek(0, SeekOrigin.Begin);
