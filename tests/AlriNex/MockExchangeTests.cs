@@ -96,5 +96,35 @@ namespace Tests.AlriNex
                 Assert.Empty(book);
             }
         }
+
+        [Fact]
+        public void PairedModifiedStopOrderWaitsForItsTrigger()
+        {
+            var ex = Exchange(new PairedEngineFactory());
+            ex.NewOrder("1,SELLER,PAIR3,L,S,R,5,100,0");
+            ex.NewOrder("2,BUYER,PAIR3,S,B,R,5,0,105");
+            var key = Next("ack 2").Split(' ')[2];
+
+            ex.ModifyOrder($"3,{key},PAIR3,5,0,106");
+            var modified = Next("modify").Split(' ')[2];
+            ex.CancelOrder($"4,{modified},PAIR3");
+
+            // untraded: the cancel still finds the whole quantity
+            Assert.Equal($"cancel {modified} 5", Next("cancel"));
+        }
+
+        [Fact]
+        public void SlowPairedMarketOrderAgainstRestingMarketOrderLeavesTheEngineWorking()
+        {
+            var ex = Exchange(new SlowPairedEngineFactory());
+            ex.NewOrder("1,SELLER,SLOW1,M,S,R,2,0,0");
+            ex.NewOrder("2,BUYER,SLOW1,M,B,R,2,0,0");
+            var buy = Next("ack 2").Split(' ')[2];
+
+            ex.CancelOrder($"3,{buy},SLOW1");
+
+            Assert.Equal($"cancel {buy} 2", Next("cancel"));
+        }
+
     }
 }

@@ -1,7 +1,11 @@
 using System.Linq;
 using AlriNex;
+using Core;
 using Core.BaseBroker;
 using Core.MCOrderInterface;
+using Core.PELRATOR;
+using Core.PELRATOR.SettingList;
+using Core.Setting.BrokerConnect;
 using Tests.Broker;
 using Tests.Host;
 using Xunit;
@@ -175,5 +179,27 @@ namespace Tests.Engine
                 Assert.Contains("一般商品設定錯誤", reply.Item5);
             }
         }
+
+        // A connection whose broker can't be loaded ends Start; the engine is not left busy, so a
+        // later Start or Close is not refused.
+        [Fact]
+        public void Start_BrokerFailsToLoad_EngineIsNotLeftBusy()
+        {
+            using (var session = new EngineSession())
+            {
+                using (var list = new SettingList())
+                {
+                    var setting = list.CreateSetting(ETradeModule.Future, MCKind.Tallalio, "", session.RegistryPath, "").Base;
+                    setting.BrokerConnectInformations.Add(new BrokerConnectInformation { Enable = true, Broker = "NoSuchBroker", BrokerName = "None", Host = "none.example:1", ID = "X", Password = "pw" });
+                    setting.SaveRegistry();
+                }
+                session.Restart();
+
+                session.Engine.Start();
+
+                Assert.False(session.Engine.IsConnectionBusy);
+            }
+        }
+
     }
 }

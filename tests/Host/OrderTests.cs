@@ -108,5 +108,20 @@ namespace Tests.Host
                 Assert.DoesNotContain(session.Host.Positions, p => p.Item3 != 0);
             }
         }
+
+        // An order placed without trader parameters goes out to the broker on the first order
+        // group.
+        [Fact]
+        public void MarketOrder_WithoutTraderParameters_GoesToTheBroker()
+        {
+            using (HostSession session = Connected())
+            {
+                var order = new MTPA_SOrder3 { Action = MTPA_OrdrActn.eMTPA_OA_Buy, Type = MTPA_OrdrType.eMTPA_OT_Entry, Category = MTPA_OrdrCtgry.eMTPA_OC_Market, Quantity = 1 };
+                int id = ((MTPA_ITradingPlugin3)session.Plugin).PlaceOrder(TRADER, HostSession.SYMBOL, Chosen.AcInfo, null, order);
+
+                HostSession.Wait(session.Host.Orders, o => o.Item1 == id && o.Item2 == MTPA_OrdrsStatus.eMTPA_OS_Sent);
+            }
+        }
+
     }
 }
