@@ -732,7 +732,7 @@ namespace Core.PELRATOR
         {
             while (true)
             {
-                try  //#884-進入主執行續後 Try/Catch 
+                try  //進入主執行續後 Try/Catch 
                 {
                     // If _ui_Control is null, nothing is queued that pass.
                     _ui_Control?.BeginInvoke((new Action(() =>
@@ -740,7 +740,7 @@ namespace Core.PELRATOR
                         try
                         {
                             MasterOrder[] masterOrders;
-                            // 20250604 #919 & #921-讓價單轉市價單會異常，容易Bus Error
+                            // 讓價單轉市價單會異常，容易Bus Error
                             lock (_masterOrders.Lock)
                             {
                                 // The values are copied under the collection's lock so the loop
@@ -792,13 +792,13 @@ namespace Core.PELRATOR
                                 }
                             }
                         }
-                        catch (Exception e1)  //#884-進入主執行續後 Try/Catch 
+                        catch (Exception e1)  //進入主執行續後 Try/Catch 
                         {
                             WarningLog("應立即成交之讓價單轉單作業-轉單過程發生問題:Msg=" + e1.Message + ",StackTrace" + e1.GetSimplifiedStackTrace());
                         }
                     })));
                 }
-                catch (Exception ee)  //#884-進入主執行續後 Try/Catch 
+                catch (Exception ee)  //進入主執行續後 Try/Catch 
                 {
                     // This catch only covers queuing the work. Errors inside the queued work are
                     // caught by the inner handler.

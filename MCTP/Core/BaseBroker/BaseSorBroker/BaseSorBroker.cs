@@ -346,7 +346,7 @@ namespace Core.BaseBroker.BaseSorBroker
 
             // Only message code 129 (0x81) is handled. Every other acknowledgement is logged and
             // dropped.
-            if (msgCode == 129u) {
+            if (msgCode == SorFlowCtrlSender.MSG_ORDER_REQUEST) {
                 // Each line holds the local request serial and the SOR request id, split by
                 // _SPLIT. A non-empty SOR id means the request was accepted. An empty one is
                 // reported as a send failure for that serial. Lines with fewer than two fields are
