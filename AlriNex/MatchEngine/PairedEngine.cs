@@ -109,7 +109,7 @@ namespace AlriNex.MatchEngine
         /// <returns></returns>
         private bool FindAndRemoveFromOrderBook(string orderID, OrderBook book, out NewOrder origOrder)
         {
-            var bookLock = book == StopBuyBook ? _stopBuyLock : book == StopSellBook ? _stopSellLock : (object)book;
+            var bookLock = book == StopBuyBook ? _stopBuyLock : book == StopSellBook ? _stopSellLock : book;
 
             lock (bookLock)
             {

@@ -642,9 +642,9 @@ namespace Core.BaseBroker.BaseSorBroker
             SorOrder sorOrder = order as SorOrder;//強制轉型 Order ->SorOrder
             // OriginalData is the object[] {fields string[], SorFields} built in the *ReplyImpl
             // methods. Any other payload fails these casts.
-            var data = (string[])(((object[])(object)reply.OriginalData)[0]);
+            var data = (string[])(((object[])reply.OriginalData)[0]);
 
-            SorFields fields = (SorFields)(((object[])(object)reply.OriginalData)[1]);
+            SorFields fields = (SorFields)(((object[])reply.OriginalData)[1]);
 
             int value = 0;
             int.TryParse(data[fields["OrderSt"].Index], out value);
@@ -715,8 +715,8 @@ namespace Core.BaseBroker.BaseSorBroker
             InfoLog($"[處理Sor回報] 狀態={reply.TypeString}, OrderID={order.OrderID}, RegID={order.RegID}, SearchKeys={reply.SearchKeys.DisplayString("|")}, 訊息=[{reply.Message}]");
 
             SorOrder sorOrder = order as SorOrder;//強制轉型 Order ->SorOrder
-            var data = (string[])(((object[])(object)reply.OriginalData)[0]);
-            SorFields fields = (SorFields)(((object[])(object)reply.OriginalData)[1]);
+            var data = (string[])(((object[])reply.OriginalData)[0]);
+            SorFields fields = (SorFields)(((object[])reply.OriginalData)[1]);
             int value = 0;
             int.TryParse(data[fields["OrderSt"].Index], out value);
             sorOrder.SorOrderState = (TSorOrderSt)value;
