@@ -170,27 +170,22 @@ namespace AlriNex
 		private IMatchEngine GetMatchEngine(string symbol)
 		{
 			IMatchEngine ret;
-			bool found;
-			lock(_engineLock) found = _matchEngines.TryGetValue(symbol, out ret);
-			if (!found)
+			lock(_engineLock)
 			{
-				lock(_engineLock)
+				if (!_matchEngines.TryGetValue(symbol, out ret))
 				{
-					if (!_matchEngines.TryGetValue(symbol, out ret))
-					{
-						// If the factory returns a shared instance, a second MockExchange attaches
-						// its own handlers to the same engine.
-						ret = EngineFactory.GetEngineInstance(symbol);
+					// If the factory returns a shared instance, a second MockExchange attaches
+					// its own handlers to the same engine.
+					ret = EngineFactory.GetEngineInstance(symbol);
 
-						ret.OnAck += MatchEngine_OnAck;
-						ret.OnOrder += MatchEngine_OnOrder;
-						ret.OnCancel += MatchEngine_OnCancel;
-						ret.OnDeal += MatchEngine_OnDeal;
-						ret.OnReject += MatchEngine_OnReject;
-						ret.OnModify += MatchEngine_OnModify;
+					ret.OnAck += MatchEngine_OnAck;
+					ret.OnOrder += MatchEngine_OnOrder;
+					ret.OnCancel += MatchEngine_OnCancel;
+					ret.OnDeal += MatchEngine_OnDeal;
+					ret.OnReject += MatchEngine_OnReject;
+					ret.OnModify += MatchEngine_OnModify;
 
-						_matchEngines.Add(symbol, ret);
-					}
+					_matchEngines.Add(symbol, ret);
 				}
 			}
 

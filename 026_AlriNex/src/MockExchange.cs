@@ -252,32 +252,24 @@ namespace AlriNex
 		
 		private IMatchEngine GetMatchEngine(string symbol)
 		{
-			// Double-checked lookup: both TryGetValue calls are made under the lock, and the second
-			// repeats the first so two threads cannot both create and Add the same symbol.
+			// The lookup and the creation are made under one lock, so two threads cannot both
+			// create and Add the same symbol.
 			IMatchEngine meg;
-			bool found;
 			lock (_engineLock) {
-				found = _matchEngines.TryGetValue(symbol, out meg);
-			}
-			if (!found) {
-				lock (_engineLock) {
-					if (!_matchEngines.TryGetValue(symbol, out meg)) {
-						// The factory may hand back a shared instance; handlers are attached only
-						// when this exchange first stores the engine, so they are not added twice
-						// here.
-						meg = this.EngineFactory.GetEngineInstance(symbol);
-						meg.OnAck += MatchEngine_OnAck;
-						meg.OnOrder += MatchEngine_OnOrder;
-						meg.OnCancel += MatchEngine_OnCancel;
-						meg.OnDeal += MatchEngine_OnDeal;
-						meg.OnReject += MatchEngine_OnReject;
-						meg.OnModify += MatchEngine_OnModify;
-						_matchEngines.Add(symbol, meg);
-					}
+				if (!_matchEngines.TryGetValue(symbol, out meg)) {
+					// The factory may hand back a shared instance; handlers are attached only
+					// when this exchange first stores the engine, so they are not added twice
+					// here.
+					meg = this.EngineFactory.GetEngineInstance(symbol);
+					meg.OnAck += MatchEngine_OnAck;
+					meg.OnOrder += MatchEngine_OnOrder;
+					meg.OnCancel += MatchEngine_OnCancel;
+					meg.OnDeal += MatchEngine_OnDeal;
+					meg.OnReject += MatchEngine_OnReject;
+					meg.OnModify += MatchEngine_OnModify;
+					_matchEngines.Add(symbol, meg);
 				}
 			}
-			// On the first hit path meg comes from the first TryGetValue; otherwise it comes
-			// from the locked lookup or creation.
 			return meg;
 		}
 		#endregion [ Private Methods ]
