@@ -1,5 +1,7 @@
 using AlriNex.Enum;
 using AlriNex.Model;
+using System.Collections.Generic;
+using System.Linq;
 
 
 namespace AlriNex.MatchEngine
@@ -43,6 +45,31 @@ namespace AlriNex.MatchEngine
 		public abstract void CancelOrder(string sendKey, string origOrderKey);
 
 
+		/// <summary>
+		/// Whether the makers, in book order, can fill all of a fill-or-kill order: those of other
+		/// accounts count as far as they cross the taker's price and are not, like the taker,
+		/// unpriced.
+		/// </summary>
+		protected static bool CanFillAll(NewOrder takerOrder, IEnumerable<NewOrder> makers)
+		{
+			bool takerLimit = takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit;
+			ulong available = 0;
+			foreach (NewOrder makerOrder in makers.Where(b => b.Account != takerOrder.Account))
+			{
+				bool makerLimit = makerOrder.OrdType == EOrderType.Limit || makerOrder.OrdType == EOrderType.StopLimit;
+				if (!takerLimit && !makerLimit)
+					break;
+				if (takerLimit && makerLimit
+					&& (takerOrder.Direction == EDirection.Buy ? takerOrder.Price < makerOrder.Price : takerOrder.Price > makerOrder.Price))
+					break;
+				available += makerOrder.PendingQty;
+				if (available >= takerOrder.PendingQty)
+					return true;
+			}
+			return false;
+		}
+
+
 		public virtual void ImportMarketPrice(decimal price)
 		{
 			// Only stores the price; neither engine here reads it when filling.
@@ -58,7 +85,6 @@ namespace AlriNex.MatchEngine
 			AOrder orig;
 			if (origID == null) _owners[order.OrderID] = order;
 			else if (_owners.TryGetValue(origID, out orig)) { order.Account = orig.Account; order.SymbolName = orig.SymbolName; }
-			// OrderID is built at each call, so replies after midnight carry a different ID.
 			this.OnAck?.Invoke(sendKey, order.OrderID, order.Account, order.SymbolName);
 		}
 

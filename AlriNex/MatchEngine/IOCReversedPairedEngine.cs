@@ -296,7 +296,10 @@ namespace AlriNex.MatchEngine
         private MatchResult MatchOrder(NewOrder takerOrder, OrderBook makerBook, OrderBook homeBook)
         {
             MatchResult result = new MatchResult(takerOrder);
-            if (takerOrder.OrdTIF == ETimeInForce.FOK && !CanFillAll(takerOrder, makerBook))
+            // Only the makers MatchOrder would take: an unpriced taker skips unpriced makers.
+            bool takerIsPriced = takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit;
+            if (takerOrder.OrdTIF == ETimeInForce.FOK
+                && !CanFillAll(takerOrder, makerBook.Where(b => takerIsPriced || b.OrdType == EOrderType.Limit || b.OrdType == EOrderType.StopLimit)))
                 return result;
 
             while (true)
@@ -405,26 +408,6 @@ namespace AlriNex.MatchEngine
             }
 
             return result;
-        }
-
-        /// <summary>
-        /// Whether the makers MatchOrder would take can fill all of an FOK order.
-        /// </summary>
-        private bool CanFillAll(NewOrder takerOrder, OrderBook makerBook)
-        {
-            bool tkLmt = (takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit);
-            ulong available = 0;
-            foreach (NewOrder makerOrder in makerBook.Where(b => b.Account != takerOrder.Account
-                && (tkLmt || b.OrdType == EOrderType.Limit || b.OrdType == EOrderType.StopLimit)))
-            {
-                bool mkLmt = (makerOrder.OrdType == EOrderType.Limit || makerOrder.OrdType == EOrderType.StopLimit);
-                if (tkLmt && mkLmt && (takerOrder.Direction == EDirection.Buy ? takerOrder.Price < makerOrder.Price : takerOrder.Price > makerOrder.Price))
-                    break;
-                available += makerOrder.PendingQty;
-                if (available >= takerOrder.PendingQty)
-                    return true;
-            }
-            return false;
         }
 
         private void Thread_StopOrderTrigger()

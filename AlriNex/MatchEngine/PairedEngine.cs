@@ -374,30 +374,6 @@ namespace AlriNex.MatchEngine
             return result;
         }
 
-        private static bool CanFillAll(NewOrder takerOrder, OrderBook makerBook)
-        {
-            bool takerLimit = takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit;
-            uint available = 0;
-
-            foreach (var makerOrder in makerBook.Where(b => b.Account != takerOrder.Account))
-            {
-                bool makerLimit = makerOrder.OrdType == EOrderType.Limit || makerOrder.OrdType == EOrderType.StopLimit;
-
-                if (takerOrder.Direction == EDirection.Buy && takerLimit && makerLimit && takerOrder.Price < makerOrder.Price)
-                    break;
-                if (takerOrder.Direction == EDirection.Sell && takerLimit && makerLimit && takerOrder.Price > makerOrder.Price)
-                    break;
-                if (!takerLimit && !makerLimit)
-                    break;
-
-                available += makerOrder.PendingQty;
-                if (available >= takerOrder.PendingQty)
-                    return true;
-            }
-
-            return false;
-        }
-
         /// <summary>
         /// 委託觸發執行緒作業內容
         /// </summary>

@@ -271,24 +271,8 @@ namespace AlriNex.MatchEngine
             MatchResult result = new MatchResult(takerOrder);
 
             // A fill-or-kill order only matches when the crossing makers can fill all of it.
-            if (takerOrder.OrdTIF == ETimeInForce.FOK)
-            {
-                bool takerIsLimit = takerOrder.OrdType == EOrderType.Limit || takerOrder.OrdType == EOrderType.StopLimit;
-                ulong available = 0;
-                foreach (NewOrder maker in makerBook.Where(b => b.Account != takerOrder.Account))
-                {
-                    bool makerIsLimit = maker.OrdType == EOrderType.Limit || maker.OrdType == EOrderType.StopLimit;
-                    if (!takerIsLimit && !makerIsLimit)
-                        break;
-                    if (takerIsLimit && makerIsLimit
-                        && (takerOrder.Direction == EDirection.Buy && takerOrder.Price < maker.Price
-                            || takerOrder.Direction == EDirection.Sell && takerOrder.Price > maker.Price))
-                        break;
-                    available += maker.PendingQty;
-                }
-                if (available < takerOrder.PendingQty)
-                    return result;
-            }
+            if (takerOrder.OrdTIF == ETimeInForce.FOK && !CanFillAll(takerOrder, makerBook))
+                return result;
 
             while (true)
             {
