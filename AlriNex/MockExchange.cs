@@ -164,7 +164,7 @@ namespace AlriNex
 
 
 		/// <summary>
-		/// Double-checked lookup: handlers are attached before the engine is added, so no caller
+		/// One locked lookup: handlers are attached before the engine is added, so no caller
 		/// gets an engine without forwarding in place.
 		/// </summary>
 		private IMatchEngine GetMatchEngine(string symbol)
