@@ -231,13 +231,12 @@ namespace AlriNex.MatchEngine
                     {
                         // The original is cancelled and the replacement gets a new OrderID; the
                         // reply links the old and new IDs so the client can follow the order.
-                        origOrder.Cancel();  // 做刪單動作
                         // 重製一筆新的 NewOrder
                         NewOrder newOrder = new NewOrder(
                             origOrder.Account, origOrder.SymbolName, origOrder.OrdType, origOrder.Direction, 
                             origOrder.OrdTIF, ModifyOrder.Qty, ModifyOrder.Price, ModifyOrder.TriggerPrice);
-                        // An untriggered stop goes back to its stop book; otherwise the plain
-                        // Enqueue is used because this thread is the only consumer, and the
+                        // An untriggered stop goes back to its stop book; otherwise the locking
+                        // enqueue is used, as client threads enqueue at the same time, and the
                         // replacement is matched again later as a fresh order.
                         bool queued;
                         if (fromStopBook)
@@ -249,15 +248,17 @@ namespace AlriNex.MatchEngine
                             queued = true;
                         }
                         else
-                            queued = _orderQueue.Enqueue(newOrder);
+                            queued = _orderQueue.ThreadSafeEnqueue(newOrder);
                         if (queued)
                         {
+                            origOrder.Cancel();  // 做刪單動作
                             OnModifyReply(ModifyOrder.OrderID, origOrder.OrderID, newOrder.OrderID, ModifyOrder.Account, ModifyOrder.SymbolName, ModifyOrder.Qty, ModifyOrder.Price, ModifyOrder.TriggerPrice);
                         }
                         else
                         {
-                            // The original has already been removed and cancelled by this point,
-                            // so a full queue loses the order with no cancel reply for it.
+                            // Only a queued order can be refused, so the original goes back to
+                            // its own side's book, keeping its time priority.
+                            (origOrder.Direction == EDirection.Buy ? BuyBook : SellBook).Add(origOrder);
                             OnRejectReply(ModifyOrder.OrderID, "委託改單失敗，佇列已滿" + ModifyOrder.OrigOrderID);
                         }
                     }

@@ -208,8 +208,6 @@ namespace AlriNex.MatchEngine
                         (fromStopBook = FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, StopBuyBook, out origOrder)) ||
                         (fromStopBook = FindAndRemoveFromOrderBook(modifyOrder.OrigOrderID, StopSellBook, out origOrder)))
                     {
-                        origOrder.Cancel();
-
                         var newOrder = new NewOrder(origOrder.Account, origOrder.SymbolName, origOrder.OrdType,
                                         origOrder.Direction, origOrder.OrdTIF,
                                         modifyOrder.Qty, modifyOrder.Price, modifyOrder.TriggerPrice);
@@ -228,10 +226,14 @@ namespace AlriNex.MatchEngine
 
                         if (result)
                         {
+                            origOrder.Cancel();
                             OnModifyReply(modifyOrder.OrderID, origOrder.OrderID, newOrder.OrderID, modifyOrder.Account, modifyOrder.SymbolName, modifyOrder.Qty, modifyOrder.Price, modifyOrder.TriggerPrice);
                         }
                         else
                         {
+                            // Only a queued order can be refused: the original goes back to its
+                            // own side's book.
+                            (origOrder.Direction == EDirection.Buy ? BuyBook : SellBook).Add(origOrder);
                             OnRejectReply(modifyOrder.OrderID, "委託改單失敗，佇列已滿" + modifyOrder.OrigOrderID);
                         }
                     }

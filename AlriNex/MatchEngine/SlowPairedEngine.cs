@@ -182,7 +182,6 @@ namespace AlriNex.MatchEngine
                         // A modify is a cancel plus a fresh order with a new order ID; account,
                         // symbol, type, direction and TIF are kept, only qty, price and trigger
                         // change.
-                        origOrder.Cancel();
                         NewOrder newOrder = new NewOrder
                         (
                             origOrder.Account,
@@ -219,6 +218,7 @@ namespace AlriNex.MatchEngine
                             queued = this._orderQueue.ThreadSafeEnqueue(newOrder);
                         if (queued)
                         {
+                            origOrder.Cancel();
                             this.OnModifyReply(
                                 modifyOrder.OrderID,
                                 origOrder.OrderID,
@@ -232,6 +232,9 @@ namespace AlriNex.MatchEngine
                         }
                         else
                         {
+                            // Only a queued order can be refused: the original goes back to its
+                            // own side's book.
+                            (origOrder.Direction == EDirection.Buy ? this.BuyBook : this.SellBook).Add(origOrder);
                             this.OnRejectReply(modifyOrder.OrderID, "委託改單失敗，佇列已滿" + modifyOrder.OrigOrderID);
                         }
                     }
