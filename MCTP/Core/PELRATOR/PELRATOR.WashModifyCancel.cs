@@ -274,6 +274,9 @@ namespace Core.PELRATOR
 
             if (_masterOrders.TryGetValue(orderId, out master))
             {
+                // Under the wash trigger's lock, so a trigger cannot send the order between the
+                // state check and the wash cancel.
+                lock (_brokerReplyLocker)
                 if (master.State == MasterOrderState.Washing)
                 {
                     // A wash order accepts one pending modify at a time.
@@ -500,6 +503,9 @@ namespace Core.PELRATOR
 
                 if (_masterOrders.TryGetValue(orderId, out master))
                 {
+                    // Under the wash trigger's lock, so a wash order is either sent by its trigger
+                    // or cancelled here, never both.
+                    lock (_brokerReplyLocker)
                     switch (master.State)
                     {
                         case MasterOrderState.OrderOK:
