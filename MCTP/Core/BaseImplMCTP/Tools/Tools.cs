@@ -675,13 +675,19 @@ namespace Core.BaseImplMCTP.Tools
         /// <summary>
         /// Asks again until the text is non-blank, free of the reserved characters, and not a
         /// duplicate. A duplicate can instead select the existing item or cancel, both of which
-        /// return null.
+        /// return null, as does cancelling the input box.
         /// </summary>
         public static string AddComboBoxItem(ComboBox target, string caption, string prompt, bool autoAdd)
         {
             string text = string.Empty;
             while (true)
             {
+                using (Core.Setting.InputBox inputBox = new Core.Setting.InputBox(caption, prompt))
+                {
+                    inputBox.OnOK += input => text = input;
+                    if (inputBox.ShowDialog() != DialogResult.OK)
+                        return null;
+                }
                 text = text.Trim();
                 if (string.IsNullOrEmpty(text))
                 {
